@@ -1,0 +1,9 @@
+namespace Nornelin.Api.Data.Models
+{
+    /// <summary>
+    /// No payload; Success on the base reports the outcome.
+    /// </summary>
+    public sealed class PutRatingResponse : ApiResponseBase
+    {
+    }
+}

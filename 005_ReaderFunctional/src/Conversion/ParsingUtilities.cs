@@ -1,0 +1,308 @@
+using Client.ELNONIX.Objects;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Windows.UI.Core;
+using Windows.UI.Text;
+
+namespace Reader.Functional.Conversion
+{
+	/// <summary>
+	/// Static helpers that turn markup elements into formatting attributes and attach them to the
+	/// words produced from each element.
+	/// </summary>
+	public class ParsingUtilities
+	{
+		/// <summary>
+		/// Assigns an attribute to the specified content item in given collection of content items
+		/// </summary>
+		/// <param name="item">Content item to assign the attribute</param>
+		/// <param name="attribute">Attribute to be assigned to the content item</param>
+		/// <param name="isLastNode">Indicates whether the attribute is for the last content item of the chapter</param>
+		/// <param name="isFirstNode">Indicates whether the attribute is for the first content item of the chapter</param>
+		/// <param name="itemIndex">Index of the specified content items in the collection (where the content item is located)</param>
+		/// <param name="items">Collection of content items, in which the specified content item is located.</param>
+		public static void AssignAttribute(ContentItem item, FormattingAttribute attribute, bool isLastNode, bool isFirstNode, int itemIndex, List<ContentItem> items)
+		{
+			// check if the item is "Text" content item
+			if (item.ItemType == ContentType.STRING)
+			{
+				// These kinds apply to every word of the element, wherever it falls, so they are
+				// copied on without position checks.
+				if (attribute.Type == FormattingType.FONT_WEIGHT
+					|| attribute.Type == FormattingType.FONT_COLOR
+					|| attribute.Type == FormattingType.ANNOTATION_TITLE
+					|| attribute.Type == FormattingType.POEM
+					|| attribute.Type == FormattingType.EMPHASIZED
+					|| attribute.Type == FormattingType.SUB_TITLE
+					|| attribute.Type == FormattingType.FOOTNOTE
+					|| attribute.Type == FormattingType.VIDEO
+					|| attribute.Type == FormattingType.LINK
+					|| attribute.Type == FormattingType.CITE)
+				{
+					item.Attributes.Add(attribute);
+				}
+				else if (attribute.Type == FormattingType.TITLE_INFO)
+				{
+					string itemContent = item.GetContent<string>();
+					// The last word of the chapter's last title node gets its trailing whitespace
+					// replaced by a single newline, so the title ends on its own line.
+					if (itemIndex == items.Count - 1 && isLastNode)
+					{
+						itemContent = itemContent.TrimEnd() + "\n";
+						item.SetContent(itemContent);
+					}
+					// Only the very first word of the first title node is marked TITLE_START
+					// instead of TITLE_INFO; every other title word gets TITLE_INFO.
+					if (itemIndex == 0 && isFirstNode)
+					{
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.TITLE_START });
+					}
+					else
+					{
+						item.Attributes.Add(attribute);
+					}
+					// Added after the title mark so the break follows the title formatting on the
+					// same item.
+					if (itemIndex == items.Count - 1 && isLastNode)
+					{
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+					}
+				}
+				else if (attribute.Type == FormattingType.SECTION && itemIndex == 0 && isFirstNode)
+				{
+					// SECTION is kept only on the first word of the first node; later words get
+					// nothing from it.
+					item.Attributes.Add(attribute);
+				}
+				else if (attribute.Type == FormattingType.LINE_BREAK)
+				{
+					// A paragraph's first word is indented with four spaces and forced onto a new
+					// line, and its last word gets the closing LINE_BREAK. A one-word paragraph
+					// gets both.
+					if (itemIndex == 0 && isFirstNode)
+					{
+						string itemContent = item.GetContent<string>();
+						// Leading whitespace is dropped before indenting, so the indent is always
+						// exactly four spaces.
+						itemContent = "    " + itemContent.TrimStart();
+						item.SetContent(itemContent);
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.FORCED_LINE_BREAK });
+					}
+					if (itemIndex == items.Count - 1 && isLastNode)
+					{
+						item.Attributes.Add(attribute);
+					}
+				}
+				else if (attribute.Type == FormattingType.EPIGRAPH || attribute.Type == FormattingType.TEXT_AUTHOR)
+				{
+					// Epigraph and author text mark every word, indent the first one and end the
+					// last with a line break, like a paragraph.
+					item.Attributes.Add(attribute);
+					if (itemIndex == 0 && isFirstNode)
+					{
+						string itemContent = item.GetContent<string>();
+						itemContent = "    " + itemContent.TrimStart();
+						item.SetContent(itemContent);
+					}
+					if (itemIndex == items.Count - 1 && isLastNode)
+					{
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+					}
+				}
+				else if (attribute.Type == FormattingType.ANNOTATION_BODY && itemIndex == 0 && isFirstNode)
+				{
+					// Only the first word of the first annotation body node carries this mark.
+					item.Attributes.Add(attribute);
+				}
+			}
+		}
+		/// <summary>
+		/// Checks if specified collection of atributes conaints an attribute of the specified formatting type
+		/// </summary>
+		/// <param name="type">Kind of formatting attribute</param>
+		/// <param name="attributes">ColleSection of attributes where the specified formatting attribute is searched</param>
+		/// <returns>Returns true if formatting attribute of specified type was found in collection of attributes, otherwise false</returns>
+		public static bool ContainsAttribute(FormattingType type, List<FormattingAttribute> attributes)
+		{
+			// True when at least one attribute has the type; an empty list gives false.
+			if (attributes.Where((attr) => attr.Type.Equals(type)).Count() > 0)
+			{
+				return true;
+			}
+			return false;
+		}
+		/// <summary>
+		/// Gets collection of formatting attributes based on input string element(eg. <p>, <a>, <strong>,...)
+		/// </summary>
+		/// <param name="element">XML element</param>
+		/// <param name="formats">File format of input XML</param>
+		/// <returns>Returns collection of formatting attributes based on input string element</returns>
+		public static List<FormattingAttribute> GetElementAttributes(XElement element, Objects.Formats format)
+		{
+			// Without a parser, relative "#id" links are kept as they are and not prefixed with a
+			// chapter path.
+			return GetElementAttributes(element, format, null);
+		}
+
+		/// <summary>
+		/// Gets collection of formatting attributes based on input string element(eg. <p>, <a>, <strong>,...)
+		/// </summary>
+		/// <param name="element">XML element</param>
+		/// <param name="formats">File format of input XML</param>
+		/// <returns>Returns collection of formatting attributes based on input string element</returns>
+		public static List<FormattingAttribute> GetElementAttributes(XElement element, Objects.Formats format, IParser parser)
+		{
+			List<FormattingAttribute> attributes = new List<FormattingAttribute>();
+
+			// Tag names are compared in lower case, so "P" and "p" map the same way.
+			string name = element.Name.LocalName.ToLowerInvariant();
+
+			if (name.Equals("strong") || name.Equals("b"))
+			{
+				// Building the bold font weight goes through the UI dispatcher when called off the
+				// UI thread.
+				DispatchedHandler h = () =>
+				{
+					attributes.Add(new FormattingAttribute
+					{
+						Type = FormattingType.FONT_WEIGHT,
+						Value = new Reader.Shared.Converters.FontWeightConverter().ToFontWeightSerialized(FontWeights.Bold)
+					});
+				};
+
+				if(!Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.HasThreadAccess)
+				{
+					// RunAsync is not awaited, so off the UI thread the bold attribute can be
+					// added after this method has already returned the list.
+					Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, h);
+				}
+				else
+				{
+					h();
+				}
+				
+			}
+			else if (name.Equals("title") || name.Equals("h1") || name.Equals("h2") || name.Equals("h3"))
+			{
+				// Both FB2 titles and HTML h1 to h3 headings map to the same title mark.
+				attributes.Add(new FormattingAttribute { Type = FormattingType.TITLE_INFO });
+			}
+			else if (name.Equals("emphasis"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.EMPHASIZED });
+			}
+			else if (name.Equals("font"))
+			{
+				foreach (XAttribute attr in element.Attributes())
+				{
+					if (attr.Name.LocalName.ToLowerInvariant().Equals("color"))
+					{
+						// Every color attribute found adds its own FONT_COLOR entry.
+						attributes.Add(new FormattingAttribute { Type = FormattingType.FONT_COLOR, Value = attr.Value });
+					}
+				}
+			}
+			else if (name.Equals("image"))
+			{
+				foreach (XAttribute attr in element.Attributes())
+				{
+					if (attr.Name.LocalName.ToLowerInvariant().Equals("href"))
+					{
+						attributes.Add(new FormattingAttribute { Type = FormattingType.IMAGE, Value = attr.Value });
+						// Only the first href is used; later ones are ignored.
+						break;
+					}
+				}
+			}
+			else if (name.Equals("img"))
+			{
+				foreach (XAttribute attr in element.Attributes())
+				{
+					if (attr.Name.LocalName.ToLowerInvariant().Equals("src"))
+					{
+						attributes.Add(new FormattingAttribute { Type = FormattingType.IMAGE, Value = attr.Value });
+						break;
+					}
+				}
+			}
+			else if (name.Equals("p") || name.Equals("div") || name.Equals("v"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+			}
+			else if (name.Equals("section"))
+			{
+				// A section gives two entries: LINE_BREAK first, then SECTION.
+				attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.SECTION });
+			}
+			else if (name.Equals("epigraph"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.EPIGRAPH });
+			}
+			else if (name.Equals("annotation"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.ANNOTATION_TITLE });
+			}
+			else if (name.Equals("empty-line"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.EMPTY_LINE });
+			}
+			else if (name.Equals("poem"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.POEM });
+			}
+			else if (name.Equals("subtitle"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.SUB_TITLE });
+			}
+			else if (name.Equals("cite"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.CITE });
+			}
+			else if (name.Equals("a"))
+			{
+				IEnumerable<XAttribute> hrefAttributes = element.Attributes().Where((hAttr) => hAttr.Name.LocalName.ToLowerInvariant().Equals("href"));
+				IEnumerable<XAttribute> titleAttributes = element.Attributes().Where((titleAttr) => titleAttr.Name.LocalName.ToLowerInvariant().Equals("title") && !String.IsNullOrEmpty(titleAttr.Value));
+				// check if it is footnote link
+				if (element.Attributes().Where((tAttr) => tAttr.Name.LocalName.ToLowerInvariant().Equals("type") && tAttr.Value.ToLowerInvariant().Equals("note")).Count() > 0)
+				{
+					if (hrefAttributes.Count() > 0)
+					{
+						attributes.Add(new FormattingAttribute { Type = FormattingType.FOOTNOTE, Value = hrefAttributes.First().Value });
+					}
+				}
+				// check if it is a link to video
+				else if (titleAttributes.Count() > 0)
+				{
+					attributes.Add(new FormattingAttribute { Type = FormattingType.VIDEO, Value = titleAttributes.First().Value });
+				}
+				// it is a link to something in this or another book
+				else if (hrefAttributes.Count() > 0)
+				{
+					XAttribute attr = hrefAttributes.First();
+					// it is a link to something in this book
+					if (attr.Name.LocalName.ToLowerInvariant().Equals("href") && !attr.Value.ToLowerInvariant().StartsWith("http") && attr.Value.ToLowerInvariant().IndexOf("#") != -1)
+					{
+						string linkedPath = attr.Value;
+						// For EpubConverter2, an anchor-only href such as "#n1" is prefixed with
+						// the chapter file path, giving for example "ch1.xhtml#n1".
+						if (linkedPath.IndexOf("#") == 0 && parser != null && parser is EpubConverter2)
+						{
+							linkedPath = parser.ChapterFilePath + linkedPath;
+						}
+
+						attributes.Add(new FormattingAttribute { Type = FormattingType.LINK, Value = linkedPath });
+					}
+				}
+			}
+			else if (name.Equals("text-author"))
+			{
+				attributes.Add(new FormattingAttribute { Type = FormattingType.TEXT_AUTHOR });
+			}
+
+			return attributes;
+		}
+	}
+}
