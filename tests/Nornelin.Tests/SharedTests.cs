@@ -1,0 +1,50 @@
+using System.IO;
+using System.Text;
+using System.Xml.Linq;
+using Reader.Shared.Utilities;
+using Xunit;
+
+namespace Nornelin.Tests
+{
+	public class SharedTests
+	{
+		private static string Repair(string xml, out bool fixedXml)
+		{
+			var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml));
+			return new XmlReparingTool().RepareXML(stream, xml, out fixedXml);
+		}
+
+		[Fact]
+		public void BrokenXhtmlIsMendedIntoXml()
+		{
+			bool fixedXml;
+			string result = Repair("<html><body><p>One<br>Two</p><p>Three</body></html>", out fixedXml);
+
+			Assert.True(fixedXml);
+			// The mended text starts with the byte order mark that the HTML writer puts first; the file it is
+			// written to is read back as UTF-8 with it.
+			var document = XDocument.Parse(result.TrimStart((char)0xFEFF));
+			Assert.Equal("OneTwoThree", document.Root.Value);
+		}
+
+		[Fact]
+		public void ValidXmlIsLeftAsItIs()
+		{
+			bool fixedXml;
+			string xml = "<html><body><p>One</p></body></html>";
+
+			Assert.Equal(xml, Repair(xml, out fixedXml));
+			Assert.False(fixedXml);
+		}
+
+		[Fact]
+		public void ControlCharactersDoNotMakeValidXmlBroken()
+		{
+			bool fixedXml;
+			string xml = "<p>One\u0001 two</p>";
+
+			Assert.Equal(xml, Repair(xml, out fixedXml));
+			Assert.False(fixedXml);
+		}
+	}
+}
