@@ -130,14 +130,14 @@ namespace Client.ELNONIX.DAO
             {
                 string token = feed.GenerateToken(DAOFileAccessToken.Permission.Read);
 
-                IList list = await feed.GetFeedAsync();
+                IList cachedList = await feed.GetFeedAsync();
 
                 feed.RedeemToken(token);
 
                 // A cached feed with no list yet falls through and reads the file from disk.
-                if (list != null)
+                if (cachedList != null)
                 {
-                    return list;
+                    return cachedList;
                 }
             }
 

@@ -1,5 +1,4 @@
 using Client.ELNONIX.DAO;
-using Client.ELNONIX.Helpers.Serializers;
 using Client.ELNONIX.Objects;
 using Reader.Shared.Utilities;
 using System;

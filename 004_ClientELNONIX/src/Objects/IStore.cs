@@ -92,7 +92,9 @@ namespace Client.ELNONIX.Objects
 
         TextAuthor,
 
-        InternalLink, Section
+        InternalLink, Section,
+
+        Video, AnnotationBody
     }
     //*******************************************************************
     public enum ContentType

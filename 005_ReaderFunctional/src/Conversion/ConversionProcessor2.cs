@@ -50,7 +50,7 @@ namespace Reader.Functional.Conversion
 
 			BookmarkManager bookmarkManager = new BookmarkManager(filePath);
 
-			List<BookMark> bookmarks = AsyncUtilities.RunSync(() => bookmarkManager.GetBookBoundBookmarks(filePath, BookMarkType.MyQuote));
+			List<BookMark> bookmarks = AsyncUtilities.RunSync(() => bookmarkManager.GetBookBoundBookmarks(filePath, BookMarkType.Highlight));
 
 			foreach (BookMark bookmark in bookmarks)
 			{

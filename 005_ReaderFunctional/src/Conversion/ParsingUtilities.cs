@@ -26,24 +26,24 @@ namespace Reader.Functional.Conversion
 		public static void AssignAttribute(ContentItem item, FormattingAttribute attribute, bool isLastNode, bool isFirstNode, int itemIndex, List<ContentItem> items)
 		{
 			// check if the item is "Text" content item
-			if (item.ItemType == ContentType.STRING)
+			if (item.ItemType == ContentType.Text)
 			{
 				// These kinds apply to every word of the element, wherever it falls, so they are
 				// copied on without position checks.
-				if (attribute.Type == FormattingType.FONT_WEIGHT
-					|| attribute.Type == FormattingType.FONT_COLOR
-					|| attribute.Type == FormattingType.ANNOTATION_TITLE
-					|| attribute.Type == FormattingType.POEM
-					|| attribute.Type == FormattingType.EMPHASIZED
-					|| attribute.Type == FormattingType.SUB_TITLE
-					|| attribute.Type == FormattingType.FOOTNOTE
-					|| attribute.Type == FormattingType.VIDEO
-					|| attribute.Type == FormattingType.LINK
-					|| attribute.Type == FormattingType.CITE)
+				if (attribute.Type == FormattingType.FontWeight
+					|| attribute.Type == FormattingType.ForegroundColor
+					|| attribute.Type == FormattingType.Annotation
+					|| attribute.Type == FormattingType.Poem
+					|| attribute.Type == FormattingType.Emphasis
+					|| attribute.Type == FormattingType.Subtitle
+					|| attribute.Type == FormattingType.Note
+					|| attribute.Type == FormattingType.Video
+					|| attribute.Type == FormattingType.InternalLink
+					|| attribute.Type == FormattingType.Cite)
 				{
 					item.Attributes.Add(attribute);
 				}
-				else if (attribute.Type == FormattingType.TITLE_INFO)
+				else if (attribute.Type == FormattingType.Title)
 				{
 					string itemContent = item.GetContent<string>();
 					// The last word of the chapter's last title node gets its trailing whitespace
@@ -57,7 +57,7 @@ namespace Reader.Functional.Conversion
 					// instead of TITLE_INFO; every other title word gets TITLE_INFO.
 					if (itemIndex == 0 && isFirstNode)
 					{
-						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.TITLE_START });
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.TitleStarts });
 					}
 					else
 					{
@@ -67,16 +67,16 @@ namespace Reader.Functional.Conversion
 					// same item.
 					if (itemIndex == items.Count - 1 && isLastNode)
 					{
-						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
 					}
 				}
-				else if (attribute.Type == FormattingType.SECTION && itemIndex == 0 && isFirstNode)
+				else if (attribute.Type == FormattingType.Section && itemIndex == 0 && isFirstNode)
 				{
 					// SECTION is kept only on the first word of the first node; later words get
 					// nothing from it.
 					item.Attributes.Add(attribute);
 				}
-				else if (attribute.Type == FormattingType.LINE_BREAK)
+				else if (attribute.Type == FormattingType.Paragraph)
 				{
 					// A paragraph's first word is indented with four spaces and forced onto a new
 					// line, and its last word gets the closing LINE_BREAK. A one-word paragraph
@@ -88,14 +88,14 @@ namespace Reader.Functional.Conversion
 						// exactly four spaces.
 						itemContent = "    " + itemContent.TrimStart();
 						item.SetContent(itemContent);
-						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.FORCED_LINE_BREAK });
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.ParagraphStarts });
 					}
 					if (itemIndex == items.Count - 1 && isLastNode)
 					{
 						item.Attributes.Add(attribute);
 					}
 				}
-				else if (attribute.Type == FormattingType.EPIGRAPH || attribute.Type == FormattingType.TEXT_AUTHOR)
+				else if (attribute.Type == FormattingType.Epigraph || attribute.Type == FormattingType.TextAuthor)
 				{
 					// Epigraph and author text mark every word, indent the first one and end the
 					// last with a line break, like a paragraph.
@@ -108,10 +108,10 @@ namespace Reader.Functional.Conversion
 					}
 					if (itemIndex == items.Count - 1 && isLastNode)
 					{
-						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
 					}
 				}
-				else if (attribute.Type == FormattingType.ANNOTATION_BODY && itemIndex == 0 && isFirstNode)
+				else if (attribute.Type == FormattingType.AnnotationBody && itemIndex == 0 && isFirstNode)
 				{
 					// Only the first word of the first annotation body node carries this mark.
 					item.Attributes.Add(attribute);
@@ -167,7 +167,7 @@ namespace Reader.Functional.Conversion
 				{
 					attributes.Add(new FormattingAttribute
 					{
-						Type = FormattingType.FONT_WEIGHT,
+						Type = FormattingType.FontWeight,
 						Value = new Reader.Shared.Converters.FontWeightConverter().ToFontWeightSerialized(FontWeights.Bold)
 					});
 				};
@@ -187,11 +187,11 @@ namespace Reader.Functional.Conversion
 			else if (name.Equals("title") || name.Equals("h1") || name.Equals("h2") || name.Equals("h3"))
 			{
 				// Both FB2 titles and HTML h1 to h3 headings map to the same title mark.
-				attributes.Add(new FormattingAttribute { Type = FormattingType.TITLE_INFO });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Title });
 			}
 			else if (name.Equals("emphasis"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.EMPHASIZED });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Emphasis });
 			}
 			else if (name.Equals("font"))
 			{
@@ -200,7 +200,7 @@ namespace Reader.Functional.Conversion
 					if (attr.Name.LocalName.ToLowerInvariant().Equals("color"))
 					{
 						// Every color attribute found adds its own FONT_COLOR entry.
-						attributes.Add(new FormattingAttribute { Type = FormattingType.FONT_COLOR, Value = attr.Value });
+						attributes.Add(new FormattingAttribute { Type = FormattingType.ForegroundColor, Value = attr.Value });
 					}
 				}
 			}
@@ -210,7 +210,7 @@ namespace Reader.Functional.Conversion
 				{
 					if (attr.Name.LocalName.ToLowerInvariant().Equals("href"))
 					{
-						attributes.Add(new FormattingAttribute { Type = FormattingType.IMAGE, Value = attr.Value });
+						attributes.Add(new FormattingAttribute { Type = FormattingType.Image, Value = attr.Value });
 						// Only the first href is used; later ones are ignored.
 						break;
 					}
@@ -222,44 +222,44 @@ namespace Reader.Functional.Conversion
 				{
 					if (attr.Name.LocalName.ToLowerInvariant().Equals("src"))
 					{
-						attributes.Add(new FormattingAttribute { Type = FormattingType.IMAGE, Value = attr.Value });
+						attributes.Add(new FormattingAttribute { Type = FormattingType.Image, Value = attr.Value });
 						break;
 					}
 				}
 			}
 			else if (name.Equals("p") || name.Equals("div") || name.Equals("v"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
 			}
 			else if (name.Equals("section"))
 			{
 				// A section gives two entries: LINE_BREAK first, then SECTION.
-				attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
-				attributes.Add(new FormattingAttribute { Type = FormattingType.SECTION });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Section });
 			}
 			else if (name.Equals("epigraph"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.EPIGRAPH });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Epigraph });
 			}
 			else if (name.Equals("annotation"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.ANNOTATION_TITLE });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Annotation });
 			}
 			else if (name.Equals("empty-line"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.EMPTY_LINE });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.EmptyLine });
 			}
 			else if (name.Equals("poem"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.POEM });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Poem });
 			}
 			else if (name.Equals("subtitle"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.SUB_TITLE });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Subtitle });
 			}
 			else if (name.Equals("cite"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.CITE });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.Cite });
 			}
 			else if (name.Equals("a"))
 			{
@@ -270,13 +270,13 @@ namespace Reader.Functional.Conversion
 				{
 					if (hrefAttributes.Count() > 0)
 					{
-						attributes.Add(new FormattingAttribute { Type = FormattingType.FOOTNOTE, Value = hrefAttributes.First().Value });
+						attributes.Add(new FormattingAttribute { Type = FormattingType.Note, Value = hrefAttributes.First().Value });
 					}
 				}
 				// check if it is a link to video
 				else if (titleAttributes.Count() > 0)
 				{
-					attributes.Add(new FormattingAttribute { Type = FormattingType.VIDEO, Value = titleAttributes.First().Value });
+					attributes.Add(new FormattingAttribute { Type = FormattingType.Video, Value = titleAttributes.First().Value });
 				}
 				// it is a link to something in this or another book
 				else if (hrefAttributes.Count() > 0)
@@ -293,13 +293,13 @@ namespace Reader.Functional.Conversion
 							linkedPath = parser.ChapterFilePath + linkedPath;
 						}
 
-						attributes.Add(new FormattingAttribute { Type = FormattingType.LINK, Value = linkedPath });
+						attributes.Add(new FormattingAttribute { Type = FormattingType.InternalLink, Value = linkedPath });
 					}
 				}
 			}
 			else if (name.Equals("text-author"))
 			{
-				attributes.Add(new FormattingAttribute { Type = FormattingType.TEXT_AUTHOR });
+				attributes.Add(new FormattingAttribute { Type = FormattingType.TextAuthor });
 			}
 
 			return attributes;

@@ -57,7 +57,7 @@ namespace Reader.Functional.Conversion
 
 				ContentItem item = new ContentItem()
 				{
-					ItemType = ContentType.STRING,
+					ItemType = ContentType.Text,
 					Index = i + _index,
 				};
 			
@@ -70,14 +70,14 @@ namespace Reader.Functional.Conversion
 				if ((containsNewLine || containsNewLineWindows) && i > 0)
 				{
 					items[i - 1].Attributes.Add(
-						new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+						new FormattingAttribute { Type = FormattingType.Paragraph });
 				}
 
 				// The original string is checked here, because s has already had its newlines
 				// removed.
 				if (strings[i].EndsWith("\n") || strings[i].EndsWith("\r\n"))
 				{
-					item.Attributes.Add(new FormattingAttribute { Type = FormattingType.LINE_BREAK });
+					item.Attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
 				}
 
 				item.SetContent(s);

@@ -1,13 +1,8 @@
 using Reader.Functional.Objects;
 using Reader.Shared;
-using Reader.Shared.ApiManager;
-using Reader.Shared.BusinessLogic;
-using Reader.Shared.Constants;
-using Reader.Shared.Helpers;
 using Reader.Shared.Objects;
 using Reader.Shared.Objects.Epub;
 using Reader.Shared.Utilities;
-using Reader.Shared.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.IO;

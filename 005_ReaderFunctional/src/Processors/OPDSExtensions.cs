@@ -25,7 +25,7 @@ namespace Reader.Functional.Processors
 
             // Cover, description and author are read only for purchasable content, not for
             // sub-feeds.
-            if (sItem.ItemType == StoreItemType.Content)
+            if (sItem.ItemType == StoreItemType.Book)
             {
                 var linkImage = GetImageLink(item, feedUrl);
                 if (linkImage != null) sItem.IconPath = linkImage.Uri.AbsoluteUri;
@@ -154,7 +154,7 @@ namespace Reader.Functional.Processors
             if (!string.IsNullOrEmpty(litresBookId))
             {
                 sItem.Cost = "1.0";
-                sItem.ItemType = StoreItemType.Content;
+                sItem.ItemType = StoreItemType.Book;
                 sItem.BookUrl = "http://www.litres.ru/" + litresBookId;
             }
             else
@@ -166,7 +166,7 @@ namespace Reader.Functional.Processors
                 {
                     try
                     {
-                        sItem.ItemType = StoreItemType.Content;
+                        sItem.ItemType = StoreItemType.Book;
                         sItem.BookUrl = linkbuy.Uri.AbsoluteUri;
                         // When no price element exists, ext is null and GetNodeAttributeValue
                         // throws. The catch then moves on with ItemType, BookUrl and Cost already
@@ -187,7 +187,7 @@ namespace Reader.Functional.Processors
                 {
                     try
                     {
-                        sItem.ItemType = StoreItemType.Content;
+                        sItem.ItemType = StoreItemType.Book;
                         sItem.BookUrl = linkbookinfo.Uri.AbsoluteUri;
 
                         // A NullReferenceException from a missing Content is caught below, leaving
@@ -230,8 +230,8 @@ namespace Reader.Functional.Processors
                 // link with a null Title makes the search throw, and the result is null.
                 if (linkbuyNow != null)
                 {
-                    sItem.ItemType = StoreItemType.Content;
-                    sItem.ContentType = StoreContentType.EPUB;
+                    sItem.ItemType = StoreItemType.Book;
+                    sItem.ContentType = StoreContentType.Epub;
                     sItem.BookUrl = linkbuyNow.Uri.AbsoluteUri;
                     if (item.Content.Type.Equals("xhtml"))
                     {
@@ -288,7 +288,7 @@ namespace Reader.Functional.Processors
                     && linktexthtml.Uri.OriginalString.Contains(
                         "http://manybooks.net/opds/title_detail.php?tid="))
                 {
-                    sItem.ItemType = StoreItemType.Feed;
+                    sItem.ItemType = StoreItemType.Category;
                     sItem.BookUrl = linktexthtml.Uri.AbsoluteUri;
                 }
                 else
@@ -300,16 +300,16 @@ namespace Reader.Functional.Processors
                     {
                         // The format checks run in order of preference: fb2, then fb2+zip, then
                         // epub. The first match returns.
-                        sItem.ItemType = StoreItemType.Content;
-                        sItem.ContentType = StoreContentType.FB2;
+                        sItem.ItemType = StoreItemType.Book;
+                        sItem.ContentType = StoreContentType.Fb2;
                         sItem.BookUrl = linkfb2.Uri.AbsoluteUri;
                         return;
                     }
                     var linkfb2Zip = GetLinkByMediaType(item, "application/fb2+zip", feedUrl);
                     if (linkfb2Zip != null)
                     {
-                        sItem.ItemType = StoreItemType.Content;
-                        sItem.ContentType = StoreContentType.FB2ZIP;
+                        sItem.ItemType = StoreItemType.Book;
+                        sItem.ContentType = StoreContentType.Zip;
                         sItem.BookUrl = linkfb2Zip.Uri.AbsoluteUri;
                         return;
                     }
@@ -317,8 +317,8 @@ namespace Reader.Functional.Processors
                     var linkByMediaType = GetLinkByMediaType(item, "application/epub+zip", feedUrl);
                     if (linkByMediaType != null)
                     {
-                        sItem.ItemType = StoreItemType.Content;
-                        sItem.ContentType = StoreContentType.EPUB;
+                        sItem.ItemType = StoreItemType.Book;
+                        sItem.ContentType = StoreContentType.Epub;
                         sItem.BookUrl = linkByMediaType.Uri.AbsoluteUri;
                         return;
                     }
@@ -330,7 +330,7 @@ namespace Reader.Functional.Processors
                     // matches the profiled link, and the first such link wins.
                     if (linkOPDSProf != null)
                     {
-                        sItem.ItemType = StoreItemType.Feed;
+                        sItem.ItemType = StoreItemType.Category;
                         if (!string.IsNullOrEmpty(linkOPDSProf.Title))
                         {
                             sItem.Name = linkOPDSProf.Title;
@@ -343,7 +343,7 @@ namespace Reader.Functional.Processors
                         "application/atom+xml", true, feedUrl);
                     if (linkByMediaTypeatom != null)
                     {
-                        sItem.ItemType = StoreItemType.Feed;
+                        sItem.ItemType = StoreItemType.Category;
                         if (!string.IsNullOrEmpty(linkByMediaTypeatom.Title))
                         {
                             sItem.Name = linkByMediaTypeatom.Title;

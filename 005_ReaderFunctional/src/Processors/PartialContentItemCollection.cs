@@ -59,7 +59,7 @@ namespace Reader.Functional.Processors
 
                 chapters = await new BookmarkManager(fileName).GetBookBoundBookmarks(
                     filePath,
-                    BookMarkType.TOCChapterChange);
+                    BookMarkType.Chapter);
             }
             return chapters;
         }

@@ -18,7 +18,7 @@ namespace Reader.Functional.Processors
                     return new FB2Processor(filePath);
                 case Formats.EPUB:
                     return new EpubProcessor(filePath);
-                case Formats.TEXT:
+                case Formats.TXT:
                     return new TextProcessor(filePath);
 
                 default:

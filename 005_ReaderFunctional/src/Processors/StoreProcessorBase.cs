@@ -341,6 +341,20 @@ namespace Reader.Functional.Processors
             HandleError( "Store_Processor_Base_Connectivity_Error", ex );
          }
       }
+
+      private void QueryResponseCallbak( IAsyncResult state )
+      {
+         try
+         {
+            RequestState requestState = state.AsyncState as RequestState;
+            WebResponse response = requestState.Request.EndGetResponse( state );
+            OnResponseReceived( requestState.ResponseType, response.GetResponseStream(), requestState.State );
+         }
+         catch( Exception ex )
+         {
+            HandleError( "Store_Processor_Base_Connectivity_Error", ex );
+         }
+      }
       #endregion
 
       protected async void DownloadFile( string url, string folderName, string destinationFileName, object state, ResponseType type )

@@ -12,7 +12,6 @@ using Client.ELNONIX.Objects;
 using Reader.Functional.Objects;
 using Reader.Shared.Objects;
 using Reader.Shared.Objects.Epub;
-using Reader.Shared.SettingsManager;
 using Reader.Shared.Utilities;
 
 namespace Reader.Functional.Processors

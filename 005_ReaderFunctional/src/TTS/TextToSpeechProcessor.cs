@@ -35,6 +35,12 @@ namespace Reader.Functional.TTS
             _mediaElement.MediaEnded += PlaybackFinishedHandler;
         }
 
+        private void UnbindMediaEvents()
+        {
+            _mediaElement.MarkerReached -= BookmarkReachedHandler;
+            _mediaElement.MediaEnded -= PlaybackFinishedHandler;
+        }
+
         /// <summary>
         /// Jumps progress to the word count so CurrentIndex lands one past the last word before
         /// finish is reported; handlers are unbound first so no late marker can advance it further.
