@@ -66,8 +66,6 @@ namespace Reader.Functional.Processors.Hyphenation
 
 			List<string> hyphens = new List<string>();
 			string startHyphen = "";
-			// A short syllable at the end is held in startHyphen and never added, so the final
-			// one-letter part is dropped.
 			foreach (string syllable in syllables)
 			{
 				string aClearSyllable = RemoveSymbols(syllable);
@@ -80,6 +78,15 @@ namespace Reader.Functional.Processors.Hyphenation
 				{
 					startHyphen += syllable;
 				}
+			}
+
+			// A short syllable at the end joins the part before it.
+			if (startHyphen.Length > 0)
+			{
+				if (hyphens.Count > 0)
+					hyphens[hyphens.Count - 1] += startHyphen;
+				else
+					hyphens.Add(startHyphen);
 			}
 
 			return hyphens.ToArray();
