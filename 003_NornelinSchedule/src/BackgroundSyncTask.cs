@@ -4,7 +4,7 @@ using Reader.Functional.SyncAPI;
 
 namespace Nornelin.Schedule
 {
-    internal sealed class BackgroundSyncTask : IBackgroundTask
+    public sealed class BackgroundSyncTask : IBackgroundTask
     {
         public async void Run(IBackgroundTaskInstance taskInstance)
         {

@@ -40,7 +40,7 @@ namespace Nornelin.BackgroundOperations
 
                 var builder = new BackgroundTaskBuilder();
                 builder.Name = TaskName;
-                builder.TaskEntryPoint = "Nornelin.Schedule.ScheduledAgent";
+                builder.TaskEntryPoint = "Nornelin.Schedule.BackgroundSyncTask";
 
                 IBackgroundTrigger trigger;
                 var currentAccessStatus = BackgroundExecutionManager.GetAccessStatus();
