@@ -17,30 +17,18 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Navigation;
 using Windows.Storage;
 using Windows.Foundation;
-using Nornelin.Dialogs;
-using Nornelin.XmlParsers;
 using System.Xml.Serialization;
 using Windows.ApplicationModel.Resources;
-using Nornelin.DataContextInitialization;
-using Reader.Functional.Controller;
-using Nornelin.EpubControllers;
-using Reader.EpubParser.Book;
 using Windows.Data.Xml.Dom;
-using Nornelin.Dal;
 using Windows.Storage.Streams;
-using Nornelin.Common.Extensions;
-using Nornelin.Common.DbEntities.Books;
 using Windows.Security.Authentication.Web;
 using Windows.ApplicationModel.DataTransfer.ShareTarget;
 using Windows.UI.Notifications;
 using Nornelin.Sync;
-using NornelinApp.Common;
-using Nornelin.BooksManagement.Import;
 using Nornelin.InAppPurchases;
 using Nornelin.ExceptionsHandling;
 using Nornelin.DataModel.Objects;
 using Windows.UI.Xaml.Input;
-using UIHelper = Nornelin.Helpers.UIHelper;
 
 namespace Nornelin
 {
@@ -119,7 +107,7 @@ namespace Nornelin
 			action();
 		}
 
-		private async void App_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+		private async void App_UnhandledException(object sender, Windows.UI.Xaml.UnhandledExceptionEventArgs e)
 		{
 			// Setting Handled keeps the app running after a UI-thread exception instead of letting
 			// it terminate.

@@ -1,7 +1,5 @@
 using Nornelin.Bookmarks;
 using Nornelin.Common;
-using Nornelin.Favorites;
-using Nornelin.Popups;
 using Nornelin.Search;
 using Nornelin.Utilities;
 using Client.ELNONIX.Managers;

@@ -10,7 +10,6 @@ using Client.ELNONIX.Managers;
 using Client.ELNONIX.Objects;
 using Nornelin.DataModel.Objects;
 using Nornelin.Localization;
-using Client.ELNONIX.Constants;
 using Reader.Shared.Utilities;
 using Reader.Shared;
 using System.IO;

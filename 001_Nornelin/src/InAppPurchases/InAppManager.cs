@@ -6,7 +6,6 @@ using Windows.ApplicationModel.Store;
 using Windows.System.UserProfile;
 using Windows.UI.Popups;
 using Client.ELNONIX.Managers;
-using Nornelin.Controls.Country;
 using Nornelin.Controls.Popups;
 using Nornelin.Controls.Popups.WaitScreen;
 using Nornelin.Localization;

@@ -2,7 +2,6 @@ using Nornelin.AppResuming;
 using Nornelin.Settings;
 using Client.ELNONIX.DAO;
 using Client.ELNONIX.Managers;
-using Reader.Functional.SettingsAPI.AccountSettings;
 using Reader.Functional.SyncAPI;
 using Nornelin.DataModel.Objects;
 using Nornelin.Sync;

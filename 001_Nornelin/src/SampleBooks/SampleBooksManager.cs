@@ -1,5 +1,4 @@
 using Nornelin.Settings;
-using Client.ELNONIX.Extensions;
 using Client.ELNONIX.Managers;
 using Client.ELNONIX.Objects;
 using System;

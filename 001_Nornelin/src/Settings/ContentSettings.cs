@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.Storage;
-using Nornelin.Models;
 using Nornelin;
 using Windows.Storage.Streams;
 using Windows.UI.Popups;
@@ -12,9 +11,7 @@ using Windows.UI.Xaml.Media;
 using Windows.Foundation;
 using Windows.UI.Xaml.Media.Imaging;
 using Nornelin.Transitions;
-using Nornelin.Synchronization;
 using System.Globalization;
-using Nornelin.Background;
 
 namespace Nornelin.Settings
 {

@@ -5,7 +5,6 @@ using Nornelin.Common;
 using Nornelin.InAppPurchases;
 using Nornelin.Controls;
 using Windows.Storage.Pickers;
-using PhotoManagementLib.FileLinks;
 using Windows.Storage;
 using System;
 using Nornelin.BooksManagement;

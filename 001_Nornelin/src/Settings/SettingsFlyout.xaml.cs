@@ -19,9 +19,7 @@ using Windows.UI.ViewManagement;
 using Nornelin.Common;
 using System.CodeDom.Compiler;
 
-using Reader.ReaderRepository;
 using Windows.UI.ApplicationSettings;
-using Nornelin.Content;
 using Callisto.Controls;
 
 namespace Nornelin.Settings

@@ -13,7 +13,6 @@ using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Navigation;
 using Windows.UI.ViewManagement;
-using Nornelin.AccountsAndProductCatalog;
 using Nornelin.BackgroundOperations;
 using Nornelin.Common;
 using Nornelin.Controls.Popups;

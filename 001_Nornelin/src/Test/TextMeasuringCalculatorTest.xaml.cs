@@ -1,9 +1,7 @@
-using Nornelin.Api.Client.Translation;
 using Nornelin.Common;
 using Client.ELNONIX.Objects;
 using Reader.Functional.Objects;
 using Reader.Functional.Processors;
-using Reader.Shared.Settings;
 using SharpDX.Direct2D1;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,6 @@ using Client.ELNONIX.DAO;
 using Client.ELNONIX.Managers;
 using Windows.UI.Xaml.Media;
 using Nornelin.Highlights;
-using Reader.Shared.Entities;
 using Nornelin.Utilities;
 using System.Runtime.CompilerServices;
 using Windows.UI.Xaml.Input;

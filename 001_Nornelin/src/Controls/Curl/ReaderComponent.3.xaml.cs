@@ -23,7 +23,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
 using Nornelin.Settings;
-using Nornelin.Purchases;
 using System.Net;
 using System.Net.Http;
 

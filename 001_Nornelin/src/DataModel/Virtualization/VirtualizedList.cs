@@ -8,8 +8,6 @@ using Windows.UI.Xaml.Data;
 using Windows.UI.Popups;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
-using Nornelin.Helpers;
-using Nornelin.Classes;
 using Windows.UI.Core;
 using Windows.ApplicationModel.Core;
 using Windows.UI.Xaml;
@@ -18,7 +16,6 @@ using Reader.Shared.Objects;
 using Client.ELNONIX.Objects;
 using System.Threading.Tasks;
 using Reader.Functional.Processors;
-using Client.ELNONIX.DataModel;
 
 namespace Nornelin.DataModel.Virtualization
 {
