@@ -25,6 +25,12 @@ namespace Nornelin
 	/// </summary>
 	public sealed partial class ReaderPage : Common.LayoutAwarePage
 	{
+		public ReaderPage()
+		{
+			InitializeComponent();
+			Loaded += ReaderPage_Loaded;
+		}
+
 		private FormattingProcessor processor;
 
 		private void ReaderPage_Loaded(object sender, RoutedEventArgs e)

@@ -22,6 +22,12 @@ namespace Nornelin.About
 {
     public sealed partial class AboutFlyout : LayoutAwarePage
     {
+        public AboutFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
 
         private void LoadedHandler(object sender, RoutedEventArgs e)
         {

@@ -23,7 +23,7 @@ namespace Nornelin.AppRatring
             DialogManager.ShowYesNoMessage(AppResourceManager.Current.GetString("MsgBox_Question_Header"), AppResourceManager.Current.GetString("AppRatingManager_DoYouLoveQuestion"),
                 (isChecked, result) =>
             {
-                if (result == DialogManager.Result.Yes)
+                if (result == DialogManager.Result.FirstButton)
                 {
                     // UserAnsweredIfHeLikesTheApp stays false here; it is set by the rate button
                     // or "No", so "ask later" leaves the prompt able to return.
@@ -49,7 +49,7 @@ namespace Nornelin.AppRatring
             DialogManager.ShowMessage(AppResourceManager.Current.GetString("AppRatingManager_LikesMessageHeader"), 
                 AppResourceManager.Current.GetString("AppRatingManager_LikesMessage"), (isChecked, result) =>
             {
-                if (result == DialogManager.Result.Yes)
+                if (result == DialogManager.Result.FirstButton)
                 {
                     // "Ask later" resets the day count to 2, so with the threshold of 5 the prompt
                     // can return after 3 more distinct active days.
@@ -59,7 +59,7 @@ namespace Nornelin.AppRatring
                 else
                     ContentSettings.Instance.UserAnsweredIfHeLikesTheApp = true;
             }, "", AppResourceManager.Current.GetString("AppRatingManager_LikesMessageAskLater"),
-            AppResourceManager.Current.GetString("AppRatingManager_LikesMessageNo"), additionalButton: button);
+            AppResourceManager.Current.GetString("AppRatingManager_LikesMessageNo"), optionalContent: button);
         }
 
         private static void ShowDoesntLikeMessage()
@@ -67,7 +67,7 @@ namespace Nornelin.AppRatring
             DialogManager.ShowYesNoMessage(AppResourceManager.Current.GetString("AppRatingManager_DoesntLikeHeader"),
                 AppResourceManager.Current.GetString("AppRatingManager_DoesntLikeMessage"), async (isChecked, result) =>
             {
-                if (result == DialogManager.Result.Yes)
+                if (result == DialogManager.Result.FirstButton)
                 {
                     try
                     {

@@ -57,21 +57,7 @@ namespace Nornelin.BooksManagement
 
         private Formats GetFormat(string filePath)
         {
-            // Extension matching ignores case. A path with no extension maps to Unknown.
-            switch (Path.GetExtension(filePath).ToLower())
-            {
-                case (".fb2"):
-                    return Formats.Fb2;
-
-                case (".epub"):
-                    return Formats.Epub;
-
-                case (".txt"):
-                    return Formats.Txt;
-
-                default:
-                    return Formats.Unknown;
-            }
+            return FileUtilities.GetFormat(filePath);
         }
 
         public StorageFile File { get; set; }
@@ -119,7 +105,7 @@ namespace Nornelin.BooksManagement
 
                     // An epub also gets its contents extracted next to the copied file before
                     // metadata is read.
-                    if (GetFormat(filePath) == Formats.Epub)
+                    if (GetFormat(filePath) == Formats.EPUB)
                     {
                         await new FileProcessor().CopyToBooksFolderFromEpub(filePath);
                     }
@@ -128,14 +114,14 @@ namespace Nornelin.BooksManagement
                 else
                 {
                     Formats format = GetFormat(File.FileType);
-                    if (format == Formats.Epub)
+                    if (format == Formats.EPUB)
                     {
                         filePath = await new FileProcessor().CopyToBooksFolder(File, GenerateNewFileName(File));
                         String epubFilePath = filePath;
                         await new FileProcessor().CopyToBooksFolderFromEpub(epubFilePath);
                         await Import(epubFilePath);
                     }
-                    else if (format != Formats.Unknown)
+                    else if (format != Formats.NONE)
                     {
                         await ImportUnpackedFile(File, GenerateNewFileName(File));
                     }
@@ -347,7 +333,7 @@ namespace Nornelin.BooksManagement
 
             var updatedCategories = (from item in existingCategories
                                      join localCat in localCategories on item.Id equals localCat.Id
-                                     where item.Kind == CategoryKind.Custom
+                                     where item.Kind == CategoryKind.UserCreated
                                      select item).ToList();
 
             // This is a left outer join. It keeps every server category whose id is not among the
@@ -373,7 +359,7 @@ namespace Nornelin.BooksManagement
                 Id = apiCat.Id,
                 Name = apiCat.DisplayName,
                 LocalModified = apiCat.LocalModifiedUtc == null ? DateTime.UtcNow : apiCat.LocalModifiedUtc.Value.DateTime.ToLocalTime(),
-                Kind = CategoryKind.Custom,
+                Kind = CategoryKind.UserCreated,
                 Version = apiCat.Version
             };
         }
@@ -389,10 +375,10 @@ namespace Nornelin.BooksManagement
 
             var updatedCategories = (from item in existingCategories
                                      join localCat in localCategories on item.Id equals localCat.Id
-                                     where item.Kind == CategoryKind.Custom
+                                     where item.Kind == CategoryKind.UserCreated
                                      select item).ToList();
 
-            var userCreatedCategories = bi.Categories.Where(item => item.Kind == CategoryKind.Custom).ToList();
+            var userCreatedCategories = bi.Categories.Where(item => item.Kind == CategoryKind.UserCreated).ToList();
 
             return updatedCategories.Count() == userCreatedCategories.Count();
         }

@@ -133,7 +133,7 @@ namespace Nornelin.BooksManagement
        
         private async void DownloadCompletedHandler(object sender, DownloadManager.DownloadResultArgs e)
         {
-            if (e.Result == DownloadResult.OK && e.ResultingFile != null)
+            if (e.Result == DownloadManager.DownloadResultArgs.ResultType.Success && e.ResultingFile != null)
             {
                 BookCover cover = ImportingUIDispatcher.Current.GetByDownloadGuid(e.GUID);
                 
@@ -193,9 +193,9 @@ namespace Nornelin.BooksManagement
             {
                 case StoreContentType.Epub:
                     return ".epub";
-                case StoreContentType.FB2:
+                case StoreContentType.Fb2:
                     return ".fb2";
-                case StoreContentType.Text:
+                case StoreContentType.Txt:
                     return ".txt";
                 case StoreContentType.Zip:
                     return ".zip";

@@ -11,6 +11,12 @@ namespace Nornelin.BooksManagement
 {
     public sealed partial class DownloadsFlyout : LayoutAwarePage
     {
+        public DownloadsFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         ObservableCollection<BookCover> itemsSource;
 
         /// <summary>

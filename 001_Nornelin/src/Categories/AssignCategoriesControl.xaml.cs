@@ -15,7 +15,7 @@ namespace Nornelin.Categories
         public AssignCategoriesControl()
         {
             InitializeComponent();
-            AutomationProperties.SetName(ButtonAdd, GlobalResourceKindEnum.PL_COMMON_VALUE_TapToAssignCAtegory.ToText());
+            AutomationProperties.SetName(ButtonAdd, Nornelin.Localization.AppResourceManager.Current.GetString("PL_COMMON_VALUE_TapToAssignCAtegory"));
 
         }
 
@@ -49,7 +49,7 @@ namespace Nornelin.Categories
                 {
                     // Category kind All matches by Id; any other kind matches by kind alone. The
                     // break ticks only the first matching item per subset.
-                    foreach (var item in items.Where(item => subset.Id.Equals(item.Id) && subset.Kind == CategoryKindEnum.All || subset.Kind.Equals(item.Kind) && subset.Kind != CategoryKindEnum.All))
+                    foreach (var item in items.Where(item => subset.Id.Equals(item.Id) && subset.Kind == CategoryKind.UserCreated || subset.Kind.Equals(item.Kind) && subset.Kind != CategoryKind.UserCreated))
                     {
                         item.IsSelected = true;
                         break;

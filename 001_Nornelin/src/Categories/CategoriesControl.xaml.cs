@@ -20,6 +20,12 @@ using System.Runtime.InteropServices.WindowsRuntime;
 namespace Nornelin.Categories {
     public sealed partial class CategoriesControl {
         #region C.tor
+        public CategoriesControl()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         #endregion
 
         #region Helpers
@@ -33,7 +39,7 @@ namespace Nornelin.Categories {
             public string Description {
                 get {
                     // Any kind other than User is shown as a system category.
-                    return Kind != CategorySubset.Kinds.User ? AppResourceManager.Current.GetString("CategoriesPage_SystemCategory") : AppResourceManager.Current.GetString("CategoriesPage_UserCategory");
+                    return Kind != CategoryKind.UserCreated ? AppResourceManager.Current.GetString("CategoriesPage_SystemCategory") : AppResourceManager.Current.GetString("CategoriesPage_UserCategory");
                 }
             }
             public bool IsSelected { get; set; }
@@ -107,7 +113,7 @@ namespace Nornelin.Categories {
         private void FilterOutSystemItems() {
             var systemCatIndexes = new List<int>();
             for (var i = 0; i < CategoriesList.SelectedItems.Count; i++) {
-                if (((CategoryEx) CategoriesList.SelectedItems[i]).Kind != CategorySubset.Kinds.User)
+                if (((CategoryEx) CategoriesList.SelectedItems[i]).Kind != CategoryKind.UserCreated)
                     systemCatIndexes.Add(i);
             }
             // Indexes were collected in ascending order, so reversing them removes the highest
@@ -131,7 +137,7 @@ namespace Nornelin.Categories {
                 var deletedCategories =
                     (from category in info.Categories
                         join deletedCategory in categories on category.Id equals deletedCategory.Id
-                        where category.Kind == CategorySubset.Kinds.User
+                        where category.Kind == CategoryKind.UserCreated
                         select category).ToArray();
 
                 if (deletedCategories.Any()) {

@@ -76,7 +76,7 @@ namespace Nornelin.Categories
                     // A new category gets a fresh Id and the Default kind, and this replaces any
                     // category set earlier, so setting IsNew after Category discards that
                     // category.
-                    _category = new Category {Id = Guid.NewGuid(), Kind = CategoryKind.Default};
+                    _category = new Category {Id = Guid.NewGuid(), Kind = CategoryKind.UserCreated};
                     DataContext = _category;
                 }
             }

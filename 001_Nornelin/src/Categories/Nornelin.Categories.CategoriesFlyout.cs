@@ -28,6 +28,11 @@ namespace Nornelin.Categories
 {
     public sealed class CategoriesFlyout : LayoutAwarePage, IComponentConnector
     {
+        public CategoriesFlyout()
+        {
+            InitializeComponent();
+        }
+
         private const string CustomsCategoriesItemId = "CustomsCats";
 
         private bool _toolBarIsUp;

@@ -65,18 +65,18 @@ namespace Nornelin.Categories
             // Opened, Last.
             list.Add(new Category
                 {
-                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.Favorite),
-                    Kind = CategoryKind.Favorite
+                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.ToRead),
+                    Kind = CategoryKind.ToRead
                 });
             list.Add(new Category
                 {
-                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.Opened),
-                    Kind = CategoryKind.Opened
+                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.Reading),
+                    Kind = CategoryKind.Reading
                 });
             list.Add(new Category
                 {
-                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.Last),
-                    Kind = CategoryKind.Last
+                    Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.Read),
+                    Kind = CategoryKind.Read
                 });
 
             return list;

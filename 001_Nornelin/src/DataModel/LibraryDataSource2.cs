@@ -240,7 +240,7 @@ namespace Nornelin.DataModel
                 // System categories match by Id, so each system category is its own group; any
                 // non-system category matches by Kind alone, so all user categories of the same
                 // kind share one group.
-                return book.Categories.Where(item => (item.Id.Equals(category.Id) && item.Kind == CategoryKind.System) || ((item.Kind.Equals(category.Kind) && item.Kind != CategoryKind.System))).Any();
+                return book.Categories.Where(item => (item.Id.Equals(category.Id) && item.Kind == CategoryKind.UserCreated) || ((item.Kind.Equals(category.Kind) && item.Kind != CategoryKind.UserCreated))).Any();
             }
 
         private async Task<List<LibraryGroup>> LoadCategoriesAsync()

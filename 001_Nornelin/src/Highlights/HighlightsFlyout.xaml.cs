@@ -28,6 +28,15 @@ namespace Nornelin.Highlights
     /// </summary>
     public sealed partial class HighlightsFlyout : LayoutAwarePage, System.ComponentModel.INotifyPropertyChanged
     {
+        public HighlightsFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+            SizeChanged += SizeChangedHandler;
+            InputPane.GetForCurrentView().Showing += InputShowingHandler;
+            InputPane.GetForCurrentView().Hiding += InputHidingHandler;
+        }
+
         private InputPane inputPane;
         private HighlightVisual existingVisual;
         private String note;

@@ -13,7 +13,8 @@ namespace Nornelin.InAppPurchases
             Unknown = 1,
             Purchased = 2,
             NotPurchased = 3,
-            Pending = 4
+            Pending = 4,
+            Fail = 5
         }
 
         public InAppItem()

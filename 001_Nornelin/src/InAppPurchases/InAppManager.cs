@@ -99,7 +99,7 @@ namespace Nornelin.InAppPurchases
                 // kept, so known purchases survive a reload.
                 if (state != null && state.State > 0 && state.State != (int)InAppItem.State.Purchased)
                 {
-                    state.State = (int) InAppItem.State.Unchecked;
+                    state.State = (int) InAppItem.State.Unknown;
                     await manager.InsertOrUpdate(state);
                 }
             }
@@ -275,7 +275,7 @@ namespace Nornelin.InAppPurchases
                         await Task.Delay(500);
                         // Cancel in the dialog still goes through the wait screen and ends in
                         // failureAction.
-                        if (res == DialogManager.Result.Ok)
+                        if (res == DialogManager.Result.FirstButton)
                         {
                             if (WebUtilities.IsInternetAvailable())
                             {
@@ -453,7 +453,7 @@ namespace Nornelin.InAppPurchases
                 DateTime date = ConvertValidThroughToDate(state.ValidThrough);
                 if (date != DateTime.MinValue && date < DateTime.Now)
                 {
-                    state.State = (int)InAppItem.State.Unchecked;
+                    state.State = (int)InAppItem.State.Unknown;
                 }
             }
 
@@ -474,7 +474,7 @@ namespace Nornelin.InAppPurchases
         {
            // Only Purchased and NotPurchased, or other settled states, count as determined; null
            // counts as undetermined.
-           return state != null && state.State != (int)InAppItem.State.Unchecked &&
+           return state != null && state.State != (int)InAppItem.State.Unknown &&
                                        state.State != (int)InAppItem.State.Pending &&
                                        state.State != (int)InAppItem.State.Fail;
         }

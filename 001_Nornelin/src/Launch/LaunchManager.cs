@@ -2,6 +2,7 @@ using Nornelin.AppResuming;
 using Nornelin.Settings;
 using Client.ELNONIX.DAO;
 using Client.ELNONIX.Managers;
+using Client.ELNONIX.Objects;
 using Reader.Functional.SyncAPI;
 using Nornelin.DataModel.Objects;
 using Nornelin.Sync;
@@ -52,7 +53,7 @@ namespace Nornelin.Launch
                     return true;
                 }
             }
-            else if (parameters.ParameterType == (int)LaunchParameterTypes.OpenBook)
+            else if (parameters.ParameterType == (int)LaunchParameterTypes.Tile)
             {
                 if (parameters.ActionType == (int)LaunchActionTypes.OpenBook)
                 {

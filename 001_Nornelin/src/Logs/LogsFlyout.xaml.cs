@@ -19,6 +19,12 @@ namespace Nornelin.Logs
     /// </summary>
     public sealed partial class LogsFlyout : LayoutAwarePage
     {
+        public LogsFlyout()
+        {
+            InitializeComponent();
+            SizeChanged += SizeChangedHandler;
+        }
+
         SyncLogCollection _logs;
 
         void SizeChangedHandler(object sender, Windows.UI.Xaml.SizeChangedEventArgs e)

@@ -16,6 +16,12 @@ namespace Nornelin.Search
 {
 	public sealed partial class GoToFlyout : Nornelin.Common.LayoutAwarePage
 	{
+		public GoToFlyout()
+		{
+			InitializeComponent();
+			Loaded += LoadedHandler;
+		}
+
 		#region Fields
 
 		int lastPageNumber = 0;

@@ -38,8 +38,8 @@ namespace Nornelin.Search
             // ToArray snapshots SearchResults now, but the Select runs lazily when the ListView
             // enumerates. Each item holds the text before the match, the match, the text after it,
             // the page label and the key.
-            IEnumerable<t<string, string, string, string, int>> results =
-                e.SearchResults.ToArray().Select(item => new t<string, string, string, string, int>(
+            IEnumerable<Tuple<string, string, string, string, int>> results =
+                e.SearchResults.ToArray().Select(item => new Tuple<string, string, string, string, int>(
                 GetTextBeforeSelection(item.Value.Text, item.Value.SelectedText),
                 item.Value.SelectedText,
                 GetTextAfterSelection(item.Value.Text, item.Value.SelectedText),

@@ -18,6 +18,12 @@ using System.Threading.Tasks;
 
 namespace Nornelin.Settings {
     public sealed partial class ColorSettingsFlyout : LayoutAwarePage, INotifyPropertyChanged {
+        public ColorSettingsFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
 		private bool changesDone = false;

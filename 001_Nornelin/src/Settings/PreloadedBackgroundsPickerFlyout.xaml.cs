@@ -16,6 +16,12 @@ namespace Nornelin.Settings
 {
     public sealed partial class PreloadedBackgroundsPickerFlyout: LayoutAwarePage
     {
+        public PreloadedBackgroundsPickerFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         public event EventHandler BackgroundChanged;
 
         private void OnBackgroundChanged()

@@ -26,6 +26,12 @@ namespace Nornelin.Settings
 {
     public sealed partial class SettingsFlyout : LayoutAwarePage
     {
+        public SettingsFlyout()
+        {
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         /// <summary>
         /// Declared for the flyout's entrance animation; nothing in this class reads it.
         /// </summary>

@@ -24,6 +24,16 @@ namespace Nornelin.Settings
 {
     public sealed partial class SyncSettingsPage : LayoutAwarePage, INotifyPropertyChanged
     {
+        public SyncSettingsPage()
+        {
+            // The toggles start from the saved settings, which closing the flyout writes back.
+            _isSyncEnabled = ContentSettings.Instance.IsSyncEnabled;
+            _isBackgroundSyncEnabled = ContentSettings.Instance.IsBackgroundSyncEnabled;
+            _isSyncIndicatorEnabled = ContentSettings.Instance.IsSyncIndicatorEnabled;
+            InitializeComponent();
+            Loaded += LoadedHandler;
+        }
+
         /// <summary>
         /// Backing fields for the three toggles; ContentSettings receives them only when the flyout
         /// closes.

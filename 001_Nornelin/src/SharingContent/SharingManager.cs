@@ -29,5 +29,14 @@ namespace Nornelin.SharingContent
             dataTransferManager.DataRequested += ShareLinkHandler;
             DataTransferManager.ShowShareUI();
         }
+
+        /// <summary>
+        /// Shares the link to the app's site.
+        /// </summary>
+        private void ShareLinkHandler(DataTransferManager sender, DataRequestedEventArgs args)
+        {
+            args.Request.Data.Properties.Title = "Nornelin";
+            args.Request.Data.SetWebLink(new Uri("http://www.reader.example"));
+        }
     }
 }

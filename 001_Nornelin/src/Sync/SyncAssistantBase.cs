@@ -75,7 +75,7 @@ namespace Nornelin.Sync
                     // Subscribed before navigation so EnableSync runs when sign-in completes; the
                     // derived EnableSync removes the subscription.
                     EventManager.Current.SignedInToNornelin += SignedInToNorneLinHandler;
-                    ((Frame)Window.Current.Content).Navigate(typeof(StoreSignInPage), new ObjectSerializer().SerializeParameters(store, false));
+                    ((Frame)Window.Current.Content).Navigate(typeof(StoreSignInPage), new ObjectSerializer().SerializeParameters(new object[] { store }));
                 }
 
                 // Without a matching store there is nowhere to sign in, so the attempt ends after

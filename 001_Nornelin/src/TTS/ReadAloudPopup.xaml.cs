@@ -25,6 +25,13 @@ namespace Nornelin.TTS
 {
     public sealed partial class ReadAloudPopup: Controls.Popups.PopupBase
     {
+        public ReadAloudPopup()
+        {
+            InitializeComponent();
+            _ttsProcessor = new Reader.Functional.TTS.TextToSpeechProcessor(Media);
+            Loaded += LoadedHandler;
+        }
+
         private ITextToSpeechProcessor _ttsProcessor;
         private FormattingProcessor _formattingProcessor;
         private List<BookMark> _contents;

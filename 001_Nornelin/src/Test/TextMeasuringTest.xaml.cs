@@ -6,6 +6,13 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Documents;
 namespace Nornelin.Test {
 	public sealed partial class TextMeasuringTest:Page {
+		public TextMeasuringTest()
+		{
+			InitializeComponent();
+			Loaded += TextMeasuringTest_Loaded;
+			calculator.PagesCalculated += calculator_PagesCalculated;
+		}
+
 		private void calculator_PagesCalculated(object sender, EventArgs e) {
 			// The page lists arrive as the sender, in an array of two, and not in the event
 			// arguments.

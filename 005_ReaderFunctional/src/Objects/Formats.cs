@@ -11,6 +11,7 @@ namespace Reader.Functional.Objects
         TXT,
         FB2,
         EPUB,
-        NONE
+        NONE,
+        FB2Zip
     }
 }

@@ -340,7 +340,7 @@ namespace Nornelin.DataModel.Objects
         /// <summary>
         /// Type of content which is assigned to the cover 
         /// </summary>        
-        private StoreContentType contentType = StoreContentType.Book;
+        private StoreContentType contentType = StoreContentType.Unknown;
         /// <summary>
         /// Raises no change notification, so bound views do not refresh when it changes after
         /// binding.

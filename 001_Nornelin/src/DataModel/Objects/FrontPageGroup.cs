@@ -16,6 +16,16 @@ namespace Nornelin.DataModel.Objects
         private string _description = string.Empty;
         private ObservableCollection<BookCover> _items = new ObservableCollection<BookCover>();
         private ObservableCollection<BookCover> _topItem = new ObservableCollection<BookCover>();
+        private int _visibleItemsCount;
+
+        /// <summary>
+        /// How many of the group's items the start page shows.
+        /// </summary>
+        public int VisibleItemsCount
+        {
+            get { return _visibleItemsCount; }
+            set { this.SetProperty(ref _visibleItemsCount, value); }
+        }
 
         public FrontPageGroup()
         {

@@ -167,7 +167,7 @@ namespace Nornelin.DataModel.Virtualization
                 {
                     this.Add(item);
                 }
-                if (listItems.Count > 0 && listItems[0].ItemType == StoreItemType.Folder)
+                if (listItems.Count > 0 && listItems[0].ItemType == StoreItemType.Category)
                 {
                     BeginUpdatingImages(listItems[0]);
                 }
@@ -364,7 +364,7 @@ namespace Nornelin.DataModel.Virtualization
                 this.OnListReloaded();
                 // Cover caching starts only when the first item is a folder. It then walks forward
                 // through ItemImageCachedHandler.
-                if (listItems.Count > 0 && listItems[0].ItemType == StoreItemType.Folder)
+                if (listItems.Count > 0 && listItems[0].ItemType == StoreItemType.Category)
                 {
                     BeginUpdatingImages(listItems[0]);
                 }
