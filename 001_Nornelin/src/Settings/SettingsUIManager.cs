@@ -14,6 +14,7 @@ using Nornelin.BookContents;
 using Nornelin.BooksManagement;
 using Nornelin.Bookmarks;
 using Nornelin.Categories;
+using Nornelin.Controls.Popups;
 using Nornelin.Encodings;
 using Nornelin.Footnotes;
 using Nornelin.Highlights;
@@ -64,6 +65,7 @@ namespace Nornelin.Settings
     private const string ENCODINGS_COMMAND_KEY = "encodingsCommandKey";
     private const string ACTIVATION_KEY = "activationKey";
     private const string BACKGROUNDS_PICKER_KEY = "backgroundsPickerKey";
+    private const string DEFINITION_KEY = "definitionKey";
 
     #endregion
 
@@ -272,6 +274,12 @@ namespace Nornelin.Settings
           transitionsPane.Height = this.windowBounds.Height;
           return transitionsPane;
 
+        case DEFINITION_KEY:
+          var definitionPopup = new DefinitionPopup();
+          definitionPopup.Width = this.settingsWidth;
+          definitionPopup.Height = this.windowBounds.Height;
+          return definitionPopup;
+
         case LANGUAGE_KEY:
           var lngPane = new LanguagePage();
           lngPane.Width = this.settingsWidth;
@@ -448,9 +456,9 @@ namespace Nornelin.Settings
       return ShowFlyOut(HIGHLIGHTS_COMMAND_KEY);
     }
 
-    public UIElement ShowCategoriesFlyout()
+    public CategoriesFlyout ShowCategoriesFlyout()
     {
-      return ShowFlyOut(CATEGORIES_COMMAND_KEY);
+      return (CategoriesFlyout) ShowFlyOut(CATEGORIES_COMMAND_KEY);
     }
 
     public UIElement ShowratingsFlyout()
@@ -484,6 +492,19 @@ namespace Nornelin.Settings
     public PreloadedBackgroundsPickerFlyout ShowBackgroundsPicker()
     {
       return (PreloadedBackgroundsPickerFlyout) ShowFlyOut(BACKGROUNDS_PICKER_KEY);
+    }
+
+    public UIElement ShowDefinitionPopup()
+    {
+      return ShowFlyOut(DEFINITION_KEY);
+    }
+
+    /// <summary>
+    /// The window's activation no longer concerns a closed flyout.
+    /// </summary>
+    private void OnPopupClosed(object sender, object e)
+    {
+      Window.Current.Activated -= OnWindowActivated;
     }
 
     public ActivationFlyout ShowActivationFlyout()

@@ -1,0 +1,53 @@
+using System;
+using Client.ELNONIX.Managers;
+using Nornelin.Cache;
+using Nornelin.Common;
+using Nornelin.Events;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Controls.Primitives;
+
+namespace Nornelin.Encodings
+{
+    /// <summary>
+    /// Picks the encoding a text book is read with: the choice is kept on the open book's record
+    /// and the book is opened again with it.
+    /// </summary>
+    public sealed partial class EncodingSelectionFlyout : LayoutAwarePage
+    {
+        private static readonly string[] Encodings = { "UTF-8", "windows-1251", "windows-1252", "koi8-r", "utf-16" };
+
+        public EncodingSelectionFlyout()
+        {
+            InitializeComponent();
+            EncodingsList.ItemsSource = Encodings;
+            Loaded += LoadedHandler;
+        }
+
+        private async void LoadedHandler(object sender, RoutedEventArgs e)
+        {
+            var book = await new BookInfoManager().Get(CacheManager.Current.GetCache());
+            if (book != null)
+                EncodingsList.SelectedItem = Array.Find(Encodings, name => name.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase));
+        }
+
+        private async void EncodingSelectedHandler(object sender, SelectionChangedEventArgs e)
+        {
+            var manager = new BookInfoManager();
+            var book = await manager.Get(CacheManager.Current.GetCache());
+            var encoding = EncodingsList.SelectedItem as string;
+            if (book == null || encoding == null || encoding.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase))
+                return;
+            book.Encoding = encoding;
+            await manager.Update(book);
+            EventManager.Current.ActivateBookReopeningNeeded();
+        }
+
+        private void BackClickedHandler(object sender, RoutedEventArgs e)
+        {
+            var popup = Parent as Popup;
+            if (popup != null)
+                popup.IsOpen = false;
+        }
+    }
+}
