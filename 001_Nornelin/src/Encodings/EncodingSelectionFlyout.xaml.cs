@@ -1,5 +1,6 @@
 using System;
 using Client.ELNONIX.Managers;
+using Client.ELNONIX.Objects;
 using Nornelin.Cache;
 using Nornelin.Common;
 using Nornelin.Events;
@@ -16,6 +17,8 @@ namespace Nornelin.Encodings
     public sealed partial class EncodingSelectionFlyout : LayoutAwarePage
     {
         private static readonly string[] Encodings = { "UTF-8", "windows-1251", "windows-1252", "koi8-r", "utf-16" };
+        private readonly BookInfoManager manager = new BookInfoManager();
+        private BookInfo book;
 
         public EncodingSelectionFlyout()
         {
@@ -26,15 +29,14 @@ namespace Nornelin.Encodings
 
         private async void LoadedHandler(object sender, RoutedEventArgs e)
         {
-            var book = await new BookInfoManager().Get(CacheManager.Current.GetCache());
+            book = await manager.Get(CacheManager.Current.GetCache());
             if (book != null)
                 EncodingsList.SelectedItem = Array.Find(Encodings, name => name.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase));
         }
 
         private async void EncodingSelectedHandler(object sender, SelectionChangedEventArgs e)
         {
-            var manager = new BookInfoManager();
-            var book = await manager.Get(CacheManager.Current.GetCache());
+            book = book ?? await manager.Get(CacheManager.Current.GetCache());
             var encoding = EncodingsList.SelectedItem as string;
             if (book == null || encoding == null || encoding.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase))
                 return;

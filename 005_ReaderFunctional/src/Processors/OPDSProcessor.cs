@@ -254,7 +254,7 @@ namespace Reader.Functional.Processors
 
       public virtual void SendAuthorizationRequest()
       {
-         AuthorizationResponseReceived?.Invoke(false, null);
+         OnAuthorizationResponseReceived(false, null);
       }
 
       protected void OnAuthorizationResponseReceived(bool success, string message)

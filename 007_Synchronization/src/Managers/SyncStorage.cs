@@ -20,7 +20,6 @@ namespace Synchronization.Managers
         private readonly SyncBookManager _bookManager;
         private readonly SyncCategoryManager _categoryManager;
         private readonly IBookInfoManager _bookInfoManager;
-        private readonly FileOpeningHandler _fileOpeningHandler;
         private readonly LoadLastSyncTimeHandler _loadLastSyncTimeHandler;
         private readonly SaveLastSyncTimeHandler _saveLastSyncTimeHandler;
 
@@ -42,7 +41,6 @@ namespace Synchronization.Managers
                 createBookmarkInstanceHandler, updateIndexInSettingsHandler, createCategorySubsetInstanceHandler);
             _categoryManager = new SyncCategoryManager(categoryDaoManager, newCategoryInstanceHandler);
             _bookInfoManager = bookInfoManager;
-            _fileOpeningHandler = fileOpeningHandler;
             _loadLastSyncTimeHandler = loadLastSyncTimeHandler;
             _saveLastSyncTimeHandler = saveLastSyncTimeHandler;
         }
