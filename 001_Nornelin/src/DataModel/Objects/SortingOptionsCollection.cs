@@ -16,14 +16,14 @@ namespace Nornelin.DataModel.Objects
             AddRange(new[]
                          {
 
-                         new SortingOption {Id = SortingOptionsId.TitleAscending,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_AZ")},
-                         new SortingOption {Id = SortingOptionsId.TitleDecending,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_ZA")},
-                         new SortingOption {Id = SortingOptionsId.RecentFirst,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_Recent")},
-                         new SortingOption {Id = SortingOptionsId.ByAuthor,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupAuthor")},
-                         new SortingOption {Id = SortingOptionsId.Letter,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupFirstLetter")},
-                         new SortingOption {Id = SortingOptionsId.Genre,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupGenre")},
-                         new SortingOption {Id = SortingOptionsId.Category,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupCategory")},
-                         new SortingOption {Id = SortingOptionsId.New,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_New")}
+                         new SortingOption {Id = SortingOptions.SortAlphabetically_A_Z,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_AZ")},
+                         new SortingOption {Id = SortingOptions.SortAlphabetically_Z_A,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_ZA")},
+                         new SortingOption {Id = SortingOptions.SortByLastOpened_RecentFirst,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_Sort_Recent")},
+                         new SortingOption {Id = SortingOptions.GroupByAuthor,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupAuthor")},
+                         new SortingOption {Id = SortingOptions.GroupByTitleFirst,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupFirstLetter")},
+                         new SortingOption {Id = SortingOptions.GroupByGenre,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupGenre")},
+                         new SortingOption {Id = SortingOptions.GroupByCategory,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_GroupCategory")},
+                         new SortingOption {Id = SortingOptions.ShowNewOnly,DisplayName = AppResourceManager.Current.GetString("SortingOptionsCollection_New")}
 
                          });
         }

@@ -1,0 +1,51 @@
+using Nornelin.AppResuming;
+using Nornelin.BooksManagement;
+using Nornelin.Common;
+using Nornelin.DataModel;
+using Nornelin.DataModel.Objects;
+using Nornelin.Settings;
+using System;
+using System.Collections.Generic;
+using Windows.Storage.Pickers;
+using Windows.UI.Xaml.Controls;
+
+namespace Nornelin
+{
+    /// <summary>
+    /// The start page: the bookshelf groups of BookShelfDataSource. A book opens in the reading
+    /// page; the add-book tile imports the files the reader picks.
+    /// </summary>
+    public sealed partial class GroupedItemsPage : LayoutAwarePage
+    {
+        public GroupedItemsPage()
+        {
+            this.InitializeComponent();
+        }
+
+        protected override void LoadState(object navigationParameter, Dictionary<string, object> pageState)
+        {
+            groupedItemsViewSource.Source = BookShelfDataSource.GetGroups((string)navigationParameter);
+        }
+
+        private async void ItemClickHandler(object sender, ItemClickEventArgs e)
+        {
+            var cover = (BookCover)e.ClickedItem;
+            if (cover.CustomActionId == "AddBook")
+            {
+                var picker = new FileOpenPicker();
+                foreach (var type in new[] { ".fb2", ".epub", ".txt", ".zip" })
+                    picker.FileTypeFilter.Add(type);
+                var files = await picker.PickMultipleFilesAsync();
+                var director = new DownloadingAndImportingDirector();
+                foreach (var file in files)
+                    director.AddImport(file);
+                if (files.Count > 0)
+                    new SettingsUIManager().ShowDownloads();
+            }
+            else if (!string.IsNullOrEmpty(cover.FilePath))
+            {
+                Frame.Navigate(typeof(ReadingPage), new ObjectSerializer().SerializeParameters(new object[] { cover }));
+            }
+        }
+    }
+}

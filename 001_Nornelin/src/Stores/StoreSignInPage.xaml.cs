@@ -1,0 +1,65 @@
+using Client.ELNONIX.DAO;
+using Client.ELNONIX.Objects;
+using Nornelin.AppResuming;
+using Nornelin.Common;
+using Nornelin.Events;
+using Reader.Functional.Processors;
+using System.Collections.Generic;
+using Windows.UI.Xaml;
+
+namespace Nornelin.Stores
+{
+    /// <summary>
+    /// Signs in to the store it is given (a serialized IStore): the store's processor checks
+    /// the user name and password, and on success the store keeps them in the active list and
+    /// EventManager tells of the sign-in.
+    /// </summary>
+    public sealed partial class StoreSignInPage : LayoutAwarePage
+    {
+        private Store store;
+
+        public StoreSignInPage()
+        {
+            this.InitializeComponent();
+        }
+
+        protected override void LoadState(object navigationParameter, Dictionary<string, object> pageState)
+        {
+            store = (Store)new ObjectSerializer().DeserializeParameters(navigationParameter)[0];
+            storeName.Text = store.Name ?? "";
+            userName.Text = store.UserName ?? "";
+        }
+
+        private void SignInClickHandler(object sender, RoutedEventArgs e)
+        {
+            store.UserName = userName.Text;
+            store.Password = password.Password;
+            signInButton.IsEnabled = false;
+            var processor = StoreProcessorFactory.GetProcessor(store);
+            processor.AuthorizationResponseReceived += AuthorizationResponseReceivedHandler;
+            processor.SendAuthorizationRequest();
+        }
+
+        private async void AuthorizationResponseReceivedHandler(bool success, string message)
+        {
+            signInButton.IsEnabled = true;
+            if (!success)
+            {
+                messageBlock.Text = message ?? "";
+                return;
+            }
+            var activeStores = new ActiveStoreDAO();
+            await activeStores.DeleteList(new StoreCollection { store });
+            await activeStores.Add(store);
+            EventManager.Current.ActivateSignedInToNornelin();
+            if (Frame.CanGoBack)
+                Frame.GoBack();
+        }
+
+        private void BackClickHandler(object sender, RoutedEventArgs e)
+        {
+            if (Frame.CanGoBack)
+                Frame.GoBack();
+        }
+    }
+}
