@@ -35,7 +35,7 @@ namespace Nornelin
 
 		private void ReaderPage_Loaded(object sender, RoutedEventArgs e)
 		{
-			processor = new FormattingProcessor("", Formats.Fb2, 0);
+			processor = new FormattingProcessor("", Formats.FB2, 0);
 			processor.ParsingCompleted += new EventHandler(processor_ParsingCompleted);
 			processor.BeginParsing();
 		}
@@ -101,11 +101,11 @@ namespace Nornelin
 				foreach (Inline inline in content)
 				{
 					ContentItem item = inline.GetValue(FormattingProcessor.ContentItemProperty) as ContentItem;
-					// Block start and end items center the whole paragraph. A block end also gets
-					// a line break before it, tagged as a Paragraph item with the same index.
-					if (ParsingUtilities.ContainsAttribute(FormattingType.BlockStart, item.Attributes) || ParsingUtilities.ContainsAttribute(FormattingType.BlockEnd, item.Attributes))
+					// Title words center the whole paragraph. A title's first word also gets a
+					// line break before it, tagged as a Paragraph item with the same index.
+					if (ParsingUtilities.ContainsAttribute(FormattingType.Title, item.Attributes) || ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, item.Attributes))
 					{
-						if (ParsingUtilities.ContainsAttribute(FormattingType.BlockEnd, item.Attributes))
+						if (ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, item.Attributes))
 						{
 							LineBreak spacer = new LineBreak();
 							spacer.SetValue(FormattingProcessor.ContentItemProperty, new ContentItem() { Index = item.Index, ItemType = ContentType.Paragraph });

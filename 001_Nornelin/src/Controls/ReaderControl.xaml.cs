@@ -265,12 +265,12 @@ namespace Nornelin.Controls
                 {
                     var be = element.GetValue(FormattingProcessor.ContentItemProperty) as ContentItem;
                     cnt++;
-                    if (ParsingUtilities.ContainsAttribute(FormattingType.ChapterHeader, be.Attributes) ||
-                        ParsingUtilities.ContainsAttribute(FormattingType.PartHeader, be.Attributes))
+                    if (ParsingUtilities.ContainsAttribute(FormattingType.Title, be.Attributes) ||
+                        ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, be.Attributes))
                     {
-                        // Part headers get an extra line break in front of them. Both kinds of
-                        // header are centred.
-                        if (ParsingUtilities.ContainsAttribute(FormattingType.PartHeader, be.Attributes))
+                        // A title's first word gets an extra line break in front of it. Titles
+                        // are centred.
+                        if (ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, be.Attributes))
                         {
                             var breakElement = new LineBreak();
                             breakElement.SetValue(FormattingProcessor.ContentItemProperty,
@@ -342,10 +342,10 @@ namespace Nornelin.Controls
                     if (i == 0)
                         this.processor.PageStartIndex = be.Index - 1;
                     cnt++;
-                    if (ParsingUtilities.ContainsAttribute(FormattingType.ChapterHeader, be.Attributes) ||
-                        ParsingUtilities.ContainsAttribute(FormattingType.PartHeader, be.Attributes))
+                    if (ParsingUtilities.ContainsAttribute(FormattingType.Title, be.Attributes) ||
+                        ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, be.Attributes))
                     {
-                        if (ParsingUtilities.ContainsAttribute(FormattingType.PartHeader, be.Attributes))
+                        if (ParsingUtilities.ContainsAttribute(FormattingType.TitleStarts, be.Attributes))
                         {
                             var breakElement = new LineBreak();
                             breakElement.SetValue(FormattingProcessor.ContentItemProperty,

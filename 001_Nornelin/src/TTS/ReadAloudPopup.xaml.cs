@@ -168,6 +168,19 @@ namespace Nornelin.TTS
             return -1;
         }
 
+        /// <summary>
+        /// Shows the chapter being read and how far into it the reading is.
+        /// </summary>
+        private void ChangeChapterProgress()
+        {
+            var chapter = GetCurrentChapter();
+            ChapterNameBlock.Text = chapter != null ? chapter.Content : "";
+            if (_loadedTo > _loadedFrom)
+            {
+                ContentProgressSlider.Value = Utilities.ContentNavigationUtilities.PageStartIndexToPercent(_currentIndex - _loadedFrom, _loadedTo - _loadedFrom);
+            }
+        }
+
         private BookMark GetCurrentChapter()
         {
             // The cached chapter is reused only while _currentIndex has not moved past _loadedTo;
@@ -434,7 +447,7 @@ namespace Nornelin.TTS
         private IEnumerable<ContentItem> FilterOutInappropriateContent(IEnumerable<ContentItem> items)
         {
             return items.Where(item =>  item.ItemType != ContentType.Image
-                && item.ItemType != ContentType.Box 
+                && item.ItemType != ContentType.Footnote 
                 && !string.IsNullOrEmpty(item.Content) && item.Content.Trim() != String.Empty);
         }
 

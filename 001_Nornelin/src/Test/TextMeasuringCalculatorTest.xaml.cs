@@ -81,7 +81,7 @@ namespace Nornelin.Test {
 				var inlines = this.processor.GetFormattedParagraph(LogicalDirection.Forward);
 				foreach (var inline in inlines) {
 					var contentItem = inline.GetValue(FormattingProcessor.ContentItemProperty) as ContentItem;
-					if (contentItem.ItemType != ContentType.NewLine)
+					if (contentItem.ItemType != ContentType.LineBreak)
 						paragraph.Inlines.Add(inline);
 					// The read position moves past every item, including new lines that are not
 					// added, so the next paragraph starts after this one.

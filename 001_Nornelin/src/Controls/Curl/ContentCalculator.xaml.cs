@@ -558,6 +558,33 @@ namespace Nornelin.Controls.Curl
 		}
 
 		/// <summary>
+		/// A new visual for the highlight of the given item, in the page grid that holds the line,
+		/// before its line container, which stays the grid's last child.
+		/// </summary>
+		private HighlightVisual CreateNewHighlightVisual(ContentItem cnt, Grid line)
+		{
+			var visual = new HighlightVisual
+			{
+				AnchorIndex = cnt.HighlightAnchorIndex,
+				Color = cnt.HighlightColor,
+				HorizontalAlignment = HorizontalAlignment.Left,
+				VerticalAlignment = VerticalAlignment.Top
+			};
+			visual.Tapped += HighlightTapHandler;
+			Grid pageGrid = (line.Parent as StackPanel).Parent as Grid;
+			pageGrid.Children.Insert(0, visual);
+			return visual;
+		}
+
+		/// <summary>
+		/// The number of the page last laid out.
+		/// </summary>
+		public int LastDocumentPage
+		{
+			get { return (int)ContentNavigationUtilities.PageStartIndexToPage(processor.PageStartIndex, processor.ContentItems.Count); }
+		}
+
+		/// <summary>
 		/// Occures when a user taps highlight visual.
 		/// </summary>
 		/// <param name="sender"></param>

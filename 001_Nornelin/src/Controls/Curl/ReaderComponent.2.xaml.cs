@@ -348,12 +348,12 @@ namespace Nornelin.Controls.Curl
                 // For the start edge, the menu is placed at the handle's position in window
                 // coordinates and opens inverted, above the text. This assumes
                 // Window.Current.Content is a Frame.
-                GetSelectionMenuDispatcher().ShowMenu(sourceOffset.X, sourceOffset.Y, inverse: true);
+                GetSelectionMenuDispatcher().ShowMenu(sourceOffset.X, sourceOffset.Y, forceOpen: true);
             }
             else
             {
                 // For the rest of edges we show the menu over the selected text - below it
-                GetSelectionMenuDispatcher().ShowMenu(IsDefaultShow: true);
+                GetSelectionMenuDispatcher().ShowMenu(forceOpen: true);
             }
             
             // Position edge at the end or the start of the word

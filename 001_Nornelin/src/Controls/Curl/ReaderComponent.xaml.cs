@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
@@ -27,11 +28,235 @@ using Windows.UI.Xaml.Markup;
 using Windows.Foundation;
 using Windows.UI.Xaml.Input;
 using Windows.ApplicationModel.DataTransfer;
+using Windows.System;
+using Windows.UI.Core;
+using Nornelin.Controls.TextSelection;
+using Nornelin.Footnotes;
+using Reader.Shared.Objects;
 
 namespace Nornelin.Controls.Curl
 {
 	public sealed partial class ReaderComponent : INotifyPropertyChanged
 	{
+        // Sizes of the curl geometry at the design size, 1000 x 500; Resize scales them.
+        private double horMult = 1d;
+        private double vertMult = 1d;
+        private double k4 = 500;
+        private double k4V = 500;
+        private double integrity = 1000;
+        private double shadowOnP4Width = 100;
+        private double percent;
+        private double start;
+        private double startY;
+        // A turn rotates the page from 50 percent on, 350 ms (7 ms a percent) into the animation.
+        private int rotationStartPercent = 50;
+        private int timePeriodBeforeRotationFwd = 350;
+        private int highlightStartsAt;
+        private bool isMovingLeft;
+        private bool isMovingRight;
+        private bool isHolding;
+        private bool holded;
+        private bool animationAllowed;
+        private bool isOriginalAspectRatio;
+        private bool isSelectionEnabled;
+        private bool isKeybordEnabled = true;
+        private bool isFootnoteClick;
+        private bool isHighlightClick;
+        private bool isDRMBook;
+        private bool selectedByMouse;
+        private BookRegions startRegion;
+        private Grid currentGrid;
+        private List<LineSelection> lineRects = new List<LineSelection>();
+        private List<LineSelection> selectedLines = new List<LineSelection>();
+        private List<int> paragrapsInSelection = new List<int>();
+        private string selection;
+        private string filePath;
+        private SelectionMenuDispatcher selectionMenuDispatcher;
+        private Brush bBackColor;
+        private string borderV;
+        private string foreColor;
+        private string gradient;
+        private string lightShadowGradientColor;
+        private string transparentShadowGradientColor;
+        private Visibility headerIsVisible;
+        private Visibility footerIsVisible;
+        private Thickness footerMargin;
+
+        public ReaderComponent()
+        {
+            this.InitializeComponent();
+            DataContext = this;
+            AddPages();
+            calculator.ParsingCompleted += CalculatorParsingCompletedHandler;
+            calculator.FootnoteActivated += FootnoteActivatedHandler;
+            calculator.HighlightTap += HighlightActivatedHandler;
+            calculator.PageUpdated += PageUpdatedHandler;
+            mainGrid.AddHandler(HoldingEvent, new HoldingEventHandler(MainGridHoldingHandler), true);
+            SizeChanged += SizeChangedHandler;
+            Window.Current.CoreWindow.KeyDown += KeyDownHandler;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged([CallerMemberName] string name = null)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
+            }
+        }
+
+        /// <summary>
+        /// Occurs when the reader turns to another page, with the index just before its first item.
+        /// </summary>
+        public event IndexChangedHandler PageStartIndexChanged;
+
+        private void OnPageStartIndexChanged(int index)
+        {
+            if (PageStartIndexChanged != null)
+            {
+                PageStartIndexChanged(index);
+            }
+            OnPropertyChanged("PageNumber");
+        }
+
+        /// <summary>
+        /// Opens the book at the position last read, with the reader's settings.
+        /// </summary>
+        public void OpenBook(string path)
+        {
+            filePath = path;
+            calculator.OpenBook(path);
+        }
+
+        public FormattingProcessor FProcessor
+        {
+            get { return calculator.Processor; }
+        }
+
+        public string BookTitle
+        {
+            get { return calculator.BookInfo != null ? calculator.BookInfo.Title : ""; }
+        }
+
+        public string PageNumber
+        {
+            get { return FProcessor != null ? ContentNavigationUtilities.PageStartIndexToPage(FProcessor.PageStartIndex, FProcessor.ContentItems.Count).ToString() : ""; }
+        }
+
+        public Brush BBackColor { get { return bBackColor; } set { bBackColor = value; OnPropertyChanged(); } }
+
+        public string BorderV { get { return borderV; } set { borderV = value; OnPropertyChanged(); } }
+
+        public string ForeColor
+        {
+            get { return foreColor; }
+            set
+            {
+                foreColor = value;
+                OnPropertyChanged();
+                if (FProcessor != null)
+                    ChangeFontColor(ColorConverter.HexStringToColor(value));
+            }
+        }
+
+        public string Gradient { get { return gradient; } set { gradient = value; OnPropertyChanged(); } }
+
+        public string LightShadowGradientColor { get { return lightShadowGradientColor; } set { lightShadowGradientColor = value; OnPropertyChanged(); } }
+
+        public string TransparentShadowGradientColor { get { return transparentShadowGradientColor; } set { transparentShadowGradientColor = value; OnPropertyChanged(); } }
+
+        public Visibility HeaderIsVisible { get { return headerIsVisible; } set { headerIsVisible = value; OnPropertyChanged(); } }
+
+        public Visibility FooterIsVisible { get { return footerIsVisible; } set { footerIsVisible = value; OnPropertyChanged(); } }
+
+        public Thickness FooterMargin { get { return footerMargin; } set { footerMargin = value; OnPropertyChanged(); } }
+
+        /// <summary>
+        /// The window's bounds; portrait lays out one page in them.
+        /// </summary>
+        private Rect WindowRect
+        {
+            get { return Window.Current.Bounds; }
+        }
+
+        /// <summary>
+        /// The settings apply to the processor of the opened book before its first pages are laid
+        /// out.
+        /// </summary>
+        private void CalculatorParsingCompletedHandler(object sender, EventArgs e)
+        {
+            FProcessor.LinePanelPointerPressed += LinePanelPointerPressedHandler;
+            FProcessor.LinePanelPointerReleased += PointerReleasedHandler;
+            ChangeFontSize(ContentSettings.Instance.FontSize);
+            ChangeFontFamily(ContentSettings.Instance.FontFamily);
+            ChangeFontColor(ColorConverter.HexStringToColor(ContentSettings.Instance.FontColor));
+            ChangeBackColor(ContentSettings.Instance.BackgroundColor);
+            ChangeLineHeight(ContentSettings.Instance.FontLineHeight);
+            SetAlignment();
+            calculator.UpdateSettings();
+            SetAllPagesContent();
+            OnPropertyChanged("BookTitle");
+        }
+
+        /// <summary>
+        /// A press on a line starts where the touch is measured from.
+        /// </summary>
+        private void LinePanelPointerPressedHandler(object sender, PointerRoutedEventArgs e)
+        {
+            var point = e.GetCurrentPoint(mainGrid).Position;
+            start = point.X;
+            startY = point.Y;
+            PointerPressedHandler(sender, e);
+        }
+
+        private double GetTouchLengthTo(Grid block, Point point)
+        {
+            var onGrid = block.TransformToVisual(mainGrid).TransformPoint(point);
+            return Math.Sqrt((onGrid.X - start) * (onGrid.X - start) + (onGrid.Y - startY) * (onGrid.Y - startY));
+        }
+
+        private Point GetPointOnPage(Grid block, Point point)
+        {
+            return block.TransformToVisual(PositionReference).TransformPoint(point);
+        }
+
+        private void FootnoteActivatedHandler(NoteItem footnote)
+        {
+            isFootnoteClick = true;
+            var flyout = new SettingsUIManager().ShowFootnotes() as FootnotesFlyout;
+            flyout.Notes = new[] { footnote };
+        }
+
+        /// <summary>
+        /// The text of a page takes the reader's context menu instead of the system's.
+        /// </summary>
+        private void PageUpdatedHandler(object sender, StackPanel page)
+        {
+            foreach (var block in page.Children.OfType<Grid>().SelectMany(grid => grid.Children.OfType<StackPanel>())
+                .SelectMany(lines => lines.Children.OfType<Grid>()).SelectMany(line => line.Children.OfType<TextBlock>()))
+            {
+                block.ContextMenuOpening += ContextMenuOpeningHandler;
+            }
+        }
+
+        private void KeyDownHandler(CoreWindow sender, KeyEventArgs e)
+        {
+            if (!isKeybordEnabled || FProcessor == null)
+                return;
+            if (e.VirtualKey == VirtualKey.Right || e.VirtualKey == VirtualKey.PageDown)
+                GoToNextPage();
+            else if (e.VirtualKey == VirtualKey.Left || e.VirtualKey == VirtualKey.PageUp)
+                GoToPreviousPage();
+        }
+
+        private async Task WriteTextAsync(string key, string text)
+        {
+            var folder = await ApplicationData.Current.LocalFolder.CreateFolderAsync("savedFiles", CreationCollisionOption.OpenIfExists);
+            var file = await folder.CreateFileAsync(key, CreationCollisionOption.ReplaceExisting);
+            await FileIO.WriteTextAsync(file, text);
+        }
+
         /// <summary>
         /// Builds a bookmark label from the first page at the current position. Text items are
         /// joined with spaces until the result passes 150 characters, so the label may end mid-item
@@ -149,16 +374,16 @@ namespace Nornelin.Controls.Curl
         }
 
         /// <summary>
-        /// Alignment changes reflow every page. The wait screen stays up until the `using` block
-        /// ends.
+        /// Alignment changes reflow every page, behind the wait screen.
         /// </summary>
-        private async void TextAlignmentChangedHandler(object sender, EventArgs e)
+        private void TextAlignmentChangedHandler(object sender, EventArgs e)
         {
-            using (await WaitScreenDispatcher.Current.Show())
+            WaitScreenDispatcher.Current.Show();
             {
                 SetAlignment();
                 ApplyRemainingSettings();
             }
+            WaitScreenDispatcher.Current.Hide();
         }
 
         private void GradientBorderChangedHandler(object sender, EventArgs e)
@@ -680,7 +905,7 @@ namespace Nornelin.Controls.Curl
         /// </summary>
         public async void SaveCurrentIndexToFile()
         {
-            using (await WaitScreenDispatcher.Current.Show())
+            WaitScreenDispatcher.Current.Show();
             {
                 try
                 {
@@ -703,6 +928,7 @@ namespace Nornelin.Controls.Curl
                                                                  PageDispatcher.PagePositions.Current).
                           GetValue(FlippingProperties.AdditionalInfoProperty))).PageStartIndex);
             }
+            WaitScreenDispatcher.Current.Hide();
         }
 
         /// <summary>
