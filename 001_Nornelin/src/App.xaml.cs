@@ -91,6 +91,9 @@ namespace Nornelin
 			Action action = () =>
 			{
 				var downloader = new DownloadingAndImportingDirector();
+				// When the queue is done the library reloads and a toast says so.
+				downloader.ListClearedEventDisabled = false;
+				downloader.AllOperationsCompleted += (s, e) => new Nornelin.Notifications.NotificationsManager().ShowImportCompletedNotification();
 
 				foreach (var item in files)
 				{

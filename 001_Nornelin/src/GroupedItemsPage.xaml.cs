@@ -1,8 +1,11 @@
+using Nornelin.AppRatring;
 using Nornelin.AppResuming;
 using Nornelin.BooksManagement;
 using Nornelin.Common;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
+using Nornelin.Notifications;
+using Nornelin.Search;
 using Nornelin.Settings;
 using System;
 using System.Collections.Generic;
@@ -13,9 +16,10 @@ namespace Nornelin
 {
     /// <summary>
     /// The start page: the bookshelf groups of BookShelfDataSource. A book opens in the reading
-    /// page; the add-book tile imports the files the reader picks.
+    /// page; the add-book tile imports the files the reader picks; a search goes to the library.
+    /// Opening it counts the day for the prompt to rate the app.
     /// </summary>
-    public sealed partial class GroupedItemsPage : LayoutAwarePage
+    public sealed partial class GroupedItemsPage : LayoutAwarePage, ISearchCompatible
     {
         public GroupedItemsPage()
         {
@@ -25,6 +29,22 @@ namespace Nornelin
         protected override void LoadState(object navigationParameter, Dictionary<string, object> pageState)
         {
             groupedItemsViewSource.Source = BookShelfDataSource.GetGroups((string)navigationParameter);
+            var appRating = new AppRatingManager();
+            appRating.IncreaseActiveDaysCounter();
+            appRating.ShowRatingIfApplicable();
+        }
+
+        /// <summary>
+        /// The library searches for the start page.
+        /// </summary>
+        public void HandleSearch(string query)
+        {
+            Frame.Navigate(typeof(LibraryPage2), query);
+        }
+
+        public void HandleSearchByTyping(string query)
+        {
+            HandleSearch(query);
         }
 
         private async void ItemClickHandler(object sender, ItemClickEventArgs e)
@@ -37,6 +57,8 @@ namespace Nornelin
                     picker.FileTypeFilter.Add(type);
                 var files = await picker.PickMultipleFilesAsync();
                 var director = new DownloadingAndImportingDirector();
+                director.ListClearedEventDisabled = false;
+                director.AllOperationsCompleted += (s, args) => new NotificationsManager().ShowImportCompletedNotification();
                 foreach (var file in files)
                     director.AddImport(file);
                 if (files.Count > 0)

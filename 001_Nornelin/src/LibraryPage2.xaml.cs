@@ -1,19 +1,28 @@
+using Client.ELNONIX.Managers;
 using Nornelin.AppResuming;
+using Nornelin.Categories;
 using Nornelin.Common;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.Events;
 using Nornelin.Search;
+using Nornelin.Ratings;
 using Nornelin.Settings;
+using Nornelin.Sync;
+using Nornelin.TilesAndNotifications;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Windows.Foundation;
+using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 
 namespace Nornelin
 {
     /// <summary>
     /// The library: all books, grouped and sorted as ContentSettings.LibrarySortingMethod says,
-    /// or the books that match a search query.
+    /// or the books that match a search query. The selected books can be deleted, put in
+    /// categories, synchronized, pinned to the start screen and rated.
     /// </summary>
     public sealed partial class LibraryPage2 : LayoutAwarePage, ISearchCompatible
     {
@@ -70,6 +79,47 @@ namespace Nornelin
         {
             LibraryDataSource2.ReLoadGroups();
             ShowGroups();
+        }
+
+        private List<BookCover> SelectedBooks
+        {
+            get { return itemGridView.SelectedItems.Cast<BookCover>().ToList(); }
+        }
+
+        private async void DeleteClickHandler(object sender, RoutedEventArgs e)
+        {
+            var manager = new BookInfoManager();
+            foreach (var cover in SelectedBooks)
+            {
+                var book = await manager.Get(cover.FilePath);
+                if (book != null)
+                    await manager.DeleteBook(book);
+            }
+            LibraryReloadingNeededHandler(this, EventArgs.Empty);
+        }
+
+        private void CategoriesClickHandler(object sender, RoutedEventArgs e)
+        {
+            CategoriesLauncher.OpenCategoriesFlyout(SelectedBooks);
+        }
+
+        private void SyncClickHandler(object sender, RoutedEventArgs e)
+        {
+            new SyncAssistantMultipleItems(SelectedBooks).AttemptToEnableSync();
+        }
+
+        private async void PinClickHandler(object sender, RoutedEventArgs e)
+        {
+            var button = (FrameworkElement)sender;
+            var origin = button.TransformToVisual(null).TransformPoint(new Point());
+            foreach (var cover in SelectedBooks.Take(1))
+                await new TilesManager().CreateBookTile(cover, new Rect(origin, new Size(button.ActualWidth, button.ActualHeight)));
+        }
+
+        private void RateClickHandler(object sender, RoutedEventArgs e)
+        {
+            foreach (var cover in SelectedBooks.Take(1))
+                new RatingAssistant().ShowRatingNotification(cover);
         }
 
         private void ItemClickHandler(object sender, ItemClickEventArgs e)

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Client.ELNONIX.Managers;
 using Client.ELNONIX.Objects;
 using Nornelin.Cache;
@@ -27,16 +30,24 @@ namespace Nornelin.Encodings
             Loaded += LoadedHandler;
         }
 
+        /// <summary>
+        /// The open book is the cached one, kept by its file name without extension.
+        /// </summary>
+        private async Task<BookInfo> GetOpenBook()
+        {
+            return (await manager.GetList()).FirstOrDefault(item => Path.GetFileNameWithoutExtension(item.FilePath).Equals(CacheManager.Current.GetCache(), StringComparison.OrdinalIgnoreCase));
+        }
+
         private async void LoadedHandler(object sender, RoutedEventArgs e)
         {
-            book = await manager.Get(CacheManager.Current.GetCache());
+            book = await GetOpenBook();
             if (book != null)
                 EncodingsList.SelectedItem = Array.Find(Encodings, name => name.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase));
         }
 
         private async void EncodingSelectedHandler(object sender, SelectionChangedEventArgs e)
         {
-            book = book ?? await manager.Get(CacheManager.Current.GetCache());
+            book = book ?? await GetOpenBook();
             var encoding = EncodingsList.SelectedItem as string;
             if (book == null || encoding == null || encoding.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase))
                 return;

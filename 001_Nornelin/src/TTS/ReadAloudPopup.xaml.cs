@@ -57,6 +57,16 @@ namespace Nornelin.TTS
             ChangeChapterProgress();
         }
 
+        /// <summary>
+        /// The book to read aloud: its content, its chapters and where to start.
+        /// </summary>
+        public void SetContent(FormattingProcessor processor, List<BookMark> contents, int currentIndex)
+        {
+            _formattingProcessor = processor;
+            _contents = contents;
+            _currentIndex = currentIndex;
+        }
+
         public bool IsPlaying
         {
             get { return _ttsProcessor.IsPlaying; }

@@ -129,6 +129,15 @@ namespace Nornelin.Controls.Curl
             calculator.OpenBook(path);
         }
 
+        /// <summary>
+        /// Lays the pages out again so that the current page starts at the given index.
+        /// </summary>
+        public void GoTo(int index)
+        {
+            calculator.ContentIndex = index;
+            SetAllPagesContent();
+        }
+
         public FormattingProcessor FProcessor
         {
             get { return calculator.Processor; }
