@@ -4,26 +4,37 @@ using Nornelin.BooksManagement;
 using Nornelin.Common;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
+using Nornelin.InAppPurchases;
 using Nornelin.Notifications;
 using Nornelin.Search;
 using Nornelin.Settings;
+using Nornelin.Stores;
 using System;
 using System.Collections.Generic;
 using Windows.Storage.Pickers;
+using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 
 namespace Nornelin
 {
     /// <summary>
     /// The start page: the bookshelf groups of BookShelfDataSource. A book opens in the reading
-    /// page; the add-book tile imports the files the reader picks; a search goes to the library.
-    /// Opening it counts the day for the prompt to rate the app.
+    /// page, a catalog in the store page; the add-book tile imports the files the reader picks; a
+    /// search goes to the library.
+    /// Opening it counts the day for the prompt to rate the app. A trial shows the band to buy the
+    /// app, and imports in progress show their shortcut.
     /// </summary>
     public sealed partial class GroupedItemsPage : LayoutAwarePage, ISearchCompatible
     {
         public GroupedItemsPage()
         {
             this.InitializeComponent();
+            trialBand.Visibility = InAppManager.Current.IsTrial ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void AppPurchasedHandler(object sender, EventArgs e)
+        {
+            trialBand.Visibility = Visibility.Collapsed;
         }
 
         protected override void LoadState(object navigationParameter, Dictionary<string, object> pageState)
@@ -63,6 +74,10 @@ namespace Nornelin
                     director.AddImport(file);
                 if (files.Count > 0)
                     new SettingsUIManager().ShowDownloads();
+            }
+            else if (cover.CustomActionId != null && cover.CustomActionId.StartsWith("store_"))
+            {
+                Frame.Navigate(typeof(StorePage), cover.CustomActionId.Substring("store_".Length));
             }
             else if (!string.IsNullOrEmpty(cover.FilePath))
             {

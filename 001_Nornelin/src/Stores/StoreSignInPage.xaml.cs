@@ -4,7 +4,9 @@ using Nornelin.AppResuming;
 using Nornelin.Common;
 using Nornelin.Events;
 using Reader.Functional.Processors;
+using System;
 using System.Collections.Generic;
+using Windows.System;
 using Windows.UI.Xaml;
 
 namespace Nornelin.Stores
@@ -12,7 +14,8 @@ namespace Nornelin.Stores
     /// <summary>
     /// Signs in to the store it is given (a serialized IStore): the store's processor checks
     /// the user name and password, and on success the store keeps them in the active list and
-    /// EventManager tells of the sign-in.
+    /// EventManager tells of the sign-in. Signing up and a forgotten password go to the store's
+    /// web pages.
     /// </summary>
     public sealed partial class StoreSignInPage : LayoutAwarePage
     {
@@ -28,6 +31,32 @@ namespace Nornelin.Stores
             store = (Store)new ObjectSerializer().DeserializeParameters(navigationParameter)[0];
             storeName.Text = store.Name ?? "";
             userName.Text = store.UserName ?? "";
+            signUpButton.Visibility = store.AllowsSignUp ? Visibility.Visible : Visibility.Collapsed;
+            passwordButton.Visibility = store.HasPasswordResetFunctionality ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Signing up and resetting the password are done on the store's web pages, whose
+        /// addresses the processor answers with.
+        /// </summary>
+        private void SignUpClickHandler(object sender, RoutedEventArgs e)
+        {
+            var processor = StoreProcessorFactory.GetProcessor(store);
+            processor.SignupResponseReceived += OpenLinkHandler;
+            processor.SendSignUpRequest();
+        }
+
+        private void PasswordClickHandler(object sender, RoutedEventArgs e)
+        {
+            var processor = StoreProcessorFactory.GetProcessor(store);
+            processor.PasswordRecovered += OpenLinkHandler;
+            processor.SendPasswordResetRequest();
+        }
+
+        private async void OpenLinkHandler(bool success, string link)
+        {
+            if (!string.IsNullOrEmpty(link))
+                await Launcher.LaunchUriAsync(new Uri(link));
         }
 
         private void SignInClickHandler(object sender, RoutedEventArgs e)

@@ -1,0 +1,94 @@
+using Client.ELNONIX.Managers;
+using Client.ELNONIX.Objects;
+using Nornelin.AppResuming;
+using Nornelin.BooksManagement;
+using Nornelin.Common;
+using Nornelin.DataModel.Objects;
+using Nornelin.DataModel.Virtualization;
+using Nornelin.Notifications;
+using Nornelin.Search;
+using Nornelin.Settings;
+using Reader.Functional.Processors;
+using Reader.Shared.Objects;
+using System.Collections.Generic;
+using System.Linq;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+
+namespace Nornelin.Stores
+{
+    /// <summary>
+    /// A catalog of the active list (its id is the navigation parameter): its folders open in
+    /// place, its books download into the library, and a search goes to the catalog.
+    /// </summary>
+    public sealed partial class StorePage : LayoutAwarePage, ISearchCompatible
+    {
+        private VirtualizedList list;
+
+        public StorePage()
+        {
+            this.InitializeComponent();
+        }
+
+        protected override async void LoadState(object navigationParameter, Dictionary<string, object> pageState)
+        {
+            int id = int.Parse((string)navigationParameter);
+            var store = (await new ActiveStoreManager().GetList()).First(item => item.Id == id);
+            storeName.Text = store.Name ?? "";
+            // A store that must be signed in to goes to its sign-in page first, on a new visit
+            // only, so coming back from that page shows the store.
+            if (pageState == null && store.MustSignIn && string.IsNullOrEmpty(store.UserName))
+            {
+                Frame.Navigate(typeof(StoreSignInPage), new ObjectSerializer().SerializeParameters(new object[] { store }));
+                return;
+            }
+            list = new VirtualizedList { Processor = StoreProcessorFactory.GetProcessor(store) };
+            itemGridView.ItemsSource = list;
+            list.InitializeData();
+        }
+
+        private void ItemClickHandler(object sender, ItemClickEventArgs e)
+        {
+            var item = (IStoreItem)e.ClickedItem;
+            if (item.ItemType != StoreItemType.Book)
+            {
+                list.SendFolderRequest(item);
+                return;
+            }
+            var director = new DownloadingAndImportingDirector();
+            director.ListClearedEventDisabled = false;
+            director.AllOperationsCompleted += (s, args) => new NotificationsManager().ShowImportCompletedNotification();
+            // A catalog's book is known by its address, so a new download replaces the old copy;
+            // an account's book keeps its id, which the sync matches.
+            director.AddDownload(new BookCover
+            {
+                FilePath = item.BookUrl,
+                UniqueIdentifier = item is NornelinStoreItem ? item.UID : item.BookUrl,
+                ContentType = item.ContentType,
+                Title = item.Name,
+                Author = item.Author,
+                Description = item.Description,
+                Version = item.Version
+            });
+            new SettingsUIManager().ShowDownloads();
+        }
+
+        private void BackClickHandler(object sender, RoutedEventArgs e)
+        {
+            if (list != null && list.Processor.CanGoBack)
+                list.GoBack();
+            else if (Frame.CanGoBack)
+                Frame.GoBack();
+        }
+
+        public void HandleSearch(string query)
+        {
+            list.SendSearchRequest(query);
+        }
+
+        public void HandleSearchByTyping(string query)
+        {
+            // The catalog is asked when the query is submitted, not on every key.
+        }
+    }
+}
