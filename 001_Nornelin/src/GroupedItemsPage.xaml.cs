@@ -32,6 +32,11 @@ namespace Nornelin
             trialBand.Visibility = InAppManager.Current.IsTrial ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        private void LibraryClickHandler(object sender, RoutedEventArgs e)
+        {
+            Frame.Navigate(typeof(LibraryPage2));
+        }
+
         private void AppPurchasedHandler(object sender, EventArgs e)
         {
             trialBand.Visibility = Visibility.Collapsed;

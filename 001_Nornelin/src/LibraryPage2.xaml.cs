@@ -69,6 +69,12 @@ namespace Nornelin
             }
         }
 
+        private void BackClickHandler(object sender, RoutedEventArgs e)
+        {
+            if (Frame.CanGoBack)
+                Frame.GoBack();
+        }
+
         private void SortingChangedHandler(object sender, SelectionChangedEventArgs e)
         {
             ContentSettings.Instance.LibrarySortingMethod = (int)((SortingOption)sortingOptions.SelectedItem).Id;
