@@ -225,6 +225,8 @@ namespace Nornelin
 			// The deferral keeps the app from being suspended until the asynchronous save has
 			// finished.
 			var deferral = e.SuspendingOperation.GetDeferral();
+			// Once the app is left, the background task may sync again what was changed in it.
+			new Reader.Functional.SyncAPI.SyncApiManager().ResetBackgroundSyncFlag();
 			await SuspensionManager.SaveAsync();
 			deferral.Complete();
 		}

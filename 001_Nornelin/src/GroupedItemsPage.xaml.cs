@@ -1,3 +1,4 @@
+using Client.ELNONIX.Managers;
 using Nornelin.AppRatring;
 using Nornelin.AppResuming;
 using Nornelin.BooksManagement;
@@ -19,8 +20,8 @@ namespace Nornelin
 {
     /// <summary>
     /// The start page: the bookshelf groups of BookShelfDataSource. A book opens in the reading
-    /// page, a catalog in the store page; the add-book tile imports the files the reader picks; a
-    /// search goes to the library.
+    /// page, a catalog in the store page; the add-book tile imports the files the reader picks,
+    /// "Add catalog" puts a predefined catalog on the list; a search goes to the library.
     /// Opening it counts the day for the prompt to rate the app. A trial shows the band to buy the
     /// app, and imports in progress show their shortcut.
     /// </summary>
@@ -35,6 +36,25 @@ namespace Nornelin
         private void LibraryClickHandler(object sender, RoutedEventArgs e)
         {
             Frame.Navigate(typeof(LibraryPage2));
+        }
+
+        /// <summary>
+        /// The predefined catalogs, to add one to the active list.
+        /// </summary>
+        private async void AddCatalogClickHandler(object sender, RoutedEventArgs e)
+        {
+            var menu = new MenuFlyout();
+            foreach (var store in await new PredefinedStoreManager().GetList())
+            {
+                var item = new MenuFlyoutItem { Text = store.Name };
+                item.Click += async (s, args) =>
+                {
+                    if (await new StoresManager().AddPredefinedCatalogInActiveStores(store))
+                        await BookShelfDataSource.ReloadStores();
+                };
+                menu.Items.Add(item);
+            }
+            menu.ShowAt((FrameworkElement)sender);
         }
 
         private void AppPurchasedHandler(object sender, EventArgs e)

@@ -3,6 +3,7 @@ using Client.ELNONIX.Objects;
 using Nornelin.AppResuming;
 using Nornelin.BooksManagement;
 using Nornelin.Common;
+using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.DataModel.Virtualization;
 using Nornelin.Notifications;
@@ -19,11 +20,13 @@ namespace Nornelin.Stores
 {
     /// <summary>
     /// A catalog of the active list (its id is the navigation parameter): its folders open in
-    /// place, its books download into the library, and a search goes to the catalog.
+    /// place, its books download into the library, and a search goes to the catalog. The catalog
+    /// can be taken off the list.
     /// </summary>
     public sealed partial class StorePage : LayoutAwarePage, ISearchCompatible
     {
         private VirtualizedList list;
+        private Store store;
 
         public StorePage()
         {
@@ -33,7 +36,7 @@ namespace Nornelin.Stores
         protected override async void LoadState(object navigationParameter, Dictionary<string, object> pageState)
         {
             int id = int.Parse((string)navigationParameter);
-            var store = (await new ActiveStoreManager().GetList()).First(item => item.Id == id);
+            store = (await new ActiveStoreManager().GetList()).First(item => item.Id == id);
             storeName.Text = store.Name ?? "";
             // A store that must be signed in to goes to its sign-in page first, on a new visit
             // only, so coming back from that page shows the store.
@@ -68,9 +71,21 @@ namespace Nornelin.Stores
                 Title = item.Name,
                 Author = item.Author,
                 Description = item.Description,
-                Version = item.Version
+                Version = item.Version,
+                SynchronizationEnabled = item is NornelinStoreItem && ((NornelinStoreItem)item).SynchronizationEnabled
             });
             new SettingsUIManager().ShowDownloads();
+        }
+
+        /// <summary>
+        /// Takes the catalog off the active list, with what it cached, and goes back.
+        /// </summary>
+        private async void RemoveClickHandler(object sender, RoutedEventArgs e)
+        {
+            await new ActiveStoreManager().DeleteList(new StoreCollection { store });
+            await BookShelfDataSource.ReloadStores();
+            if (Frame.CanGoBack)
+                Frame.GoBack();
         }
 
         private void BackClickHandler(object sender, RoutedEventArgs e)
