@@ -1,8 +1,8 @@
 using Client.ELNONIX.Managers;
 using Nornelin.AppRatring;
-using Nornelin.AppResuming;
 using Nornelin.BooksManagement;
 using Nornelin.Common;
+using Nornelin.Launch;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.InAppPurchases;
@@ -12,6 +12,7 @@ using Nornelin.Settings;
 using Nornelin.Stores;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Windows.Storage.Pickers;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
@@ -106,7 +107,8 @@ namespace Nornelin
             }
             else if (!string.IsNullOrEmpty(cover.FilePath))
             {
-                Frame.Navigate(typeof(ReadingPage), new ObjectSerializer().SerializeParameters(new object[] { cover }));
+                // Opened the way a launch opens a book, which also syncs.
+                await new LaunchManager().OpenBook(Path.GetFileNameWithoutExtension(cover.FilePath));
             }
         }
     }

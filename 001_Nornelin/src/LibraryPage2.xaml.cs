@@ -1,7 +1,7 @@
 using Client.ELNONIX.Managers;
-using Nornelin.AppResuming;
 using Nornelin.Categories;
 using Nornelin.Common;
+using Nornelin.Launch;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.Events;
@@ -12,6 +12,7 @@ using Nornelin.Sync;
 using Nornelin.TilesAndNotifications;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Windows.Foundation;
 using Windows.UI.Xaml;
@@ -128,9 +129,12 @@ namespace Nornelin
                 new RatingAssistant().ShowRatingNotification(cover);
         }
 
-        private void ItemClickHandler(object sender, ItemClickEventArgs e)
+        /// <summary>
+        /// A book opens the way a launch opens it, which also syncs.
+        /// </summary>
+        private async void ItemClickHandler(object sender, ItemClickEventArgs e)
         {
-            Frame.Navigate(typeof(ReadingPage), new ObjectSerializer().SerializeParameters(new object[] { (BookCover)e.ClickedItem }));
+            await new LaunchManager().OpenBook(Path.GetFileNameWithoutExtension(((BookCover)e.ClickedItem).FilePath));
         }
     }
 }
