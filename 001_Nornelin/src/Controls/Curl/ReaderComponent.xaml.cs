@@ -93,7 +93,9 @@ namespace Nornelin.Controls.Curl
             calculator.PageUpdated += PageUpdatedHandler;
             mainGrid.AddHandler(HoldingEvent, new HoldingEventHandler(MainGridHoldingHandler), true);
             SizeChanged += SizeChangedHandler;
-            Window.Current.CoreWindow.KeyDown += KeyDownHandler;
+            // The keys turn the pages while the reader is shown.
+            Loaded += (sender, e) => Window.Current.CoreWindow.KeyDown += KeyDownHandler;
+            Unloaded += (sender, e) => Window.Current.CoreWindow.KeyDown -= KeyDownHandler;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
