@@ -86,7 +86,7 @@ namespace Nornelin
 			base.OnFileActivated(args);
 		}
 
-		private void AddImports(List<StorageFile> files, ApplicationExecutionState previousState)
+		internal void AddImports(List<StorageFile> files, ApplicationExecutionState previousState)
 		{
 			Action action = () =>
 			{

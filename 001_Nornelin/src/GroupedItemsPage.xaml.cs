@@ -1,18 +1,17 @@
 using Client.ELNONIX.Managers;
 using Nornelin.AppRatring;
-using Nornelin.BooksManagement;
 using Nornelin.Common;
 using Nornelin.Launch;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.InAppPurchases;
-using Nornelin.Notifications;
 using Nornelin.Search;
-using Nornelin.Settings;
 using Nornelin.Stores;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Windows.ApplicationModel.Activation;
 using Windows.Storage.Pickers;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
@@ -93,13 +92,8 @@ namespace Nornelin
                 foreach (var type in new[] { ".fb2", ".epub", ".txt", ".zip" })
                     picker.FileTypeFilter.Add(type);
                 var files = await picker.PickMultipleFilesAsync();
-                var director = new DownloadingAndImportingDirector();
-                director.ListClearedEventDisabled = false;
-                director.AllOperationsCompleted += (s, args) => new NotificationsManager().ShowImportCompletedNotification();
-                foreach (var file in files)
-                    director.AddImport(file);
-                if (files.Count > 0)
-                    new SettingsUIManager().ShowDownloads();
+                // Imported as the files the app is opened with.
+                ((App)Application.Current).AddImports(files.ToList(), ApplicationExecutionState.Running);
             }
             else if (cover.CustomActionId != null && cover.CustomActionId.StartsWith("store_"))
             {

@@ -102,7 +102,7 @@ namespace Nornelin
                 if (book != null)
                     await manager.DeleteBook(book);
             }
-            LibraryReloadingNeededHandler(this, EventArgs.Empty);
+            EventManager.Current.ActivateLibraryReloadingNeeded();
         }
 
         private void CategoriesClickHandler(object sender, RoutedEventArgs e)

@@ -156,7 +156,7 @@ namespace Nornelin
 
         private void EncodingClickHandler(object sender, RoutedEventArgs e)
         {
-            new SettingsUIManager().ShowEncodings();
+            new SettingsUIManager().ShowEncodings().BookPath = FilePath;
         }
 
         /// <summary>

@@ -1,10 +1,6 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
 using Client.ELNONIX.Managers;
 using Client.ELNONIX.Objects;
-using Nornelin.Cache;
 using Nornelin.Common;
 using Nornelin.Events;
 using Windows.UI.Xaml;
@@ -31,23 +27,20 @@ namespace Nornelin.Encodings
         }
 
         /// <summary>
-        /// The open book is the cached one, kept by its file name without extension.
+        /// The path of the open book; it is set before the flyout loads.
         /// </summary>
-        private async Task<BookInfo> GetOpenBook()
-        {
-            return (await manager.GetList()).FirstOrDefault(item => Path.GetFileNameWithoutExtension(item.FilePath).Equals(CacheManager.Current.GetCache(), StringComparison.OrdinalIgnoreCase));
-        }
+        public string BookPath { get; set; }
 
         private async void LoadedHandler(object sender, RoutedEventArgs e)
         {
-            book = await GetOpenBook();
+            book = await manager.Get(BookPath);
             if (book != null)
                 EncodingsList.SelectedItem = Array.Find(Encodings, name => name.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase));
         }
 
         private async void EncodingSelectedHandler(object sender, SelectionChangedEventArgs e)
         {
-            book = book ?? await GetOpenBook();
+            book = book ?? await manager.Get(BookPath);
             var encoding = EncodingsList.SelectedItem as string;
             if (book == null || encoding == null || encoding.Equals(book.Encoding ?? "UTF-8", StringComparison.OrdinalIgnoreCase))
                 return;

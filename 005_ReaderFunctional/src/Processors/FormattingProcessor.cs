@@ -231,8 +231,7 @@ namespace Reader.Functional.Processors
 					int paragraphStart = start - 1;
 					while (paragraphStart > 0 && !IsParagraphStart(ContentItems[paragraphStart]) && !IsParagraphEnd(ContentItems[paragraphStart - 1]))
 						paragraphStart--;
-					int next;
-					var paragraphLines = LayOut(paragraphStart, start - 1, size, double.MaxValue, hyphenation, out next);
+					var paragraphLines = LayOut(paragraphStart, start - 1, size, double.MaxValue, hyphenation, out _);
 					lines.InsertRange(0, paragraphLines);
 					start = paragraphStart;
 				}
@@ -308,7 +307,9 @@ namespace Reader.Functional.Processors
 					// tail still fits on the page.
 					if (hyphenation && height + 2 * line.Height <= maxHeight)
 					{
-						var parts = new HyphenationProcessor().Hyphenate(CreateWord(item), lineWidth + wordWidth - size.Width);
+						// Hyphenate leaves the word it is given holding the tail, measured.
+						var tail = CreateWord(item);
+						var parts = new HyphenationProcessor().Hyphenate(tail, lineWidth + wordWidth - size.Width);
 						var head = CreateWord(item);
 						head.Value = parts[0];
 						if (parts[0].Length > 0 && lineWidth + head.GetComputedSize().Width <= size.Width)
@@ -316,8 +317,7 @@ namespace Reader.Functional.Processors
 							AddWord(line, head, 0);
 							line.EndsWidthHyphen = 1;
 							lineWidth += head.GetComputedSize().Width;
-							word = CreateWord(item);
-							word.Value = parts[1];
+							word = tail;
 							wordWidth = word.GetComputedSize().Width;
 						}
 					}

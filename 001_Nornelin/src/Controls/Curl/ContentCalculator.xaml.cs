@@ -581,7 +581,7 @@ namespace Nornelin.Controls.Curl
 		/// </summary>
 		public int LastDocumentPage
 		{
-			get { return (int)ContentNavigationUtilities.PageStartIndexToPage(processor.PageStartIndex, processor.ContentItems.Count); }
+			get { return ContentNavigationUtilities.PageStartIndexToPage(processor.PageStartIndex, processor.ContentItems.Count); }
 		}
 
 		/// <summary>

@@ -152,7 +152,7 @@ namespace Nornelin.Controls.Curl
 
         public string PageNumber
         {
-            get { return FProcessor != null ? ContentNavigationUtilities.PageStartIndexToPage(FProcessor.PageStartIndex, FProcessor.ContentItems.Count).ToString() : ""; }
+            get { return FProcessor != null ? calculator.LastDocumentPage.ToString() : ""; }
         }
 
         public Brush BBackColor { get { return bBackColor; } set { bBackColor = value; OnPropertyChanged(); } }
