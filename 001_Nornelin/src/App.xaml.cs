@@ -37,6 +37,8 @@ namespace Nornelin
 		public App()
 		{
 			this.InitializeComponent();
+			// The text and FB2 books in windows-1251, windows-1252 or koi8-r decode through these.
+			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
 			this.Suspending += OnSuspending;
 			this.UnhandledException += App_UnhandledException;
 			this.Resuming += ResumingHandler;

@@ -140,7 +140,7 @@ namespace Nornelin
             var flyout = new SettingsUIManager().ShowGoToFlyOut() as GoToFlyout;
             int lastPage = ContentNavigationUtilities.PageStartIndexToPage(ItemsCount - 1, ItemsCount);
             flyout.LastPageNumber = lastPage;
-            flyout.PageNumberSelected += (s, page) => reader.GoTo(ContentNavigationUtilities.PercentToPageStartIndex((page - 1) * 100d / lastPage, ItemsCount));
+            flyout.PageNumberSelected += (s, page) => reader.GoTo(ContentNavigationUtilities.PageToIndex(page));
         }
 
         private async void ReadAloudClickHandler(object sender, RoutedEventArgs e)

@@ -100,10 +100,9 @@ namespace Nornelin.Search
             // The flyout is closed before listeners are told to jump.
             ClosePopup();
 
-            // Key is resolved at run time from the tapped item.
-            dynamic i = (sender as StackPanel).DataContext;
-            int index = i.Key;
-            OnResultClick(index);
+            // The tapped item's key, the index of the result, is its last member.
+            var item = (Tuple<string, string, string, string, int>)(sender as StackPanel).DataContext;
+            OnResultClick(item.Item5);
         }
     }
 }

@@ -30,6 +30,14 @@ namespace Nornelin.Utilities
             return Math.Min(100.0, Math.Max(0, pageStartIndex) * 100.0 / itemsCount);
         }
 
+        /// <summary>
+        /// The index of the first item of a page counted from 1.
+        /// </summary>
+        public static int PageToIndex(int page)
+        {
+            return Math.Max(0, page - 1) * WordsPerPage;
+        }
+
         public static int PercentToPageStartIndex(double percent, int itemsCount)
         {
             return (int)(itemsCount * Math.Max(0, Math.Min(100, percent)) / 100);

@@ -319,6 +319,11 @@ namespace Reader.Functional.Processors
 							lineWidth += head.GetComputedSize().Width;
 							word = tail;
 							wordWidth = word.GetComputedSize().Width;
+							// The tail is marked as a part of the word, so a selection reads
+							// the word once.
+							var part = item.Clone();
+							part.IsHyphenationPart = true;
+							word.SetCustomValue(part);
 						}
 					}
 					height += FinishLine(line, lines, size.Width, lineWidth, true);

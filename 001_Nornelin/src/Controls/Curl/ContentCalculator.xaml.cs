@@ -577,11 +577,16 @@ namespace Nornelin.Controls.Curl
 		}
 
 		/// <summary>
-		/// The number of the page last laid out.
+		/// The index just before the first item of the page shown; the reader sets it as it turns.
+		/// </summary>
+		public int PageStartIndex { get; set; }
+
+		/// <summary>
+		/// The number of the page shown, counted from its first item.
 		/// </summary>
 		public int LastDocumentPage
 		{
-			get { return ContentNavigationUtilities.PageStartIndexToPage(processor.PageStartIndex, processor.ContentItems.Count); }
+			get { return ContentNavigationUtilities.PageStartIndexToPage(PageStartIndex + 1, processor.ContentItems.Count); }
 		}
 
 		/// <summary>

@@ -405,6 +405,8 @@ namespace Nornelin.Controls.Curl
                     var flyout = new SettingsUIManager().ShowDefinitionPopup() as DefinitionPopup;
                     flyout.WordDefinition = replyStr.Trim();
                     flyout.SelectedText = GetSelectedText().Trim();
+                    // The keys and type-to-search come back when the definition closes.
+                    ((Windows.UI.Xaml.Controls.Primitives.Popup)flyout.Parent).Closed += (s, args) => SwitchKeyboardAndSearchOn();
                 }
                 SwitchKeyboardAndSearchOff();
             }
@@ -473,6 +475,20 @@ namespace Nornelin.Controls.Curl
         {
         }
 
+        /// <summary>
+        /// The share request started from the selection menu gets the selection, with the book's
+        /// caption; the selection is shared once.
+        /// </summary>
+        void ShareRequestedHandler(DataTransferManager sender, DataRequestedEventArgs args)
+        {
+            if (String.IsNullOrEmpty(this.selection))
+                return;
+            args.Request.Data.Properties.Title = SharingName;
+            args.Request.Data.Properties.Description = SharingCaption;
+            args.Request.Data.SetText(this.selection + "\r\n\r\n" + SharingCaption);
+            this.selection = null;
+        }
+
         string SharingName
         {
             get
@@ -516,14 +532,14 @@ namespace Nornelin.Controls.Curl
         }
 
         /// <summary>
-        /// In portrait the second page slot is checked, otherwise the first. A start index of zero
-        /// or less means the first page is showing.
+        /// In portrait the second page slot is checked, otherwise the first. A start index below
+        /// zero (the page starts at item 0) means the first page is showing.
         /// </summary>
         bool IsBookStart()
         {
             var pgType = (this.IsPortrait) ? PageDispatcher.PageTypes.Second : PageDispatcher.PageTypes.First;
             var ci = PageDispatcher.Current.GetPage<StackPanel>(pgType, PageDispatcher.PagePositions.Current).GetValue(FlippingProperties.AdditionalInfoProperty) as FormattingInfo;
-            if (ci.PageStartIndex <= 0)
+            if (ci.PageStartIndex < 0)
             {
                 return true;
             }
@@ -531,8 +547,8 @@ namespace Nornelin.Controls.Curl
         }
 
         /// <summary>
-        /// An empty second page, or a content index at or past the last one, counts as the end of
-        /// the book.
+        /// An empty second page, or a content index past the last one (the page holds the last
+        /// item), counts as the end of the book.
         /// </summary>
         public bool IsBookEnd()
         {
@@ -542,7 +558,7 @@ namespace Nornelin.Controls.Curl
                 return true;
             }
             var ci = page.GetValue(FlippingProperties.AdditionalInfoProperty) as FormattingInfo;
-            if (ci.ContentIndex >= calculator.Processor.ContentItems.LastContentIndex)
+            if (ci.ContentIndex > calculator.Processor.ContentItems.LastContentIndex)
             {
                 return true;
             }

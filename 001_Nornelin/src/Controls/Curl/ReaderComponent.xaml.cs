@@ -93,9 +93,19 @@ namespace Nornelin.Controls.Curl
             calculator.PageUpdated += PageUpdatedHandler;
             mainGrid.AddHandler(HoldingEvent, new HoldingEventHandler(MainGridHoldingHandler), true);
             SizeChanged += SizeChangedHandler;
-            // The keys turn the pages while the reader is shown.
-            Loaded += (sender, e) => Window.Current.CoreWindow.KeyDown += KeyDownHandler;
-            Unloaded += (sender, e) => Window.Current.CoreWindow.KeyDown -= KeyDownHandler;
+            // The keys turn the pages and the share charm shares the selection while the reader is
+            // shown; a reader that leaves the screen lets go of the settings and events too.
+            Loaded += (sender, e) =>
+            {
+                Window.Current.CoreWindow.KeyDown += KeyDownHandler;
+                DataTransferManager.GetForCurrentView().DataRequested += ShareRequestedHandler;
+            };
+            Unloaded += (sender, e) =>
+            {
+                Window.Current.CoreWindow.KeyDown -= KeyDownHandler;
+                DataTransferManager.GetForCurrentView().DataRequested -= ShareRequestedHandler;
+                ReleaseControl();
+            };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -115,6 +125,7 @@ namespace Nornelin.Controls.Curl
 
         private void OnPageStartIndexChanged(int index)
         {
+            calculator.PageStartIndex = index;
             if (PageStartIndexChanged != null)
             {
                 PageStartIndexChanged(index);
@@ -277,7 +288,8 @@ namespace Nornelin.Controls.Curl
         {
             get
             {
-                StackPanel page = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First,
+                // The page shown: the first in landscape, the second in portrait.
+                StackPanel page = PageDispatcher.Current.GetPage<StackPanel>(IsPortrait ? PageDispatcher.PageTypes.Second : PageDispatcher.PageTypes.First,
                                                                              PageDispatcher.PagePositions.Current);
                 string result = "";
                 bool enough = false;
@@ -322,9 +334,9 @@ namespace Nornelin.Controls.Curl
                 // When page has no text
                 if (string.IsNullOrEmpty(result.Trim()))
                 {
-                    // Fallback when the page has only non-text items such as images. The page
-                    // number is derived from the processor's start index and total item count.
-                    result = ContentNavigationUtilities.PageStartIndexToPage(FProcessor.PageStartIndex, FProcessor.ContentItems.Count).ToString();
+                    // Fallback when the page has only non-text items such as images: the number
+                    // of the page shown.
+                    result = calculator.LastDocumentPage.ToString();
                 }
 
                 return result;
@@ -351,10 +363,33 @@ namespace Nornelin.Controls.Curl
             EventManager.Current.BookReopeningNeeded += BookReopeningNeededHandler;
             ContentSettings.Instance.ThirdPageTransparencyOff += ThirdPageTransparencyOffHandler;
 
-            // Runs both handlers once so the header and footer visibility match the stored
-            // settings before any change event fires.
+            // Runs the handlers once so the header and footer visibility and the theme's
+            // gradients match the stored settings before any change event fires.
             FooterEnabledChangedHandler(null, EventArgs.Empty);
             HeaderEnabledChangedHandler(null, EventArgs.Empty);
+            GradientChangedHandler(null, EventArgs.Empty);
+            GradientBorderChangedHandler(null, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Undoes SetupControl, so a reader that left the screen no longer follows the settings
+        /// or reopens its book.
+        /// </summary>
+        private void ReleaseControl()
+        {
+            ContentSettings.Instance.FontSizeChanged -= SettingsFontSizeChanged;
+            ContentSettings.Instance.FontFamilyChanged -= SettingsFontFamilyChanged;
+            ContentSettings.Instance.FontLineHeightChanged -= FontLineHeightChangedHandler;
+            ContentSettings.Instance.SettingsSaved -= SettingsSavedHandler;
+            ContentSettings.Instance.BackgroundChanged -= BackgroundChangedHandler;
+            ContentSettings.Instance.ForegroundChanged -= ForegroundChangedHandler;
+            ContentSettings.Instance.GradientChanged -= GradientChangedHandler;
+            ContentSettings.Instance.GradientBorderChanged -= GradientBorderChangedHandler;
+            ContentSettings.Instance.TextAlignChanged -= TextAlignmentChangedHandler;
+            ContentSettings.Instance.FooterEnabledChanged -= FooterEnabledChangedHandler;
+            ContentSettings.Instance.HeaderEnabledChanged -= HeaderEnabledChangedHandler;
+            EventManager.Current.BookReopeningNeeded -= BookReopeningNeededHandler;
+            ContentSettings.Instance.ThirdPageTransparencyOff -= ThirdPageTransparencyOffHandler;
         }
 
         // when 3rd page transparency was disabled in portrait mode -- need to reset 3rd page
@@ -712,10 +747,10 @@ namespace Nornelin.Controls.Curl
             // before it, so the method saves the position and returns early.
             if ((!IsPortrait) && (stp2p.Children.Count == 0)) // if current page is first
             {
-                SaveCurrentIndexToLocalState(fiCur.PageStartIndex);
-                // The notified index is one less than the stored PageStartIndex. Forward moves
-                // notify the raw value and store +1, so both places must agree on the offset.
-                OnPageStartIndexChanged(((FormattingInfo)(stp1c.GetValue(FlippingProperties.AdditionalInfoProperty))).PageStartIndex - 1);
+                // The stored index is the page's first item, the notified one the index just
+                // before it, as on a page turn.
+                SaveCurrentIndexToLocalState(fiCur.PageStartIndex + 1);
+                OnPageStartIndexChanged(fiCur.PageStartIndex);
                 return;
             }
 
@@ -733,11 +768,8 @@ namespace Nornelin.Controls.Curl
                 calculator.CopyPage(stp2p, stp3p);
             }
 
-            SaveCurrentIndexToLocalState(fiCur.PageStartIndex);
-
-            StackPanel tmpStpC = (!IsPortrait) ? stp1c : stp2c;
-            
-            OnPageStartIndexChanged(((FormattingInfo)(tmpStpC.GetValue(FlippingProperties.AdditionalInfoProperty))).PageStartIndex - 1);
+            SaveCurrentIndexToLocalState(fiCur.PageStartIndex + 1);
+            OnPageStartIndexChanged(fiCur.PageStartIndex);
         }
 
         /// <summary>
@@ -870,8 +902,7 @@ namespace Nornelin.Controls.Curl
             }
 
             StackPanel tmpStpC = (!IsPortrait) ? stpt1n : stp2n;
-            // Stores PageStartIndex + 1 but notifies the unadjusted value, which is the reverse of
-            // the offsets used in SetAllPagesContent.
+            // Stores the page's first item and notifies the index just before it.
             SaveCurrentIndexToLocalState(((FormattingInfo)(tmpStpC.GetValue(FlippingProperties.AdditionalInfoProperty))).PageStartIndex + 1);
             OnPageStartIndexChanged(((FormattingInfo)(tmpStpC.GetValue(FlippingProperties.AdditionalInfoProperty))).PageStartIndex);
         }
