@@ -46,8 +46,15 @@ namespace Nornelin
 			TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
 		}
 
+		/// <summary>
+		/// When the session that the app counts its working minutes from began: at start, and
+		/// again when it resumes.
+		/// </summary>
+		private DateTime sessionStarted = DateTime.Now;
+
 		private void ResumingHandler(object sender, object e)
 		{
+			sessionStarted = DateTime.Now;
 			// Resuming keeps memory intact, so in-progress sync and purchase data are reset here
 			// to be rebuilt rather than trusted from before suspension.
 			SyncDispatcher.Current.ResetSyncProgress();
@@ -88,14 +95,31 @@ namespace Nornelin
 			base.OnFileActivated(args);
 		}
 
+		private static DownloadingAndImportingDirector director;
+
+		/// <summary>
+		/// The one director of the app's imports and downloads: when its queue is done the library
+		/// reloads and a toast says so.
+		/// </summary>
+		internal static DownloadingAndImportingDirector Director
+		{
+			get
+			{
+				if (director == null)
+				{
+					director = new DownloadingAndImportingDirector();
+					director.ListClearedEventDisabled = false;
+					director.AllOperationsCompleted += (s, e) => new Nornelin.Notifications.NotificationsManager().ShowImportCompletedNotification();
+				}
+				return director;
+			}
+		}
+
 		internal void AddImports(List<StorageFile> files, ApplicationExecutionState previousState)
 		{
 			Action action = () =>
 			{
-				var downloader = new DownloadingAndImportingDirector();
-				// When the queue is done the library reloads and a toast says so.
-				downloader.ListClearedEventDisabled = false;
-				downloader.AllOperationsCompleted += (s, e) => new Nornelin.Notifications.NotificationsManager().ShowImportCompletedNotification();
+				var downloader = Director;
 
 				foreach (var item in files)
 				{
@@ -229,6 +253,8 @@ namespace Nornelin
 			var deferral = e.SuspendingOperation.GetDeferral();
 			// Once the app is left, the background task may sync again what was changed in it.
 			new Reader.Functional.SyncAPI.SyncApiManager().ResetBackgroundSyncFlag();
+			// The minutes of the session count toward the rate-the-app prompt.
+			ContentSettings.Instance.NumberOfWorkingMinutes += (int)(DateTime.Now - sessionStarted).TotalMinutes;
 			await SuspensionManager.SaveAsync();
 			deferral.Complete();
 		}

@@ -1,4 +1,5 @@
 using Client.ELNONIX.Managers;
+using Client.ELNONIX.Objects;
 using Nornelin.Categories;
 using Nornelin.Common;
 using Nornelin.Launch;
@@ -30,7 +31,10 @@ namespace Nornelin
         public LibraryPage2()
         {
             this.InitializeComponent();
-            sortingOptions.ItemsSource = new SortingOptionsCollection();
+            var options = new SortingOptionsCollection();
+            sortingOptions.ItemsSource = options;
+            // The stored choice is shown selected; selecting it shows its groups.
+            sortingOptions.SelectedItem = options.FirstOrDefault(option => (int)option.Id == ContentSettings.Instance.LibrarySortingMethod);
             EventManager.Current.LibraryReloadingNeeded += LibraryReloadingNeededHandler;
         }
 
@@ -72,8 +76,7 @@ namespace Nornelin
 
         private void BackClickHandler(object sender, RoutedEventArgs e)
         {
-            if (Frame.CanGoBack)
-                Frame.GoBack();
+            GoBackOrHome();
         }
 
         private void SortingChangedHandler(object sender, SelectionChangedEventArgs e)
@@ -103,6 +106,7 @@ namespace Nornelin
                     await manager.DeleteBook(book);
             }
             EventManager.Current.ActivateLibraryReloadingNeeded();
+            await BookShelfDataSource.RelodRecentItems();
         }
 
         private void CategoriesClickHandler(object sender, RoutedEventArgs e)
@@ -110,17 +114,32 @@ namespace Nornelin
             CategoriesLauncher.OpenCategoriesFlyout(SelectedBooks);
         }
 
+        /// <summary>
+        /// One book's sync is turned on or off; several books have it turned on.
+        /// </summary>
         private void SyncClickHandler(object sender, RoutedEventArgs e)
         {
-            new SyncAssistantMultipleItems(SelectedBooks).AttemptToEnableSync();
+            var books = SelectedBooks;
+            if (books.Count == 1)
+                new SyncAssistant(books[0], null).HandleSyncClick();
+            else
+                new SyncAssistantMultipleItems(books).AttemptToEnableSync();
         }
 
         private async void PinClickHandler(object sender, RoutedEventArgs e)
         {
             var button = (FrameworkElement)sender;
             var origin = button.TransformToVisual(null).TransformPoint(new Point());
+            var manager = new TilesManager();
+            var rect = new Rect(origin, new Size(button.ActualWidth, button.ActualHeight));
+            // A pinned book is unpinned.
             foreach (var cover in SelectedBooks.Take(1))
-                await new TilesManager().CreateBookTile(cover, new Rect(origin, new Size(button.ActualWidth, button.ActualHeight)));
+            {
+                if (manager.TileExists(cover.FilePath))
+                    await manager.DeleteTile(cover.FilePath, rect);
+                else
+                    await manager.CreateBookTile(cover, rect);
+            }
         }
 
         private void RateClickHandler(object sender, RoutedEventArgs e)
@@ -134,7 +153,28 @@ namespace Nornelin
         /// </summary>
         private async void ItemClickHandler(object sender, ItemClickEventArgs e)
         {
-            await new LaunchManager().OpenBook(Path.GetFileNameWithoutExtension(((BookCover)e.ClickedItem).FilePath));
+            var book = e.ClickedItem as BookCover;
+            // The genre and category overviews hold an empty placeholder in each group.
+            if (book == null)
+                return;
+            await new LaunchManager().OpenBook(Path.GetFileNameWithoutExtension(book.FilePath));
+        }
+
+        /// <summary>
+        /// A genre or category of the overview shows its books. Fetching one group replaces the
+        /// cached overview, so the groups are reloaded the next time they are shown.
+        /// </summary>
+        private async void GroupClickHandler(object sender, RoutedEventArgs e)
+        {
+            var group = (LibraryGroup)((FrameworkElement)sender).DataContext;
+            var category = group.State as Category;
+            if (category != null)
+                groupedItemsViewSource.Source = await LibraryDataSource2.GetOneCategoryGroup(category);
+            else if (ContentSettings.Instance.LibrarySortingMethod == (int)SortingOptions.GroupByGenre)
+                groupedItemsViewSource.Source = await LibraryDataSource2.GetOneGenreGroup(group.Title);
+            else
+                return;
+            LibraryDataSource2.ReLoadGroups();
         }
     }
 }

@@ -90,6 +90,11 @@ namespace Nornelin
             get { return reader.FProcessor.ContentItems.Count; }
         }
 
+        private void BackClickHandler(object sender, RoutedEventArgs e)
+        {
+            GoBackOrHome();
+        }
+
         private void LibraryClickHandler(object sender, RoutedEventArgs e)
         {
             Frame.Navigate(typeof(LibraryPage2));

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading.Tasks;
 using System.Text;
 using System.Xml.Linq;
 using Reader.Shared.Utilities;
@@ -45,6 +47,21 @@ namespace Nornelin.Tests
 
 			Assert.Equal(xml, Repair(xml, out fixedXml));
 			Assert.False(fixedXml);
+		}
+
+		[Fact]
+		public void RunSyncKeepsTheCallAndItsContinuationsOnTheCallingThread()
+		{
+			int caller = Environment.CurrentManagedThreadId;
+			int result = AsyncUtilities.RunSync(async () =>
+			{
+				await Task.Delay(10);
+				await Task.Yield();
+				return Environment.CurrentManagedThreadId;
+			});
+
+			Assert.Equal(caller, result);
+			Assert.Throws<InvalidDataException>(() => AsyncUtilities.RunSync(async () => { await Task.Yield(); throw new InvalidDataException(); }));
 		}
 	}
 }

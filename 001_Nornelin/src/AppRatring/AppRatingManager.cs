@@ -44,7 +44,7 @@ namespace Nornelin.AppRatring
             button.Click += async delegate
             {
                 ContentSettings.Instance.UserAnsweredIfHeLikesTheApp = true;
-                await Launcher.LaunchUriAsync(new Uri("ms-windows-store:REVIEW?PFN=PACKAGE_FAMILY_NAME_PLACEHOLDER"));
+                await Launcher.LaunchUriAsync(new Uri("ms-windows-store:REVIEW?PFN=" + Windows.ApplicationModel.Package.Current.Id.FamilyName));
             };
             DialogManager.ShowMessage(AppResourceManager.Current.GetString("AppRatingManager_LikesMessageHeader"), 
                 AppResourceManager.Current.GetString("AppRatingManager_LikesMessage"), (isChecked, result) =>

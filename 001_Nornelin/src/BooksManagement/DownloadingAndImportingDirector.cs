@@ -126,6 +126,8 @@ namespace Nornelin.BooksManagement
                 if (ImportingUIDispatcher.Current.Duplicates.Any())
                 {
                     new SettingsUIManager().ShowDuplicates().FillData();
+                    // A batch's duplicates are shown once.
+                    ImportingUIDispatcher.Current.Duplicates.Clear();
                 }
             }
             

@@ -31,6 +31,8 @@ namespace Nornelin.Categories
         public CategoriesFlyout()
         {
             InitializeComponent();
+            // The flyout opens on the assignment of categories to the books it is given.
+            SwitchMode(Mode.Assign);
         }
 
         private const string CustomsCategoriesItemId = "CustomsCats";

@@ -47,5 +47,16 @@ namespace Nornelin.Common
 		protected virtual void SaveState(Dictionary<string, object> pageState)
 		{
 		}
+
+		/// <summary>
+		/// Goes back, or to the start page when there is nothing to go back to.
+		/// </summary>
+		protected void GoBackOrHome()
+		{
+			if (this.Frame.CanGoBack)
+				this.Frame.GoBack();
+			else
+				this.Frame.Navigate(typeof(GroupedItemsPage), "AllGroups");
+		}
 	}
 }

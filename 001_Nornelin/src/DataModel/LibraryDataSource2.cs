@@ -37,8 +37,8 @@ namespace Nornelin.DataModel
         #region genre
 
         /// <summary>
-        /// Clears every cached view so the next property access reloads it from storage. Categories
-        /// and the search results are not reset here; the search results depend on AZGroups and are
+        /// Clears every cached view, the categories included, so the next property access reloads
+        /// it from storage. The search results are not reset here; they depend on AZGroups and are
         /// rebuilt on the next Filter assignment.
         /// </summary>
         public static void ReLoadGroups()
@@ -51,6 +51,7 @@ namespace Nornelin.DataModel
             current.zaGroups = null;
             current.newGroups = null;
             current.genreGroups = null;
+            current._categories = null;
         }
 
         public static ObservableCollection<LibraryGroup> GenreGroups

@@ -6,7 +6,6 @@ using Nornelin.Common;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.DataModel.Virtualization;
-using Nornelin.Notifications;
 using Nornelin.Search;
 using Nornelin.Settings;
 using Reader.Functional.Processors;
@@ -58,9 +57,7 @@ namespace Nornelin.Stores
                 list.SendFolderRequest(item);
                 return;
             }
-            var director = new DownloadingAndImportingDirector();
-            director.ListClearedEventDisabled = false;
-            director.AllOperationsCompleted += (s, args) => new NotificationsManager().ShowImportCompletedNotification();
+            var director = App.Director;
             // A catalog's book is known by its address, so a new download replaces the old copy;
             // an account's book keeps its id, which the sync matches.
             director.AddDownload(new BookCover
