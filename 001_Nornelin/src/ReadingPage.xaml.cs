@@ -79,7 +79,9 @@ namespace Nornelin
             var bookInfo = await manager.Get(FilePath);
             if (bookInfo == null)
                 return;
-            bookInfo.CurrentPageStartsAt = index;
+            // The position is the page's first item, the index the reader reopens at (the sync
+            // writes it back there).
+            bookInfo.CurrentPageStartsAt = index + 1;
             bookInfo.LastOpened = DateTime.Now;
             bookInfo.IsNew = false;
             await manager.Update(bookInfo);

@@ -32,7 +32,8 @@ namespace Nornelin.Stubs
 			public string Password;
 			public readonly Dictionary<Guid, ApiBook> Books = new Dictionary<Guid, ApiBook>();
 			public readonly Dictionary<Guid, ApiCategory> Categories = new Dictionary<Guid, ApiCategory>();
-			public readonly Dictionary<Guid, byte[]> Files = new Dictionary<Guid, byte[]>();
+			// A book's uploaded file: its name and its bytes.
+			public readonly Dictionary<Guid, KeyValuePair<string, byte[]>> Files = new Dictionary<Guid, KeyValuePair<string, byte[]>>();
 		}
 
 		private readonly object sync = new object();
@@ -104,7 +105,7 @@ namespace Nornelin.Stubs
 			Post<GetRatingRequest>("api/rating/get", false, GetRating);
 			Post<PutAutoRatingRequest>("api/stat/put", false, (a, r) => { autoRatings.Add(r); return Ok(new PutAutoRatingResponse()); });
 			app.MapPost("/api/book/upload", Upload);
-			app.MapGet("/api/book/file/{id}", Download);
+			app.MapGet("/api/book/file/{id}/{name?}", Download);
 		}
 
 		#region plumbing
@@ -275,7 +276,11 @@ namespace Nornelin.Stubs
 		{
 			if (account.Books.ContainsKey(request.BookId))
 				return new AddBookResponse { ErrorType = AddingBookErrorType.AlreadyExists };
-			var book = new ApiBook { Id = request.BookId, Bookmarks = new List<ApiBookmark>(), DownloadUrl = Url + "api/book/file/" + request.BookId };
+			// A book is added once its file is uploaded; its address ends with the file's name.
+			KeyValuePair<string, byte[]> file;
+			if (!account.Files.TryGetValue(request.BookId, out file))
+				return new AddBookResponse { ErrorType = AddingBookErrorType.NotUploaded };
+			var book = new ApiBook { Id = request.BookId, Bookmarks = new List<ApiBookmark>(), DownloadUrl = Url + "api/book/file/" + request.BookId + "/" + Uri.EscapeDataString(file.Key) };
 			Write(book, request, request.LocalModifiedUtc);
 			book.CreatedUtc = book.ModifiedUtc;
 			account.Books[book.Id] = book;
@@ -360,30 +365,33 @@ namespace Nornelin.Stubs
 					context.Response.StatusCode = StatusCodes.Status401Unauthorized;
 					return;
 				}
-				if (!Guid.TryParse(context.Request.Query["bookId"], out bookId) || Find(account, bookId, true) == null)
+				if (!Guid.TryParse(context.Request.Query["bookId"], out bookId))
 				{
 					context.Response.StatusCode = StatusCodes.Status404NotFound;
 					return;
 				}
-				account.Files[bookId] = body.ToArray();
+				// The uploader sends the file's name in the Filename header.
+				string name = context.Request.Headers["Filename"].ToString();
+				account.Files[bookId] = new KeyValuePair<string, byte[]>(string.IsNullOrEmpty(name) ? bookId.ToString() : name, body.ToArray());
 			}
 		}
 
 		private async Task Download(HttpContext context)
 		{
-			byte[] file = null;
+			KeyValuePair<string, byte[]>? file = null;
 			Guid bookId;
 			lock (sync)
 			{
 				if (Guid.TryParse(context.Request.RouteValues["id"] as string, out bookId))
-					file = accounts.Values.Select(a => a.Files.TryGetValue(bookId, out var bytes) ? bytes : null).FirstOrDefault(bytes => bytes != null);
+					file = accounts.Values.Where(a => a.Files.ContainsKey(bookId)).Select(a => (KeyValuePair<string, byte[]>?)a.Files[bookId]).FirstOrDefault();
 			}
 			if (file == null)
 			{
 				context.Response.StatusCode = StatusCodes.Status404NotFound;
 				return;
 			}
-			await context.Response.Body.WriteAsync(file);
+			context.Response.Headers["Content-Disposition"] = new System.Net.Mime.ContentDisposition { FileName = file.Value.Key }.ToString();
+			await context.Response.Body.WriteAsync(file.Value.Value);
 		}
 
 		#endregion

@@ -1,14 +1,17 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Client.ELNONIX.Objects;
 using Nornelin.Api.Client;
+using Nornelin.Api.Client.Synchorinization;
 using Nornelin.Api.Data.Models;
 using Nornelin.Stubs;
 using Synchronization.Managers;
+using Synchronization.Objects;
 using Xunit;
 
 namespace Nornelin.Tests
@@ -75,9 +78,20 @@ namespace Nornelin.Tests
 			var b = new Device();
 			b.Library.Books.Add(new BookInfo { UID = bookId.ToString(), FilePath = @"Books\copy.fb2", Title = "Tale", Author = "Author", SynchronizationEnabled = true });
 
+			// The server has no file of the book yet: the first sync uploads it, the next adds the book.
+			var uploader = new HttpUploader();
+			uploader.Files[@"Books\tale.fb2"] = new byte[] { 1, 2, 3 };
+			var storage = a.CreateStorage();
+			await storage.LoadLocalCache();
+			await clientA.SynchronizeAsync(new ApiSynchronizationContext(storage, uploader) { UploadConfirmHandler = (books, ct) => { foreach (var book in books) book.UploadConfirmed = true; return Task.CompletedTask; } }, CancellationToken.None);
 			Assert.True(await a.CreateSyncManager(clientA, null).Synchronize());
 			await b.CreateSyncManager(clientB, authorizeB).Synchronize();
 
+			// The book's address serves the uploaded file with its name.
+			var onServer = await clientA.GetBookAsync(new GetBookRequest { BookId = bookId }, CancellationToken.None);
+			var download = await new HttpClient().GetAsync(onServer.Book.DownloadUrl);
+			Assert.Equal(new byte[] { 1, 2, 3 }, await download.Content.ReadAsByteArrayAsync());
+			Assert.Equal("tale.fb2", download.Content.Headers.ContentDisposition.FileName);
 			var bookOnB = b.Library.Books.Single();
 			Assert.Equal(120, bookOnB.CurrentPageStartsAt);
 			Assert.Equal(120, b.SavedIndexes[@"Books\copy.fb2"]);
@@ -86,6 +100,7 @@ namespace Nornelin.Tests
 			Assert.Contains(bookOnB.SCategories, c => c.Id == categoryId && c.SKind == (int)CategoryKind.UserCreated);
 			Assert.Equal("Favourites", b.Categories.Categories.Single().Name);
 			Assert.True(Assert.Single(a.Log.Logs).Success);
+			Assert.Equal(SyncLog.LogType.Sync, a.Log.Logs.Single().ErrorType);
 			Assert.Single(b.Log.Logs);
 
 			// The category is deleted on A, as CategoryManager.Delete does with sync on.

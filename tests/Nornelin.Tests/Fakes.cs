@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
+using Nornelin.Api.Client.Synchorinization;
 using Synchronization.DAO;
 using Synchronization.Managers;
 using Synchronization.Objects;
@@ -121,6 +124,24 @@ namespace Nornelin.Tests
 				(path, index) => SavedIndexes[path] = index, null, authorize, client, Log,
 				() => new Client.ELNONIX.Objects.CategorySubset(), Categories, () => new Client.ELNONIX.Objects.Category(),
 				() => LastSync, time => LastSync = time);
+		}
+	}
+
+	/// <summary>
+	/// Uploads a book's file as BackgroundUploader does on Windows: its bytes posted to the upload
+	/// address, its name in the Filename header.
+	/// </summary>
+	public class HttpUploader : IBackgroundUploader
+	{
+		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+
+		public async Task<string> RequestUploadAsync(ILocalBook book, string uploadUrl, CancellationToken cancellationToken)
+		{
+			string path = ((SyncBook)book).FilePath;
+			var request = new HttpRequestMessage(HttpMethod.Post, uploadUrl) { Content = new ByteArrayContent(Files[path]) };
+			request.Headers.Add("Filename", path.Substring(path.LastIndexOf('\\') + 1));
+			var response = await new HttpClient().SendAsync(request, cancellationToken);
+			return response.IsSuccessStatusCode ? Guid.NewGuid().ToString() : "";
 		}
 	}
 }

@@ -35,7 +35,11 @@ namespace Nornelin.Stores
         protected override async void LoadState(object navigationParameter, Dictionary<string, object> pageState)
         {
             int id = int.Parse((string)navigationParameter);
-            store = (await new ActiveStoreManager().GetList()).First(item => item.Id == id);
+            var stores = new ActiveStoreManager();
+            store = (await stores.GetList()).First(item => item.Id == id);
+            // The start page shows the catalogs last opened.
+            store.LastOpened = System.DateTime.Now;
+            await stores.Update(store);
             storeName.Text = store.Name ?? "";
             // A store that must be signed in to goes to its sign-in page first, on a new visit
             // only, so coming back from that page shows the store.

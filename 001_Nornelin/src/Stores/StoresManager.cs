@@ -245,6 +245,8 @@ namespace Nornelin.Stores
                 return false;
             }
 
+            // A catalog just added is shown among the ones last opened.
+            ((Store)store).LastOpened = DateTime.Now;
             await manager.Add((Store)store);
             return true;
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Client.ELNONIX.Objects;
 
@@ -21,7 +22,7 @@ namespace Client.ELNONIX.DAO
         public async Task Add(Store store)
         {
             var list = await GetList();
-            list.Add(store);
+            AddWithId(list, store);
             await SaveFeed(list);
         }
 
@@ -30,9 +31,32 @@ namespace Client.ELNONIX.DAO
             var list = await GetList();
             foreach (var store in stores)
             {
-                list.Add(store);
+                AddWithId(list, store);
             }
             await SaveFeed(list);
+        }
+
+        /// <summary>
+        /// Replaces the store with the same Id.
+        /// </summary>
+        public async Task Update(Store store)
+        {
+            var list = await GetList();
+            int index = list.IndexOf(store);
+            if (index > -1)
+                list[index] = store;
+            await SaveFeed(list);
+        }
+
+        /// <summary>
+        /// Each store of a list has its own Id: one without an Id, or with one the list holds
+        /// already, gets the next free one.
+        /// </summary>
+        private static void AddWithId(StoreCollection list, Store store)
+        {
+            if (store.Id == 0 || list.Any(item => item.Id == store.Id))
+                store.Id = list.Select(item => item.Id).DefaultIfEmpty(0).Max() + 1;
+            list.Add(store);
         }
 
         /// <summary>

@@ -217,8 +217,9 @@ namespace Synchronization.Managers
 
 		private bool IsBookModified(SyncBook book, IBookInfo localBook)
 		{
-			// A record with no Id has never been stored, so it is always dirty.
-			if (book.Id == Guid.Empty) return true;
+			// A record with no Id has never been stored, and one with no Version has not been added
+			// by the server yet (its file still uploading), so either is always dirty.
+			if (book.Id == Guid.Empty || book.Version == null) return true;
 			// A missing stored position counts as equal only when the local position is zero or
 			// less.
 			if (book.Author.Equals(localBook.Author) && localBook.Title.Equals(book.Title) && (book.Position == null || ((int)book.Position.Value).Equals(localBook.CurrentPageStartsAt)) && ((book.Position != null) || (localBook.CurrentPageStartsAt <= 0)) && AreCategoriesTheSame(book, localBook) && (book.SynchronizationEnabled == localBook.SynchronizationEnabled))

@@ -72,7 +72,8 @@ namespace Synchronization.Managers
             {
                 Success = false,
                 SynchronizationAttemptedAt = DateTime.Now,
-                ErrorsInfo = "Connection error or API error."
+                ErrorsInfo = "Connection error or API error.",
+                ErrorType = SyncLog.LogType.Sync
             };
 
             try
@@ -114,7 +115,8 @@ namespace Synchronization.Managers
                         {
                             Success = r.Success,
                             SynchronizationAttemptedAt = DateTime.Now,
-                            ErrorsInfo = GetErrorsData(r.Errors)
+                            ErrorsInfo = GetErrorsData(r.Errors),
+                            ErrorType = SyncLog.LogType.Sync
                         });
                     }
                     catch (Exception)
