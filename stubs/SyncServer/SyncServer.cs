@@ -3,7 +3,8 @@
 // 127.0.0.1 only. Its data lives in memory: accounts with their books, bookmarks, positions and
 // categories, versions and modified times that move with every change, and ratings. Registration
 // and tokens are a plain sign-in stand-in: a registered user name and password get a token, and a
-// call that needs one is refused with 401 without it.
+// call that needs one is refused with 401 without it. The licence (activation code) service is a
+// plain stand-in that refuses every code.
 //
 //     dotnet run --project stubs/SyncServer -- 5000     (listens on http://127.0.0.1:5000/)
 
@@ -106,6 +107,8 @@ namespace Nornelin.Stubs
 			Post<PutAutoRatingRequest>("api/stat/put", false, (a, r) => { autoRatings.Add(r); return Ok(new PutAutoRatingResponse()); });
 			app.MapPost("/api/book/upload", Upload);
 			app.MapGet("/api/book/file/{id}/{name?}", Download);
+			// The licence (activation code) service is not rebuilt: its stand-in refuses every code.
+			app.MapPost("/service/SecuritySystem.asmx", RefuseActivation);
 		}
 
 		#region plumbing
@@ -392,6 +395,15 @@ namespace Nornelin.Stubs
 			}
 			context.Response.Headers["Content-Disposition"] = new System.Net.Mime.ContentDisposition { FileName = file.Value.Key }.ToString();
 			await context.Response.Body.WriteAsync(file.Value.Value);
+		}
+
+		/// <summary>
+		/// Answers a registration or re-registration with the refusal of its serial.
+		/// </summary>
+		private static Task RefuseActivation(HttpContext context)
+		{
+			context.Response.ContentType = "application/soap+xml; charset=utf-8";
+			return context.Response.WriteAsync("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap12:Envelope xmlns:soap12=\"http://www.w3.org/2003/05/soap-envelope\"><soap12:Body><RegisterResponse xmlns=\"http://tempuri.org/\"><RegisterResult>BadSerial</RegisterResult></RegisterResponse></soap12:Body></soap12:Envelope>");
 		}
 
 		#endregion

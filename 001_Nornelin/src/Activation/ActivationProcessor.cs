@@ -63,6 +63,20 @@ namespace Nornelin.Activation
 
         private const string Project = "Nornelin";
 
+        private const string ServiceUrlKey = "ActivationServiceUrl";
+
+        // The stand-in on this machine, in the stand-in server's process as the README starts it.
+        private const string DefaultServiceUrl = "http://127.0.0.1:5000/service/SecuritySystem.asmx";
+
+        /// <summary>
+        /// The registration service: the "ActivationServiceUrl" value of the app's local settings,
+        /// or the stand-in on this machine when that is unset.
+        /// </summary>
+        private static string ServiceUrl
+        {
+            get { return Reader.Shared.Utilities.AppSettingsManager.Current.GetValue(ServiceUrlKey) as string ?? DefaultServiceUrl; }
+        }
+
         #endregion // Fields
 
         #region Methods
@@ -95,7 +109,7 @@ namespace Nornelin.Activation
                     content.Headers.Add("Content-Type", "application/soap+xml");
                     content.Headers.Add("Content-Length", requestBytes.Length.ToString(CultureInfo.InvariantCulture));
 
-                    var responseMessage = await httpClient.PostAsync("http://registration.example/service/SecuritySystem.asmx", content);
+                    var responseMessage = await httpClient.PostAsync(ServiceUrl, content);
                     var stream = await responseMessage.Content.ReadAsStreamAsync();
 
                     return stream;

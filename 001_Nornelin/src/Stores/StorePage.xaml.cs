@@ -6,10 +6,17 @@ using Nornelin.Common;
 using Nornelin.DataModel;
 using Nornelin.DataModel.Objects;
 using Nornelin.DataModel.Virtualization;
+using Nornelin.Controls.Popups;
+using Nornelin.Launch;
+using Nornelin.Localization;
 using Nornelin.Search;
+using Nornelin.Stores.Cloud;
+using Nornelin.Api.Data.Models;
+using System.IO;
 using Nornelin.Settings;
 using Reader.Functional.Processors;
 using Reader.Shared.Objects;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.UI.Xaml;
@@ -38,7 +45,7 @@ namespace Nornelin.Stores
             var stores = new ActiveStoreManager();
             store = (await stores.GetList()).First(item => item.Id == id);
             // The start page shows the catalogs last opened.
-            store.LastOpened = System.DateTime.Now;
+            store.LastOpened = DateTime.Now;
             await stores.Update(store);
             storeName.Text = store.Name ?? "";
             // A store that must be signed in to goes to its sign-in page first, on a new visit
@@ -53,7 +60,7 @@ namespace Nornelin.Stores
             list.InitializeData();
         }
 
-        private void ItemClickHandler(object sender, ItemClickEventArgs e)
+        private async void ItemClickHandler(object sender, ItemClickEventArgs e)
         {
             var item = (IStoreItem)e.ClickedItem;
             if (item.ItemType != StoreItemType.Book)
@@ -61,10 +68,33 @@ namespace Nornelin.Stores
                 list.SendFolderRequest(item);
                 return;
             }
+            var cloudItem = item as NornelinStoreItem;
+            // A book of the account that is in the library already opens.
+            var local = cloudItem != null ? await new BookInfoManager().GetByUID(item.UID) : null;
+            if (local != null)
+            {
+                await new LaunchManager().OpenBook(Path.GetFileNameWithoutExtension(local.FilePath));
+                return;
+            }
+            // A paid book of a catalog that sells in the browser opens its purchase page there,
+            // after the catalog's message when it has one.
+            if (!string.IsNullOrEmpty(item.Cost) && (store.PurchasesInBrowser || store.PurchasesInExtBrowser))
+            {
+                var page = new Uri(list.Processor.GeneratePurchasePage(item));
+                if (string.IsNullOrEmpty(store.MessageBeforePurchase))
+                    await Windows.System.Launcher.LaunchUriAsync(page);
+                else
+                    DialogManager.ShowYesNoMessage(store.Name, AppResourceManager.Current.GetString(store.MessageBeforePurchase), async (s, result) =>
+                    {
+                        if (result == DialogManager.Result.FirstButton)
+                            await Windows.System.Launcher.LaunchUriAsync(page);
+                    });
+                return;
+            }
             var director = App.Director;
             // A catalog's book is known by its address, so a new download replaces the old copy;
             // an account's book keeps its id, which the sync matches.
-            director.AddDownload(new BookCover
+            var cover = new BookCover
             {
                 FilePath = item.BookUrl,
                 UniqueIdentifier = item is NornelinStoreItem ? item.UID : item.BookUrl,
@@ -74,7 +104,11 @@ namespace Nornelin.Stores
                 Description = item.Description,
                 Version = item.Version,
                 SynchronizationEnabled = item is NornelinStoreItem && ((NornelinStoreItem)item).SynchronizationEnabled
-            });
+            };
+            // An account's book carries the account's data for it.
+            if (cloudItem != null)
+                new NornelinAssistant().SetDownloadData(cover, (ApiBook)cloudItem.CustomData);
+            director.AddDownload(cover);
             new SettingsUIManager().ShowDownloads();
         }
 

@@ -3,6 +3,7 @@ using Client.ELNONIX.Objects;
 using Nornelin.AppResuming;
 using Nornelin.Common;
 using Nornelin.Events;
+using Nornelin.Localization;
 using Reader.Functional.Processors;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,8 @@ namespace Nornelin.Stores
             signInButton.IsEnabled = true;
             if (!success)
             {
-                messageBlock.Text = message ?? "";
+                // Without an error of its own, the server refused the name or password.
+                messageBlock.Text = message ?? AppResourceManager.Current.GetString("StoreSignInPage_SignInRefused");
                 return;
             }
             var activeStores = new ActiveStoreDAO();

@@ -17,6 +17,8 @@ namespace Reader.Functional.Processors
    public class NornelinProcessor : OPDSProcessor
    {
       private const string ServiceUrlKey = "NornelinServiceUrl";
+      // The stand-in server on this machine, as the README starts it.
+      private const string DefaultServiceUrl = "http://127.0.0.1:5000/";
       private const int PageSize = 50;
       private static string serviceUrl;
       private int loadedCount;
@@ -24,11 +26,12 @@ namespace Reader.Functional.Processors
 
       /// <summary>
       /// The address of the cloud service, ending with "/": the "NornelinServiceUrl" value of the
-      /// app's local settings unless it is set here; empty when neither names one.
+      /// app's local settings unless it is set here; the stand-in on this machine when neither
+      /// names one.
       /// </summary>
       public static string ServiceUrl
       {
-         get { return serviceUrl ?? (serviceUrl = AppSettingsManager.Current.GetValue(ServiceUrlKey) as string ?? ""); }
+         get { return serviceUrl ?? (serviceUrl = AppSettingsManager.Current.GetValue(ServiceUrlKey) as string ?? DefaultServiceUrl); }
          set { serviceUrl = value; }
       }
 
@@ -90,10 +93,20 @@ namespace Reader.Functional.Processors
             Description = book.Description,
             IconPath = book.ThumbnailUrl,
             BookUrl = book.DownloadUrl,
+            ContentType = ContentTypeOf(book.DownloadUrl),
             Version = book.Version,
             SynchronizationEnabled = book.SynchronizationEnabled,
             CustomData = book
          }).ToArray();
+      }
+
+      /// <summary>
+      /// A book's format, from the extension of the file its address names.
+      /// </summary>
+      private static StoreContentType ContentTypeOf(string url)
+      {
+         StoreContentType type;
+         return !string.IsNullOrEmpty(url) && Enum.TryParse(System.IO.Path.GetExtension(WebUtilities.GetFileNameFromUrl(url)).TrimStart('.'), true, out type) ? type : StoreContentType.Unknown;
       }
    }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Client.ELNONIX.Objects;
@@ -22,6 +23,8 @@ namespace Reader.Functional.Processors
    {
       private IStoreItem[] currentItems = new IStoreItem[0];
       private string searchTemplate;
+      // The thread the processor is made on (the UI thread), which its answers are raised on.
+      private readonly SynchronizationContext context = SynchronizationContext.Current;
 
       public SyndicationFeed CurrentFeed { get; protected set; }
       public string CurrentFeedString { get; set; }
@@ -117,6 +120,12 @@ namespace Reader.Functional.Processors
       /// </summary>
       public void PerformSearch(string searchCriteria)
       {
+         // A catalog without search finds nothing.
+         if (searchTemplate == null)
+         {
+            Raise(Task.FromResult(new IStoreItem[0]), () => GetFolderResponseReceived);
+            return;
+         }
          string url = WithParameters(searchTemplate.Replace("{searchTerms}", Uri.EscapeDataString(searchCriteria)), Store.SearchUrlParameters);
          Raise(LoadFeedAsync(url), () => GetFolderResponseReceived);
       }
@@ -183,7 +192,10 @@ namespace Reader.Functional.Processors
          try
          {
             IStoreItem[] items = await request;
-            handler()?.Invoke(items);
+            if (context != null)
+               context.Post(state => handler()?.Invoke(items), null);
+            else
+               handler()?.Invoke(items);
          }
          catch (Exception ex)
          {

@@ -42,7 +42,8 @@ namespace Reader.Functional.SyncAPI
         {
             var dao = new ActiveStoreManager();
             var storeCollection = await dao.GetList();
-            var items = storeCollection.Where(item => item.ServiceURL.Equals(NornelinProcessor.ServiceUrl));
+            // The account is the store of the cloud processor, whichever address it was made with.
+            var items = storeCollection.Where(item => item.ProcessorType == typeof(NornelinProcessor).AssemblyQualifiedName);
             // Reuses the sequence if it is already an array so the filter is not evaluated twice.
             var stores = items as Store[] ?? items.ToArray();
             return stores.Any() ? stores.First() : null;

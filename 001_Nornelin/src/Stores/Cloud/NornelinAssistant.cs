@@ -1,5 +1,7 @@
 using Client.ELNONIX.Managers;
 using Client.ELNONIX.Objects;
+using Nornelin.Api.Data.Models;
+using Nornelin.DataModel.Objects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +11,31 @@ namespace Nornelin.Stores.Cloud
 {
     public class NornelinAssistant
     {
+        /// <summary>
+        /// The account's data for a book it downloads, which the import restores: the position,
+        /// the time last opened, the categories and the bookmarks.
+        /// </summary>
+        public void SetDownloadData(BookCover cover, ApiBook book)
+        {
+            cover.NornelinDownloadData = new BookInfo
+            {
+                CurrentPageStartsAt = book.Position != null && !book.Position.IsDeleted ? (int)book.Position.Value : 0,
+                LastOpened = book.OpenedUtc.HasValue ? book.OpenedUtc.Value.LocalDateTime : DateTime.MinValue,
+                Categories = (book.Categories ?? new List<ApiCategoryDescriptor>()).Select(category => new CategorySubset { Id = category.Id, SKind = (int)category.Type }).ToArray()
+            };
+            cover.NornelinDownloadedBookmarks = (book.Bookmarks ?? new List<ApiBookmark>()).Where(bookmark => !bookmark.IsDeleted).Select(bookmark => new BookMark
+            {
+                Id = bookmark.Id,
+                AnchorIndex = (int)bookmark.Position,
+                BookmarkType = bookmark.Type,
+                Color = bookmark.Color,
+                Content = bookmark.Content,
+                Note = bookmark.Note,
+                Version = bookmark.Version,
+                LocalModified = bookmark.ModifiedUtc.LocalDateTime
+            }).ToArray();
+        }
+
         /// <summary>
         /// The array passed in is changed in place and returned. Items without a local book whose
         /// UID matches keep their source values.
