@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Client.ELNONIX.Objects;
+using Nornelin.Utilities;
+using Xunit;
+
+namespace Nornelin.Tests
+{
+	/// <summary>
+	/// What the app (001) reads and counts that runs without the Windows Runtime.
+	/// </summary>
+	public class AppTests
+	{
+		private static string Root
+		{
+			get
+			{
+				var folder = new DirectoryInfo(AppContext.BaseDirectory);
+				while (!File.Exists(Path.Combine(folder.FullName, "Nornelin.slnx")))
+					folder = folder.Parent;
+				return folder.FullName;
+			}
+		}
+
+		[Fact]
+		public void EveryStringTheCodeReadsIsInTheResources()
+		{
+			var keys = XDocument.Load(Path.Combine(Root, "001_Nornelin", "Strings", "en-US", "Resources.resw"))
+				.Root.Elements("data").Select(data => (string)data.Attribute("name")).ToList();
+			var read = Directory.GetFiles(Root, "*.cs", SearchOption.AllDirectories)
+				.Where(file => !file.Contains(Path.DirectorySeparatorChar + "tests" + Path.DirectorySeparatorChar) && !file.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
+				.SelectMany(file => Regex.Matches(File.ReadAllText(file), @"GetString\(""(\w+)""\)").Select(match => match.Groups[1].Value))
+				.Concat(new[] { CategoryKind.Read, CategoryKind.ToRead, CategoryKind.Reading }.Select(kind => "SystemCategory_" + (int)kind))
+				.Distinct();
+
+			Assert.Empty(read.Except(keys));
+		}
+
+		[Fact]
+		public void GoingToAPageShowsThatPageNumber()
+		{
+			const int items = 1100;
+			int lastPage = ContentNavigationUtilities.PageStartIndexToPage(items - 1, items);
+
+			Assert.Equal(5, lastPage);
+			foreach (int page in new[] { 1, 2, 5 })
+				Assert.Equal(page, ContentNavigationUtilities.PageStartIndexToPage(ContentNavigationUtilities.PageToIndex(page), items));
+		}
+	}
+}
