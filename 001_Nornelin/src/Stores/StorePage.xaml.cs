@@ -97,13 +97,13 @@ namespace Nornelin.Stores
             var cover = new BookCover
             {
                 FilePath = item.BookUrl,
-                UniqueIdentifier = item is NornelinStoreItem ? item.UID : item.BookUrl,
+                UniqueIdentifier = cloudItem != null ? item.UID : item.BookUrl,
                 ContentType = item.ContentType,
                 Title = item.Name,
                 Author = item.Author,
                 Description = item.Description,
                 Version = item.Version,
-                SynchronizationEnabled = item is NornelinStoreItem && ((NornelinStoreItem)item).SynchronizationEnabled
+                SynchronizationEnabled = cloudItem != null && cloudItem.SynchronizationEnabled
             };
             // An account's book carries the account's data for it.
             if (cloudItem != null)
