@@ -31,10 +31,7 @@ namespace Nornelin
         public LibraryPage2()
         {
             this.InitializeComponent();
-            var options = new SortingOptionsCollection();
-            sortingOptions.ItemsSource = options;
-            // The stored choice is shown selected; selecting it shows its groups.
-            sortingOptions.SelectedItem = options.FirstOrDefault(option => (int)option.Id == ContentSettings.Instance.LibrarySortingMethod);
+            sortingOptions.ItemsSource = new SortingOptionsCollection();
             EventManager.Current.LibraryReloadingNeeded += LibraryReloadingNeededHandler;
         }
 
@@ -42,8 +39,13 @@ namespace Nornelin
         {
             var query = navigationParameter as string;
             if (query != null)
+            {
                 HandleSearch(query);
-            else
+                return;
+            }
+            // The stored choice is shown selected; selecting it shows its groups.
+            sortingOptions.SelectedItem = ((SortingOptionsCollection)sortingOptions.ItemsSource).FirstOrDefault(option => (int)option.Id == ContentSettings.Instance.LibrarySortingMethod);
+            if (sortingOptions.SelectedItem == null)
                 ShowGroups();
         }
 
