@@ -40,6 +40,20 @@ namespace Nornelin.Tests
 		}
 
 		[Fact]
+		public void TheBuildOutputHoldsEveryXamlAndImageTheAppLoads()
+		{
+			string app = Path.Combine(Root, "001_Nornelin");
+			var loaded = Directory.GetFiles(Path.Combine(app, "src"), "*.xaml", SearchOption.AllDirectories)
+				.Select(file => Path.GetRelativePath(Path.Combine(app, "src"), file))
+				.Concat(Directory.GetFiles(Root, "*.*", SearchOption.AllDirectories)
+					.Where(file => (file.EndsWith(".cs") || file.EndsWith(".xaml")) && !file.Contains(Path.DirectorySeparatorChar + "tests" + Path.DirectorySeparatorChar) && !file.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar))
+					.SelectMany(file => Regex.Matches(File.ReadAllText(file), @"""(?:ms-appx://)?/((?:Images|Assets)/[\w./-]+\.(?:png|jpg))""").Select(match => match.Groups[1].Value)))
+				.Distinct();
+
+			Assert.Empty(loaded.Where(path => !File.Exists(Path.Combine(AppContext.BaseDirectory, path))));
+		}
+
+		[Fact]
 		public void GoingToAPageShowsThatPageNumber()
 		{
 			const int items = 1100;
