@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Windows.Foundation;
 using Windows.UI.Core;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
@@ -67,7 +68,11 @@ namespace Nornelin
         private void SizeChangedHandler(object sender, SizeChangedEventArgs e)
         {
             reader.IsPortrait = e.NewSize.Width < e.NewSize.Height;
-            reader.Resize(e.NewSize);
+            // In portrait the reader is two pages wide with only its second page on screen, the
+            // layout its taps, curl and clips expect.
+            double width = reader.IsPortrait ? 2 * e.NewSize.Width : e.NewSize.Width;
+            reader.Margin = new Thickness(e.NewSize.Width - width, 0, 0, 0);
+            reader.Resize(new Size(width, e.NewSize.Height));
             if (reader.FProcessor != null)
                 reader.GoTo(pageStartIndex + 1);
         }

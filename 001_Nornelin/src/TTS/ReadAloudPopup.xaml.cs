@@ -29,6 +29,9 @@ namespace Nornelin.TTS
         {
             InitializeComponent();
             _ttsProcessor = new Reader.Functional.TTS.TextToSpeechProcessor(Media);
+            _ttsProcessor.PlaybackFinished += PlaybackFinishedHandler;
+            _ttsProcessor.ProgressChanged += ProgressChangedHandler;
+            InitializeTransportControls();
             Loaded += LoadedHandler;
         }
 
@@ -258,6 +261,8 @@ namespace Nornelin.TTS
                 // pause completes.
                 Pause();
             }
+            // The media keys go to the next popup from here on.
+            _systemControls.ButtonPressed -= SystemControlsButtonPressedHandler;
             Close();
             // The reading position is reported back only if playback was started at least once
             // during this session.

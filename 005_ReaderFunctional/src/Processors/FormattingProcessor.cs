@@ -486,13 +486,13 @@ namespace Reader.Functional.Processors
 
 		/// <summary>
 		/// A tap on a note reference finds the note's text in the book and reports the note.
+		/// The tap goes on to the reader, which then turns no page.
 		/// </summary>
 		public void FootnoteTappedHandler(object sender, TappedRoutedEventArgs e)
 		{
 			var note = (sender as FrameworkElement).DataContext as NoteItem;
 			if (note == null)
 				return;
-			e.Handled = true;
 			var notes = formatProcessor.GetNotes(note.SourceFile, note.NoteId)
 				.Concat(formatProcessor.Notes.Where(n => n.NoteId == note.NoteId));
 			note.NoteText = string.Join(Environment.NewLine, notes.Select(n => n.NoteText));
