@@ -99,7 +99,7 @@ namespace Nornelin
 
 		/// <summary>
 		/// The one director of the app's imports and downloads: when its queue is done the library
-		/// reloads and a toast says so.
+		/// reloads, a toast says so and the imported books are offered for sync.
 		/// </summary>
 		internal static DownloadingAndImportingDirector Director
 		{
@@ -109,7 +109,12 @@ namespace Nornelin
 				{
 					director = new DownloadingAndImportingDirector();
 					director.ListClearedEventDisabled = false;
-					director.AllOperationsCompleted += (s, e) => new Nornelin.Notifications.NotificationsManager().ShowImportCompletedNotification();
+					director.AllOperationsCompleted += async (s, e) =>
+					{
+						new Nornelin.Notifications.NotificationsManager().ShowImportCompletedNotification();
+						// The books the batch imported are offered for sync, or synced as set.
+						await director.PerformSync();
+					};
 				}
 				return director;
 			}
@@ -298,10 +303,10 @@ namespace Nornelin
 			else
 			{
 				rootFrame.Navigate(typeof(LibraryPage2), args.QueryText);
-				// Assigning the content here covers a frame created above; for an existing frame
-				// it is the same object.
-				Window.Current.Content = rootFrame;
 			}
+			// Assigning the content here covers a frame created above, a restored one too; for an
+			// existing frame it is the same object.
+			Window.Current.Content = rootFrame;
 
 			// Ensure the current window is active
 			Window.Current.Activate();

@@ -54,6 +54,17 @@ namespace Nornelin.Tests
 		}
 
 		[Fact]
+		public void ABookTileIdHoldsOnlyWhatATileIdMay()
+		{
+			var convert = typeof(Nornelin.TilesAndNotifications.TilesManager).GetMethod("ConvertPathToId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+			// The import names a book by a GUID with hyphens.
+			string id = (string)convert.Invoke(new Nornelin.TilesAndNotifications.TilesManager(), new object[] { "Books/0f8fad5b-d9cb-469f-a165-70867728950e.fb2" });
+
+			Assert.Equal("0f8fad5bd9cb469fa16570867728950e", id);
+		}
+
+		[Fact]
 		public void GoingToAPageShowsThatPageNumber()
 		{
 			const int items = 1100;

@@ -311,9 +311,9 @@ namespace Nornelin.BooksManagement
         }
 
         /// <summary>
-        /// Custom categories on the book that are not yet stored locally are fetched from the
-        /// server and inserted. The fetch is skipped when there are none or when all are already
-        /// present.
+        /// When custom categories on the book are not yet stored locally, the server's categories
+        /// are fetched and those not yet stored are inserted. The fetch is skipped when there are
+        /// none or when all are already present.
         /// </summary>
         private async Task MakeSureUserCategoriesExistLocally(BookInfo bi)
         {
@@ -328,18 +328,12 @@ namespace Nornelin.BooksManagement
             }
 
             var categories = (await new CategoryApiManager().DownloadCategories()).Select(ToCategory).ToList();
-            var existingCategories = bi.Categories;
             var localCategories = await new CategoryManager().GetList();
 
-            var updatedCategories = (from item in existingCategories
-                                     join localCat in localCategories on item.Id equals localCat.Id
-                                     where item.Kind == CategoryKind.UserCreated
-                                     select item).ToList();
-
             // This is a left outer join. It keeps every server category whose id is not among the
-            // book's custom categories that already exist locally.
+            // categories already stored locally.
             var modifiedCategories = (from convCat in categories
-                                      join exCat in updatedCategories on convCat.Id equals exCat.Id into newSet
+                                      join exCat in localCategories on convCat.Id equals exCat.Id into newSet
                                       from ns in newSet.DefaultIfEmpty()
                                       select new { Category = convCat, EmptyCat = (ns == null) })
                                      .Where(item => item.EmptyCat).ToList();

@@ -74,7 +74,7 @@ namespace Nornelin.Categories
             // has finished it is not that list.
             var lst = ((List<CategoriesControl.CategoryEx>)DataContext);
 
-            var categories = lst.Where(cat => cat.IsSelected).Select(cat => new CategorySubset { Id = cat.Id, Kind = cat.Kind }).ToArray();
+            var selected = lst.Where(cat => cat.IsSelected).ToArray();
             var BookInfoManager = new BookInfoManager();
 
             foreach (var book in _books)
@@ -84,9 +84,10 @@ namespace Nornelin.Categories
                 // Books with no stored record are skipped and raise no assigned event.
                 if (dbBook != null)
                 {
-                    // The same array replaces each book's categories, so any category left
-                    // unticked is removed from every selected book.
-                    dbBook.Categories = categories;
+                    // The same selection replaces each book's categories, so any category left
+                    // unticked is removed from every selected book. Each book gets subsets of its
+                    // own, since a stored subset is one book's link.
+                    dbBook.Categories = selected.Select(cat => new CategorySubset { Id = cat.Id, Kind = cat.Kind }).ToArray();
 
                     await BookInfoManager.Update(dbBook);
                     Nornelin.Events.EventManager.Current.ActivateCategoriesAssigned(dbBook.UID);

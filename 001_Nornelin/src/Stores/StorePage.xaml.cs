@@ -26,8 +26,8 @@ namespace Nornelin.Stores
 {
     /// <summary>
     /// A catalog of the active list (its id is the navigation parameter): its folders open in
-    /// place, its books download into the library, and a search goes to the catalog. The catalog
-    /// can be taken off the list.
+    /// place, its books download into the library, and a search goes to the catalog. A catalog,
+    /// not the account, can be taken off the list.
     /// </summary>
     public sealed partial class StorePage : LayoutAwarePage, ISearchCompatible
     {
@@ -48,6 +48,8 @@ namespace Nornelin.Stores
             store.LastOpened = DateTime.Now;
             await stores.Update(store);
             storeName.Text = store.Name ?? "";
+            // Catalogs can be added back from the predefined list; the account can't.
+            removeButton.Visibility = store.ProcessorType == typeof(NornelinProcessor).AssemblyQualifiedName ? Visibility.Collapsed : Visibility.Visible;
             // A store that must be signed in to goes to its sign-in page first, on a new visit
             // only, so coming back from that page shows the store.
             if (pageState == null && store.MustSignIn && string.IsNullOrEmpty(store.UserName))

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage;
@@ -37,9 +38,9 @@ namespace Nornelin.TilesAndNotifications
 
                 IRandomAccessStream sourceStream = await sourceFile.OpenReadAsync();
 
-                // The file name is the book's file name without extension plus the suffix, so it
-                // matches the secondary tile id; DeleteTile relies on this to find "<id>.jpg".
-                var newFileName = Path.GetFileNameWithoutExtension(cover.FilePath) + imagePathAdditionalParameter + ".jpg";
+                // The file name is the secondary tile id plus the suffix; DeleteTile relies on
+                // this to find "<id>.jpg".
+                var newFileName = this.ConvertPathToId(cover.FilePath) + imagePathAdditionalParameter + ".jpg";
                 var sampleFile = await tilesFolder.CreateFileAsync(newFileName, CreationCollisionOption.ReplaceExisting);
 
                 await GraphicUtilities.ToJpeg(sourceStream, sampleFile, 350.0, 0.0);
@@ -65,7 +66,8 @@ namespace Nornelin.TilesAndNotifications
         {
             var tileImageUri = await this.GenerateTileImage(cover, "");
 
-            String activationParameters = new LaunchManager().SerializeLaunchParameters(LaunchParameterTypes.Tile, LaunchActionTypes.OpenBook, this.ConvertPathToId(cover.FilePath));
+            // LaunchManager.OpenBook finds the book by its file name without extension.
+            String activationParameters = new LaunchManager().SerializeLaunchParameters(LaunchParameterTypes.Tile, LaunchActionTypes.OpenBook, Path.GetFileNameWithoutExtension(cover.FilePath));
             var squareLogoUri = new Uri(tileImageUri.Replace("ms-appx:/Assets", "ms-appx:///Assets"));
 
             SecondaryTile tile = new SecondaryTile(this.ConvertPathToId(cover.FilePath), cover.Title + ", " + cover.Author, cover.Title + ", " + cover.Author, activationParameters, TileOptions.ShowNameOnLogo | TileOptions.ShowNameOnWideLogo, squareLogoUri);
@@ -132,12 +134,13 @@ namespace Nornelin.TilesAndNotifications
 
 
         /// <summary>
-        /// Tile ids are the book file name without extension, so two books with the same name in
-        /// different folders share one id.
+        /// Tile ids are the book file name without extension, less the characters a tile id may
+        /// not hold (it takes only letters, digits, "." and "_"), so two books with the same name
+        /// in different folders share one id.
         /// </summary>
         private String ConvertPathToId(string path)
         {
-            return System.IO.Path.GetFileNameWithoutExtension(path);
+            return Regex.Replace(System.IO.Path.GetFileNameWithoutExtension(path), "[^A-Za-z0-9._]", "");
         }
 
         #endregion

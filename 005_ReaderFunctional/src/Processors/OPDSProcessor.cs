@@ -23,6 +23,9 @@ namespace Reader.Functional.Processors
    {
       private IStoreItem[] currentItems = new IStoreItem[0];
       private string searchTemplate;
+      // The current feed's own address: CurrentUrl is the last one asked, which may be the
+      // feed's OpenSearch description.
+      private string feedUrl;
       // The thread the processor is made on (the UI thread), which its answers are raised on.
       private readonly SynchronizationContext context = SynchronizationContext.Current;
 
@@ -148,6 +151,7 @@ namespace Reader.Functional.Processors
             return new IStoreItem[0];
          CurrentFeedString = await response.Content.ReadAsStringAsync();
          SetCurrentFeedFromString();
+         feedUrl = url;
          currentItems = CurrentFeed.Items.Select(item => (IStoreItem)item.ToOPDSStoreItem(url)).Where(item => item != null).ToArray();
          foreach (var item in currentItems.Where(item => string.IsNullOrEmpty(item.UID)))
             item.UID = item.BookUrl;
@@ -177,7 +181,7 @@ namespace Reader.Functional.Processors
          SyndicationLink link = CurrentFeed == null ? null : CurrentFeed.Links.FirstOrDefault(l => relationship.Equals(l.Relationship, StringComparison.OrdinalIgnoreCase));
          if (link == null)
             return null;
-         return link.Uri.IsAbsoluteUri ? link.Uri.AbsoluteUri : PathUtilities.JoinRelativeUrlWithBaseUrl(CurrentUrl, link.Uri.OriginalString);
+         return link.Uri.IsAbsoluteUri ? link.Uri.AbsoluteUri : PathUtilities.JoinRelativeUrlWithBaseUrl(feedUrl, link.Uri.OriginalString);
       }
 
       private static string WithParameters(string url, string[] parameters)
