@@ -32,15 +32,7 @@ namespace Callisto.Controls
 					var body = (UIElement)Content;
 					Content = null;
 					var band = new StackPanel { Background = Background, VerticalAlignment = VerticalAlignment.Center, Padding = new Thickness(120, 20, 120, 20) };
-					var header = new StackPanel { Orientation = Orientation.Horizontal };
-					if (BackButtonVisibility == Visibility.Visible)
-					{
-						var back = new Button { Content = "\u2190", Foreground = Foreground, Margin = new Thickness(0, 0, 20, 0) };
-						back.Click += (sender, e) => IsOpen = false;
-						header.Children.Add(back);
-					}
-					header.Children.Add(new TextBlock { Text = Title ?? "", Foreground = Foreground, FontSize = 26.667 });
-					band.Children.Add(header);
+					band.Children.Add(new TextBlock { Text = Title ?? "", Foreground = Foreground, FontSize = 26.667 });
 					band.Children.Add(body);
 					var bounds = Window.Current.Bounds;
 					var overlay = new Grid { Width = bounds.Width, Height = bounds.Height, Background = new SolidColorBrush(Color.FromArgb(0x99, 0, 0, 0)) };

@@ -183,6 +183,19 @@ namespace Nornelin.Stubs
 			return new ServerVersion { Version = version, ModifiedUtc = modifiedUtc };
 		}
 
+		/// <summary>
+		/// Marks a book, bookmark, position or category deleted as of the device's change, with a
+		/// new version.
+		/// </summary>
+		private ServerVersion MarkDeleted(dynamic item, DateTimeOffset localModifiedUtc)
+		{
+			item.IsDeleted = true;
+			item.LocalModifiedUtc = localModifiedUtc;
+			item.ModifiedUtc = Now();
+			item.Version = Guid.NewGuid();
+			return VersionOf((Guid)item.Version, (DateTimeOffset)item.ModifiedUtc);
+		}
+
 		#endregion
 
 		#region accounts
@@ -321,11 +334,7 @@ namespace Nornelin.Stubs
 				return new DeleteBookResponse { ErrorType = DeletingBookErrorType.NotExists };
 			if (!Accepts(book.Version, book.LocalModifiedUtc, request.Version))
 				return Refuse(new DeleteBookResponse { ErrorType = DeletingBookErrorType.InvalidRequest }, "Version conflict: the book has changed since.");
-			book.IsDeleted = true;
-			book.LocalModifiedUtc = request.Version.LocalModifiedUtc;
-			book.ModifiedUtc = Now();
-			book.Version = Guid.NewGuid();
-			return Ok(new DeleteBookResponse { Version = VersionOf(book.Version, book.ModifiedUtc) });
+			return Ok(new DeleteBookResponse { Version = MarkDeleted(book, request.Version.LocalModifiedUtc) });
 		}
 
 		private ApiResponseBase QueryBooks(Account account, QueryBookRequest request)
@@ -509,19 +518,12 @@ namespace Nornelin.Stubs
 				var bookmark = book.Bookmarks.FirstOrDefault(b => b.Id == local.Id);
 				if (bookmark == null)
 					return Refuse(new DeleteAdditionResponse(), "Bookmark #" + local.Id + " not found.");
-				bookmark.IsDeleted = true;
-				bookmark.LocalModifiedUtc = local.LocalModifiedUtc;
-				bookmark.ModifiedUtc = Now();
-				bookmark.Version = Guid.NewGuid();
+				MarkDeleted(bookmark, local.LocalModifiedUtc);
 				((List<ServerDescriptor>)descriptor.Bookmarks).Add(Descriptor(bookmark));
 			}
 			if (request.Position != null && book.Position != null)
 			{
-				book.Position.IsDeleted = true;
-				book.Position.LocalModifiedUtc = request.Position.LocalModifiedUtc;
-				book.Position.ModifiedUtc = Now();
-				book.Position.Version = Guid.NewGuid();
-				descriptor.Position = VersionOf(book.Position.Version, book.Position.ModifiedUtc);
+				descriptor.Position = MarkDeleted(book.Position, request.Position.LocalModifiedUtc);
 			}
 			return Ok(new DeleteAdditionResponse { Additions = new[] { descriptor } });
 		}
@@ -563,11 +565,7 @@ namespace Nornelin.Stubs
 				return new DeleteCategoryResponse { ErrorType = DeletingCategoryErrorType.NotExists };
 			if (!Accepts(category.Version, category.LocalModifiedUtc, request.Version))
 				return Refuse(new DeleteCategoryResponse { ErrorType = DeletingCategoryErrorType.InvalidRequest }, "Version conflict: the category has changed since.");
-			category.IsDeleted = true;
-			category.LocalModifiedUtc = request.Version.LocalModifiedUtc;
-			category.ModifiedUtc = Now();
-			category.Version = Guid.NewGuid();
-			return Ok(new DeleteCategoryResponse { Version = VersionOf(category.Version, category.ModifiedUtc) });
+			return Ok(new DeleteCategoryResponse { Version = MarkDeleted(category, request.Version.LocalModifiedUtc) });
 		}
 
 		private ApiResponseBase QueryCategories(Account account, QueryCategoryRequest request)

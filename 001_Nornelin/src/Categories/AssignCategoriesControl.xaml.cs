@@ -47,7 +47,7 @@ namespace Nornelin.Categories
             {
                 foreach (var subset in _books[0].Categories)
                 {
-                    // Category kind All matches by Id; any other kind matches by kind alone. The
+                    // Category kind UserCreated matches by Id; any other kind matches by kind alone. The
                     // break ticks only the first matching item per subset.
                     foreach (var item in items.Where(item => subset.Id.Equals(item.Id) && subset.Kind == CategoryKind.UserCreated || subset.Kind.Equals(item.Kind) && subset.Kind != CategoryKind.UserCreated))
                     {

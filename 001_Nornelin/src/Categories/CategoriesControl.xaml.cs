@@ -20,8 +20,7 @@ using System.Runtime.InteropServices.WindowsRuntime;
 namespace Nornelin.Categories {
     public sealed partial class CategoriesControl {
         #region C.tor
-        public CategoriesControl()
-        {
+        public CategoriesControl() {
             InitializeComponent();
             Loaded += LoadedHandler;
         }

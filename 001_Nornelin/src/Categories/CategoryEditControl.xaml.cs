@@ -73,7 +73,7 @@ namespace Nornelin.Categories
                 _isNew = value;
                 if (_isNew)
                 {
-                    // A new category gets a fresh Id and the Default kind, and this replaces any
+                    // A new category gets a fresh Id and the UserCreated kind, and this replaces any
                     // category set earlier, so setting IsNew after Category discards that
                     // category.
                     _category = new Category {Id = Guid.NewGuid(), Kind = CategoryKind.UserCreated};

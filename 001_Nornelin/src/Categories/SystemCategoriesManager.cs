@@ -61,8 +61,8 @@ namespace Nornelin.Categories
         /// <returns> Список категорий с добавленными системными </returns>
         private CategoryCollection AddSystemCategories(CategoryCollection list)
         {
-            // These three categories get no Id here; the order added is the order shown: Favorite,
-            // Opened, Last.
+            // These three categories get no Id here; the order added is the order shown: ToRead,
+            // Reading, Read.
             list.Add(new Category
                 {
                     Name = AppResourceManager.Current.GetString("SystemCategory_" + (int) CategoryKind.ToRead),

@@ -32,10 +32,6 @@ namespace Nornelin.Common
 
 		public static void RegisterFrame(Frame frame, string sessionStateKey)
 		{
-			if (frame.GetValue(FrameSessionStateKeyProperty) != null)
-				throw new InvalidOperationException("Frames can only be registered to one session state key");
-			if (SessionState.ContainsKey(sessionStateKey))
-				throw new InvalidOperationException("Session state key frame already exists");
 			frame.SetValue(FrameSessionStateKeyProperty, sessionStateKey);
 			RegisteredFrames.Add(new WeakReference<Frame>(frame));
 			RestoreFrameNavigationState(frame);

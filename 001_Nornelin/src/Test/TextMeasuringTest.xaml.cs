@@ -6,8 +6,7 @@ using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Documents;
 namespace Nornelin.Test {
 	public sealed partial class TextMeasuringTest:Page {
-		public TextMeasuringTest()
-		{
+		public TextMeasuringTest() {
 			InitializeComponent();
 			Loaded += TextMeasuringTest_Loaded;
 			calculator.PagesCalculated += calculator_PagesCalculated;

@@ -53,8 +53,8 @@ namespace Reader.Functional.Conversion
 						itemContent = itemContent.TrimEnd() + "\n";
 						item.SetContent(itemContent);
 					}
-					// Only the very first word of the first title node is marked TITLE_START
-					// instead of TITLE_INFO; every other title word gets TITLE_INFO.
+					// Only the very first word of the first title node is marked TitleStarts
+					// instead of Title; every other title word gets Title.
 					if (itemIndex == 0 && isFirstNode)
 					{
 						item.Attributes.Add(new FormattingAttribute { Type = FormattingType.TitleStarts });
@@ -72,14 +72,14 @@ namespace Reader.Functional.Conversion
 				}
 				else if (attribute.Type == FormattingType.Section && itemIndex == 0 && isFirstNode)
 				{
-					// SECTION is kept only on the first word of the first node; later words get
+					// Section is kept only on the first word of the first node; later words get
 					// nothing from it.
 					item.Attributes.Add(attribute);
 				}
 				else if (attribute.Type == FormattingType.Paragraph)
 				{
 					// A paragraph's first word is indented with four spaces and forced onto a new
-					// line, and its last word gets the closing LINE_BREAK. A one-word paragraph
+					// line, and its last word gets the closing Paragraph. A one-word paragraph
 					// gets both.
 					if (itemIndex == 0 && isFirstNode)
 					{
@@ -199,7 +199,7 @@ namespace Reader.Functional.Conversion
 				{
 					if (attr.Name.LocalName.ToLowerInvariant().Equals("color"))
 					{
-						// Every color attribute found adds its own FONT_COLOR entry.
+						// Every color attribute found adds its own ForegroundColor entry.
 						attributes.Add(new FormattingAttribute { Type = FormattingType.ForegroundColor, Value = attr.Value });
 					}
 				}
@@ -233,7 +233,7 @@ namespace Reader.Functional.Conversion
 			}
 			else if (name.Equals("section"))
 			{
-				// A section gives two entries: LINE_BREAK first, then SECTION.
+				// A section gives two entries: Paragraph first, then Section.
 				attributes.Add(new FormattingAttribute { Type = FormattingType.Paragraph });
 				attributes.Add(new FormattingAttribute { Type = FormattingType.Section });
 			}
