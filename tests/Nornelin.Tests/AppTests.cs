@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Client.ELNONIX.Objects;
 using Nornelin.Utilities;
+using Windows.UI.Xaml.Markup;
 using Xunit;
 
 namespace Nornelin.Tests
@@ -51,6 +52,42 @@ namespace Nornelin.Tests
 				.Distinct();
 
 			Assert.Empty(loaded.Where(path => !File.Exists(Path.Combine(AppContext.BaseDirectory, path))));
+		}
+
+		[Fact]
+		public void TheXamlRuntimeFindsEveryAppTypeTheMarkupNamesWithWhatItSetsAndEveryPageAFrameOpens()
+		{
+			object provider = Activator.CreateInstance(typeof(App).Assembly.GetType("Nornelin.Nornelin_XamlTypeInfo.XamlTypeInfoProvider"), true);
+			Func<string, IXamlType> byName = name => (IXamlType)provider.GetType().GetMethod("GetXamlTypeByName").Invoke(provider, new object[] { name });
+			string src = Path.Combine(Root, "001_Nornelin", "src");
+
+			foreach (var element in Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories).SelectMany(file => XDocument.Load(file).Descendants())
+				.Where(element => element.Name.NamespaceName.StartsWith("using:")))
+			{
+				string[] parts = element.Name.LocalName.Split('.');
+				IXamlType type = byName(element.Name.NamespaceName.Substring(6) + "." + parts[0]);
+				Assert.NotNull(type);
+				var members = parts.Length > 1 ? new[] { parts[1] }
+					: element.Attributes().Where(attribute => attribute.Name.Namespace == XNamespace.None && !attribute.IsNamespaceDeclaration).Select(attribute => attribute.Name.LocalName);
+				foreach (string member in members)
+					Assert.True(Sets(type, member), type.FullName + "." + member);
+				if (parts.Length == 1 && element.Elements().Any(child => !child.Name.LocalName.Contains('.')))
+					Assert.True(type.ContentProperty != null || !type.UnderlyingType.IsDefined(typeof(ContentPropertyAttribute), false), type.FullName);
+			}
+			foreach (Match page in Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories).SelectMany(file => Regex.Matches(File.ReadAllText(file), @"Navigate\(typeof\((\w+)\)")))
+			{
+				var type = typeof(App).Assembly.GetTypes().Single(t => t.Name == page.Groups[1].Value);
+				Assert.True(byName(type.FullName).IsConstructible);
+			}
+		}
+
+		// The app's types answer for their own members; one a system base type declares is the runtime's.
+		private static bool Sets(IXamlType type, string member)
+		{
+			for (; type.UnderlyingType.Namespace.StartsWith("Nornelin"); type = type.BaseType)
+				if (type.GetMember(member) != null)
+					return true;
+			return type.UnderlyingType.GetMember(member).Length > 0;
 		}
 
 		[Fact]
