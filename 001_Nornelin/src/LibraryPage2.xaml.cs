@@ -33,6 +33,7 @@ namespace Nornelin
             this.InitializeComponent();
             sortingOptions.ItemsSource = new SortingOptionsCollection();
             EventManager.Current.LibraryReloadingNeeded += LibraryReloadingNeededHandler;
+            ContentSettings.Instance.UseEmbeddedCoverChanged += LibraryReloadingNeededHandler;
         }
 
         protected override void LoadState(object navigationParameter, Dictionary<string, object> pageState)

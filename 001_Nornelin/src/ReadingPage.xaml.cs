@@ -68,10 +68,9 @@ namespace Nornelin
         private void SizeChangedHandler(object sender, SizeChangedEventArgs e)
         {
             reader.IsPortrait = e.NewSize.Width < e.NewSize.Height;
-            // In portrait the reader is two pages wide with only its second page on screen, the
+            // In portrait the reader lays out two pages with only its second page on screen, the
             // layout its taps, curl and clips expect.
             double width = reader.IsPortrait ? 2 * e.NewSize.Width : e.NewSize.Width;
-            reader.Margin = new Thickness(e.NewSize.Width - width, 0, 0, 0);
             reader.Resize(new Size(width, e.NewSize.Height));
             if (reader.FProcessor != null)
                 reader.GoTo(pageStartIndex + 1);

@@ -91,7 +91,15 @@ namespace Nornelin.DataModel
             // The subscription lives as long as the static instance. A language change reloads the
             // shelf and catalogs so their localized titles are rebuilt.
             AppResourceManager.Current.UILanguageChanged += UILanguageChangedHandler;
+            Nornelin.Settings.ContentSettings.Instance.UseEmbeddedCoverChanged += UseEmbeddedCoverChangedHandler;
             BuildGroups();
+        }
+
+        private async void UseEmbeddedCoverChangedHandler(object sender, EventArgs e)
+        {
+            // Every tile is built anew: a reload keeps the tiles of books already shown.
+            CurrentRecentGroup.Items.Clear();
+            await RelodRecentItemsAsync();
         }
 
         private async void UILanguageChangedHandler(object sender, EventArgs e)

@@ -57,6 +57,7 @@ namespace Nornelin.Settings {
 			{
 				textColor = value;
 				OnPropertyChanged("TextColor");
+				sampleTextBlock.Foreground = new SolidColorBrush(ColorConverter.HexStringToColor(value));
 			}
 		}
 

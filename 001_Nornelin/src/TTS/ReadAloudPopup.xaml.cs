@@ -156,9 +156,9 @@ namespace Nornelin.TTS
             _currentChapter = null;
             this.ChangeChapterProgress();
 
-            // Content is queued only if speech was running before the switch, so choosing a
-            // chapter while paused just moves the position.
-            if (wasPlaying && AddContent())
+            // The chapter's content is queued either way, so Play reads it after a pause; speech
+            // resumes at once only if it was running before the switch.
+            if (AddContent() && wasPlaying)
             {
                 Play();
             }

@@ -733,24 +733,24 @@ namespace Nornelin.Controls.Curl
 		{
 			ClearHighlightsFromContentItems(new int[] { visual.AnchorIndex });
 
-			// Each page is expected to hold its grid as the first child. The First and Second
-			// types are checked at the previous, current and next positions.
-			var curCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Current).Children[0] as Grid;
-			var prevCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Previous).Children[0] as Grid;
-			var nextCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Next).Children[0] as Grid;
-			var curacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Current).Children[0] as Grid;
-			var prevacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Previous).Children[0] as Grid;
-			var nextacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Next).Children[0] as Grid;
+			// A page holds its grid as the first child; one left empty since the pages were cleared
+			// gives null. The First and Second types are checked at the previous, current and next positions.
+			var curCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Current).Children.FirstOrDefault() as Grid;
+			var prevCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Previous).Children.FirstOrDefault() as Grid;
+			var nextCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Next).Children.FirstOrDefault() as Grid;
+			var curacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Current).Children.FirstOrDefault() as Grid;
+			var prevacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Previous).Children.FirstOrDefault() as Grid;
+			var nextacceptNext = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, PageDispatcher.PagePositions.Next).Children.FirstOrDefault() as Grid;
 			RemoveHighlightFromLoadedPages(new int[] { visual.AnchorIndex }, new Grid[] { curCurrent, prevCurrent, nextCurrent, curacceptNext, prevacceptNext, nextacceptNext });
 		}
 
 		public void RemoveHighlights(int[] anchorIndexes)
 		{
 			ClearHighlightsFromContentItems(anchorIndexes);
-			var curCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Current).Children[0] as Grid;
-			var curPfirst = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Third, PageDispatcher.PagePositions.Current).Children[0] as Grid;
-			var prevCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Previous).Children[0] as Grid;
-			var nextCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Next).Children[0] as Grid;
+			var curCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Current).Children.FirstOrDefault() as Grid;
+			var curPfirst = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Third, PageDispatcher.PagePositions.Current).Children.FirstOrDefault() as Grid;
+			var prevCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Previous).Children.FirstOrDefault() as Grid;
+			var nextCurrent = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.First, PageDispatcher.PagePositions.Next).Children.FirstOrDefault() as Grid;
 			RemoveHighlightFromLoadedPages(anchorIndexes, new Grid[] { curCurrent, curPfirst, prevCurrent, nextCurrent });
 		}
 
@@ -793,7 +793,7 @@ namespace Nornelin.Controls.Curl
 		{
 			UpdateHighLightsInContentItems(visual);
 			Grid curCurrent = visual.Parent as Grid;
-			Grid curPfirst = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Third, PageDispatcher.PagePositions.Current).Children[0] as Grid;
+			Grid curPfirst = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Third, PageDispatcher.PagePositions.Current).Children.FirstOrDefault() as Grid;
 			// Only the visual's own grid and the current Third page are recoloured; other loaded
 			// pages keep the old colour until they are rebuilt.
 			foreach (var containerGrid in new Grid[] { curCurrent, curPfirst })

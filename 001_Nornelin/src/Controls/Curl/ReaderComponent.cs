@@ -84,8 +84,11 @@ namespace Nornelin.Controls.Curl
             // Compares the aspect ratio with exact floating-point equality, so the flag is set
             // only when Width / Height produces exactly this double.
             this.isOriginalAspectRatio = (newSize.Width / newSize.Height) == 1.63013698630137;
-            this.Width = newSize.Width;
+            // In portrait the control is one page wide and shows the second of the two pages:
+            // mainGrid lies one page to its left.
+            this.Width = IsPortrait ? newSize.Width / 2 : newSize.Width;
             this.Height = newSize.Height;
+            this.mainGrid.Margin = new Thickness(this.Width - newSize.Width, 0, 0, 0);
             this.ChangeControlSize(newSize);
             this.calculator.ChangeSize(newSize.Width, newSize.Height);
             this.Set3rdPagePosition();

@@ -39,6 +39,9 @@ namespace Nornelin.DataModel.Objects
 
         private static void ApplyCustomTemplate(BookCover cov)
         {
+            // With the embedded covers switched off, every book shows as one without its own image.
+            if (!Nornelin.Settings.ContentSettings.Instance.UseImbeddedCover)
+                cov.ImagePath = "ms-appx:///Assets/DefaultCover.jpg";
             // A path inside the app package means stock art rather than the book's own image. Such
             // covers use the no-image template, with title and author upper-cased so they read as
             // the cover.
