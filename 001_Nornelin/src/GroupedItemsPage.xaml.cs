@@ -1,4 +1,5 @@
 using Client.ELNONIX.Managers;
+using Client.ELNONIX.Objects;
 using Nornelin.AppRatring;
 using Nornelin.Common;
 using Nornelin.Launch;
@@ -31,6 +32,17 @@ namespace Nornelin
         {
             this.InitializeComponent();
             trialBand.Visibility = InAppManager.Current.IsTrial ? Visibility.Visible : Visibility.Collapsed;
+            catalogsList.ItemsSource = StoresDataSource.ActiveStores;
+        }
+
+        /// <summary>
+        /// A catalog chosen from the full list opens as its tile does.
+        /// </summary>
+        private void CatalogSelectedHandler(object sender, SelectionChangedEventArgs e)
+        {
+            var store = catalogsList.SelectedItem as IStore;
+            if (store != null)
+                Frame.Navigate(typeof(StorePage), store.Id.ToString());
         }
 
         private void LibraryClickHandler(object sender, RoutedEventArgs e)

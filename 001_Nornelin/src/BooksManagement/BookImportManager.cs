@@ -328,10 +328,10 @@ namespace Nornelin.BooksManagement
             }
 
             var categories = (await new CategoryApiManager().DownloadCategories()).Select(ToCategory).ToList();
-            var localCategories = await new CategoryManager().GetList();
+            var localCategories = await new CategoryManager().GetSyncUserCategories();
 
             // This is a left outer join. It keeps every server category whose id is not among the
-            // categories already stored locally.
+            // user categories already stored locally, those marked deleted but not yet synced too.
             var modifiedCategories = (from convCat in categories
                                       join exCat in localCategories on convCat.Id equals exCat.Id into newSet
                                       from ns in newSet.DefaultIfEmpty()

@@ -14,10 +14,9 @@ namespace Nornelin.BooksManagement
     {
 
         /// <summary>
-        /// Rebuilt on every AddToDownloadQueue call and shared by all running HandleDownloadAsync
-        /// tasks, so one call can swap the list that an earlier task later removes from.
+        /// The transfers this manager is handling, shared by all running HandleDownloadAsync tasks.
         /// </summary>
-        List<DownloadOperation> activeDownloads;
+        List<DownloadOperation> activeDownloads = new List<DownloadOperation>();
         CancellationTokenSource cts;
 
         public DownloadManager()
@@ -57,14 +56,11 @@ namespace Nornelin.BooksManagement
         }
         
         /// <summary>
-        /// Re-attaches to transfers the system is already running and waits until every one of them
-        /// finishes, succeeds or fails.
+        /// Re-attaches to transfers the system is running that this manager is not handling yet
+        /// (those of an earlier run) and waits until every one of them finishes, succeeds or fails.
         /// </summary>
         async Task DiscoverActiveDownloadsAsync()
         {
-            activeDownloads = new List<DownloadOperation>();
-
-            
             IReadOnlyList<DownloadOperation> downloads = null;
             try
             {
@@ -86,7 +82,8 @@ namespace Nornelin.BooksManagement
                 List<Task> tasks = new List<Task>();
                 foreach (DownloadOperation download in downloads)
                 {
-                    tasks.Add(HandleDownloadAsync(download, false));
+                    if (!activeDownloads.Exists(active => active.Guid == download.Guid))
+                        tasks.Add(HandleDownloadAsync(download, false));
                 }
 
                 // Don't continue until all tasks are completed
@@ -109,8 +106,8 @@ namespace Nornelin.BooksManagement
          
             
 
-            // A new download starts only after every already-running transfer has ended, since
-            // this waits on them all.
+            // A new download starts only after every transfer left from an earlier run has ended,
+            // since this waits on them all.
             await DiscoverActiveDownloadsAsync();
 
             Uri source;

@@ -185,6 +185,7 @@ namespace Nornelin.DataModel
         public static async Task ReloadStores()
         {
             await _bookShelfDataSource.ReloadSouresInt();
+            await StoresDataSource.ReloadStoresAsync();
         }
         public static async Task ReloadOffersS(){
             await _bookShelfDataSource.ReloadOffers();

@@ -33,7 +33,8 @@ namespace Nornelin.Stores
             storeName.Text = store.Name ?? "";
             userName.Text = store.UserName ?? "";
             signUpButton.Visibility = store.AllowsSignUp ? Visibility.Visible : Visibility.Collapsed;
-            passwordButton.Visibility = store.HasPasswordResetFunctionality ? Visibility.Visible : Visibility.Collapsed;
+            // The processor answers a password reset with the store's link.
+            passwordButton.Visibility = store.HasPasswordResetFunctionality || !string.IsNullOrEmpty(store.ForgotPasswordLink) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

@@ -26,6 +26,10 @@ namespace Reader.Functional.Processors
       // The current feed's own address: CurrentUrl is the last one asked, which may be the
       // feed's OpenSearch description.
       private string feedUrl;
+      // The list shows pages in a row: its "previous" link is its first page's, its "next" link
+      // its last page's.
+      private string previousLink;
+      private string nextLink;
       // The thread the processor is made on (the UI thread), which its answers are raised on.
       private readonly SynchronizationContext context = SynchronizationContext.Current;
 
@@ -54,8 +58,8 @@ namespace Reader.Functional.Processors
 
       public virtual bool RequiresAuthentificationToViewBookDetails { get { return false; } }
       public bool CanGoBack { get { return History.Count > 0; } }
-      public virtual bool CanScrollDown { get { return GetFeedLink("next") != null; } }
-      public virtual bool CanScrollUp { get { return GetFeedLink("previous") != null; } }
+      public virtual bool CanScrollDown { get { return nextLink != null; } }
+      public virtual bool CanScrollUp { get { return previousLink != null; } }
       public bool HasBookShelf { get { return !string.IsNullOrEmpty(Store.BookShelfUrl) && !Store.BookShelfInBrowser; } }
       public bool HasSearchSupport { get { return !Store.CantSearch && searchTemplate != null; } }
 
@@ -76,7 +80,7 @@ namespace Reader.Functional.Processors
 
       public virtual async Task<IStoreItem[]> SendScrollDownRequestAsync()
       {
-         return await LoadFeedAsync(GetFeedLink("next"));
+         return await LoadFeedAsync(nextLink, first: false);
       }
 
       public void SendRootFolderRequest()
@@ -97,7 +101,7 @@ namespace Reader.Functional.Processors
 
       public void SendScrollUpRequest()
       {
-         Raise(LoadFeedAsync(GetFeedLink("previous")), () => GetPreviousPortionOfItemsResponseReceived);
+         Raise(LoadFeedAsync(previousLink, last: false), () => GetPreviousPortionOfItemsResponseReceived);
       }
 
       public void SendRefreshRequest()
@@ -144,7 +148,10 @@ namespace Reader.Functional.Processors
          CurrentFeed.Load(CurrentFeedString);
       }
 
-      private async Task<IStoreItem[]> LoadFeedAsync(string url)
+      /// <summary>
+      /// Loads a feed as the list's first page, its last, or (a folder, the root, a search) both.
+      /// </summary>
+      private async Task<IStoreItem[]> LoadFeedAsync(string url, bool first = true, bool last = true)
       {
          var response = await SendWebClientRequestAsync(url, Store.UserName, Store.Password);
          if (response == null)
@@ -152,6 +159,10 @@ namespace Reader.Functional.Processors
          CurrentFeedString = await response.Content.ReadAsStringAsync();
          SetCurrentFeedFromString();
          feedUrl = url;
+         if (first)
+            previousLink = GetFeedLink("previous");
+         if (last)
+            nextLink = GetFeedLink("next");
          currentItems = CurrentFeed.Items.Select(item => (IStoreItem)item.ToOPDSStoreItem(url)).Where(item => item != null).ToArray();
          foreach (var item in currentItems.Where(item => string.IsNullOrEmpty(item.UID)))
             item.UID = item.BookUrl;
