@@ -61,7 +61,9 @@ namespace Nornelin.Tests
 			Func<string, IXamlType> byName = name => (IXamlType)provider.GetType().GetMethod("GetXamlTypeByName").Invoke(provider, new object[] { name });
 			string src = Path.Combine(Root, "001_Nornelin", "src");
 
-			foreach (var element in Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories).SelectMany(file => XDocument.Load(file).Descendants())
+			// The copies in the build output, as the runtime gets them: their events are hooked by Connect.
+			foreach (var element in Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories)
+				.SelectMany(file => XDocument.Load(Path.Combine(AppContext.BaseDirectory, Path.GetRelativePath(src, file))).Descendants())
 				.Where(element => element.Name.NamespaceName.StartsWith("using:")))
 			{
 				string[] parts = element.Name.LocalName.Split('.');
