@@ -60,7 +60,7 @@ namespace Nornelin.AppResuming
                     + Serialize(item, item.GetType()));
             }
             // An empty array gives just the two markers, which DeserializeParameters reads back as
-            // one empty piece; that piece has no type separator and fails on the index.
+            // an empty array.
             var serializedString = PAGE_PARAMETERS_START_SEPARATOR
                 + string.Join(PARAMETERS_SEPARATOR, serializedParameters)
                 + PAGE_PARAMETERS_END_SEPARATOR;
@@ -75,7 +75,7 @@ namespace Nornelin.AppResuming
             // wrong place.
             foreach (var serializedParameter in ((string)serializedString).Replace(PAGE_PARAMETERS_START_SEPARATOR, "")
                 .Replace(PAGE_PARAMETERS_END_SEPARATOR, "")
-                .Split(new string[] { PARAMETERS_SEPARATOR }, StringSplitOptions.None))
+                .Split(new string[] { PARAMETERS_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var splittedParameter = serializedParameter.Split(new string[] { TYPE_SEPARATOR }, StringSplitOptions.None);
                 // Type.GetType returns null for a name it cannot resolve, so the type must still
