@@ -189,7 +189,7 @@ namespace Nornelin.BooksManagement
             bookInfo.LastOpened = DateTime.Now;
 
             bookInfo.Genres = manager.GetGenres();
-            bookInfo.SynchronizationEnabled = coverUID.SynchronizationEnabled;
+            if (coverUID != null) bookInfo.SynchronizationEnabled = coverUID.SynchronizationEnabled;
             bookInfo.IsNew = true;
             // The UID is the copied file's name without extension, which is the cover UID whenever
             // that was a valid GUID.
@@ -204,7 +204,7 @@ namespace Nornelin.BooksManagement
             // spaces. Books whose cover image path starts with "/SampleBooks" are imported even
             // when a match exists.
             bool bookAlreadyExists = await IsBookAlreadyInLibrary(bi.Title, bi.Author);
-            if (bookAlreadyExists && !coverUID.ImagePath.StartsWith("/SampleBooks"))
+            if (bookAlreadyExists && (coverUID == null || !coverUID.ImagePath.StartsWith("/SampleBooks")))
             {
                 OnBookImportFinished(this, bi, true);
                 return;
