@@ -87,7 +87,17 @@ namespace Nornelin.BooksManagement
         public void RemoveByGuid(string guid)
         {
             string uid = guids[guid];
-            Remove(uid);
+            int index = IndexOf(uid);
+            if (index != -1)
+            {
+                importingItems.RemoveAt(index);
+
+                if (importingItems.Count == 0)
+                {
+                    OnListCleared();
+                }
+            }
+            guids.Remove(guid);
         }
 
         /// <summary>
