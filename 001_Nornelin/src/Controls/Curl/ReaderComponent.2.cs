@@ -227,7 +227,7 @@ namespace Nornelin.Controls.Curl
 
         private Grid GetCurrentGrid()
         {
-            var position = isMovingRight ? PageDispatcher.PagePositions.Next : PageDispatcher.PagePositions.Previous;
+            var position = isMovingRight ? PageDispatcher.PagePositions.Previous : PageDispatcher.PagePositions.Next;
             var page = PageDispatcher.Current.GetPage<StackPanel>(PageDispatcher.PageTypes.Second, position);
             if (page == null)
             {
@@ -539,10 +539,10 @@ namespace Nornelin.Controls.Curl
 
                     currentGrid = null;
                     SwitchPagesBeforeMovingBack();
+                    OnPageTurningStarted();
                 }
 
                 isMovingRight = true;
-                OnPageTurningStarted();
 
                 var value = integrity / 80;
                 // The backward turn starts near LastPercent - 5 and decreases as the drag
