@@ -658,7 +658,7 @@ namespace Nornelin.Controls.Curl
                     Rect rowRect = TransformToVisual(innerContainer).TransformBounds(selectedWordArea);
                     MoveSelectionEdge(edge,
                         innerContainer.TransformToVisual(this)
-                            .TransformPoint(new Point(rowRect.Left + clearanceToEdgeCenter,
+                            .TransformPoint(new Point(rowRect.Left - clearanceToEdgeCenter,
                                 rowRect.Bottom - clearanceToEdgeCenter)));
                 }
             }
