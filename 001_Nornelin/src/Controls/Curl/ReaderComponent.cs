@@ -241,7 +241,7 @@ namespace Nornelin.Controls.Curl
             this.pageThreeHolderGrid.ColumnDefinitions[0].Width = new GridLength(this.pageThreeHolderGrid.ColumnDefinitions[0].Width.Value * horMult);
             this.pageThreeHolderGrid.ColumnDefinitions[1].Width = new GridLength(this.pageThreeHolderGrid.ColumnDefinitions[1].Width.Value * horMult);
             this.pageThreeHolderGrid.Clip.Rect = new Rect(0, 0, this.pageThreeHolderGrid.Clip.Rect.Width * horMult, this.pageThreeHolderGrid.Clip.Rect.Height * vertMult);
-            ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterX = ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterX * vertMult;
+            ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterX = ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterX * horMult;
             ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterY = ((this.pageThreeHolderGrid.Clip.Transform as TransformGroup).Children[1] as RotateTransform).CenterY * vertMult;
         }
 
