@@ -258,6 +258,8 @@ namespace Nornelin.Controls
             while (!overflow.HasOverflowContent)
             {
                 var formattedParagraph = this.processor.GetFormattedParagraph(LogicalDirection.Forward);
+                if (formattedParagraph.Count == 0)
+                    break;
                 Paragraph newParagraph = new Paragraph();
                 textBlock.Blocks.Add(newParagraph);
 
@@ -299,8 +301,8 @@ namespace Nornelin.Controls
             if (cnt == 0) return false;
 
             OnNeedUpdateLayout();
-            // The first inline's index minus one is what SaveCurrentIndex persists and what
-            // OpenBook later passes back in as the starting index.
+            // The first inline's index minus one; SaveCurrentIndex persists one more, the first
+            // inline's index, which OpenBook later passes back in as the starting index.
             textBlock.SetValue(FlippingProperties.PageStartIndexProperty, ((textBlock.Blocks[0] as Paragraph).Inlines[0].GetValue(FormattingProcessor.ContentItemProperty) as ContentItem).Index - 1);
             //The index of the first char after the page start
             textBlock.SetValue(FlippingProperties.ContentIndexProperty, this.GetNewIndexFwd(overflow));
@@ -552,12 +554,12 @@ namespace Nornelin.Controls
         {
             //Getting the index of the first character on the screen, that way we know where to start the content
             DoublePage left = this.GetDoublePage(PagePlace.Current);
-            // The page start of the first column on screen is the value OpenBook reads back as
-            // CurrentPageStartsAt.
+            // The first item of the first column on screen, one past its page start, is the value
+            // OpenBook reads back as CurrentPageStartsAt.
             int index = (int)left.FirstBlock.GetValue(FlippingProperties.PageStartIndexProperty);
             var manager = new BookInfoManager();
             var bookInfo = await manager.Get(this.filePath);
-            bookInfo.CurrentPageStartsAt = index;
+            bookInfo.CurrentPageStartsAt = index + 1;
             bookInfo.LastOpened = DateTime.Now;
             await manager.Update(bookInfo);
         }
@@ -718,6 +720,15 @@ namespace Nornelin.Controls
 
         private async void TurnPageBack(Grid page)
         {
+            if (StaticBlock != null)
+            {
+                StaticBlock.RenderTransform = null;
+                LayoutRoot.Children.Remove(StaticBlock);
+                (StaticParent as Grid).Children.Remove(ReplacementBlock);
+                (StaticParent as Grid).Children.Insert(0, StaticBlock);
+                StaticBlock = null;
+            }
+
             Border frontShadow = this.GetLeftPageFrontShadow(page);
             DoubleAnimationUsingKeyFrames frontShadowAnimation = this.GetFrontShadowAnimationFwd(frontShadow);
             frontShadowAnimation.SetValue(FlippingProperties.AnimatedObject, frontShadow);
@@ -837,6 +848,9 @@ namespace Nornelin.Controls
 
             StaticParent = (old.FirstBlock.Parent as FrameworkElement);
             ReplacementBlock = new RichTextBlock();
+            var replacementOverflow = new RichTextBlockOverflow();
+            this.SetOverflowStyle(replacementOverflow);
+            ReplacementBlock.OverflowContentTarget = replacementOverflow;
 
             // The placeholder goes in at the same child index, so GetDoublePage still finds a
             // RichTextBlock at Children[0].
@@ -1011,6 +1025,7 @@ namespace Nornelin.Controls
         /// </summary>
         private void SettingsSavedHandler(object sender, EventArgs e)
         {
+            this.startingIndex = (int)this.GetDoublePage(PagePlace.Current).FirstBlock.GetValue(FlippingProperties.PageStartIndexProperty) + 1;
             this.FillInitialData();
         }
 
