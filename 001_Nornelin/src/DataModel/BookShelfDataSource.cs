@@ -133,6 +133,8 @@ namespace Nornelin.DataModel
             // sees whatever the running reload produces.
             if (isReloadingRecent) return;
             isReloadingRecent = true;
+            try
+            {
             var currentRecentGroup = CurrentRecentGroup;
             var items=await GetRecentItems(currentRecentGroup);
             for (int i = 0; i < items.Count; i++)
@@ -164,7 +166,11 @@ namespace Nornelin.DataModel
             {
                 currentRecentGroup.Items.RemoveAt(currentRecentGroup.Items.Count - 1);
             }
-            isReloadingRecent = false;
+            }
+            finally
+            {
+                isReloadingRecent = false;
+            }
         }
 
         private async Task ReloadSouresInt()
