@@ -419,7 +419,7 @@ namespace Nornelin.DataModel.Objects
                 costDisplay = value;
                 // Only the exact literal "free" is replaced by the localized label. Any other
                 // value is stored as given.
-                if (costDisplay.Equals("free"))
+                if ("free".Equals(costDisplay))
                 {
                     costDisplay = AppResourceManager.Current.GetString("BookCover_Free");
                 }
