@@ -353,6 +353,12 @@ namespace Nornelin.DataModel.Virtualization
 
         async void GetFolderResponseReceivedHandler(IStoreItem[] items)
         {
+            var dispatcher = CoreApplication.MainView.CoreWindow.Dispatcher;
+            if (!dispatcher.HasThreadAccess)
+            {
+                await dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => GetFolderResponseReceivedHandler(items));
+                return;
+            }
             try
             {
                 items = await MergeNornelinItemsWithLocal(items);
