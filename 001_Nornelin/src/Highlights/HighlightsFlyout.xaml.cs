@@ -462,8 +462,11 @@ namespace Nornelin.Highlights
                 foundHighlight.IsDirty = true;
                 await highlightManager.Update(foundHighlight);
                 // HighlightVisual and its TextBlock know the anchor so the update is enough
-                ExistingVisual.Color = ContentSettings.Instance.HighlightColor;
-                OnHighlightUpdated(ExistingVisual);
+                if (ExistingVisual != null)
+                {
+                    ExistingVisual.Color = ContentSettings.Instance.HighlightColor;
+                    OnHighlightUpdated(ExistingVisual);
+                }
             };
             // Closing the popup raises its Closed event, which leads to PopupClosedHandler and
             // ScreenHidden.
