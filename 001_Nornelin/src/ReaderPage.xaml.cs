@@ -94,6 +94,8 @@ namespace Nornelin
 			while (overflow.HasOverflowContent == false)
 			{
 				var lines = await GetParagraph(LogicalDirection.Forward);
+				if (lines == null || lines.Count == 0)
+					break;
 				var content = new List<Inline>();
 				content.AddRange(lines);
                 Paragraph block = new Paragraph();
@@ -128,7 +130,7 @@ namespace Nornelin
 		}
 
 		/// <summary>
-		/// Finds the paragraph that contains the overflow's start offset and returns one past the
+		/// Finds the paragraph that contains the overflow's start offset and returns the
 		/// index of the inline at that offset. If nothing matches, it keeps the current
 		/// ContentIndex.
 		/// </summary>
@@ -143,7 +145,7 @@ namespace Nornelin
 					if (firstInline.Count() > 0)
 					{
 						ContentItem item = firstInline.First().GetValue(FormattingProcessor.ContentItemProperty) as ContentItem;
-						return item.Index + 1;
+						return item.Index;
 					}
 					else
 					{
