@@ -85,7 +85,7 @@ namespace Nornelin.Search
             }
 
             //First index
-            if (words[0].Length + 1 < endCharacters)
+            if (startIndex > 0 && words[0].Length + 1 < endCharacters)
             {
                 // The first word and its following space are removed when shorter than the leading
                 // context, because it may have been cut mid-word.
