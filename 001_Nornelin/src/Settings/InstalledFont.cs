@@ -29,7 +29,10 @@ namespace Nornelin.Settings
                 {
                     // Fall back to the English family name when the current culture has no
                     // localized entry, so each family still gets a name.
-                    names.FindLocaleName("en-us", out index);
+                    if (!names.FindLocaleName("en-us", out index))
+                    {
+                        index = 0;
+                    }
                 }
                 string name = names.GetString(index);
                 result.Add(new InstalledFont { Name = name });
