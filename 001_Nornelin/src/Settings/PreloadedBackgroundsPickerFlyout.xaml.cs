@@ -139,6 +139,7 @@ namespace Nornelin.Settings
                         new FileProcessor().CopyToFolder(imageFile, filename, curFolder);
 
                 ContentSettings.Instance.BackgroundImage = path;
+                OnBackgroundChanged();
                 CloseFlyout();
             };
 
