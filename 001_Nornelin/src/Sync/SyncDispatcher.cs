@@ -142,9 +142,12 @@ namespace Nornelin.Sync
             }
             catch (Exception)
             {
-                // Hidden without the window and setting checks, so a failed sync never leaves the
-                // bar showing.
-                HideProgress();
+                // Hidden without the setting check, so a failed sync never leaves the bar showing;
+                // skipped when this thread has no core window to show the bar on.
+                if (CoreWindow.GetForCurrentThread() != null)
+                {
+                    HideProgress();
+                }
             }
             // Also reached after an exception, so a failed sync does not block later ones.
             _syncInProgress = false;
