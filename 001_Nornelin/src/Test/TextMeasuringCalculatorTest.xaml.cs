@@ -33,7 +33,7 @@ namespace Nornelin.Test {
 
 		private double LineHeight {
 			get {
-				return measureBlock.ActualHeight;
+				return measureBlock.DesiredSize.Height;
 			}
 		}
 
@@ -72,8 +72,8 @@ namespace Nornelin.Test {
 		private List<Paragraph> GetPage() {
 			bool overflow = false;
 			var paragraphs = new List<Paragraph>();
-			// h is a field and is not reset between calls. Once a page fills, a second call finds
-			// h already at or near the limit and may add nothing.
+			// h is a field and is reset at the start of each call, so every page starts empty.
+			this.h = 0;
 			while (this.height > this.h && !overflow) {
 				var paragraph = new Paragraph();
 				this.richTextBlock.Blocks.Add(paragraph);
@@ -95,19 +95,26 @@ namespace Nornelin.Test {
 				if (this.h > this.height) {
 					while (this.h > this.height) {
 						var child = this.richTextColumns.Children[this.richTextColumns.Children.Count - 1];
-						// Inlines whose offset plus the baseline reaches the start of the last
-						// overflow column are dropped, from the end of the paragraph backwards.
+						// Inlines whose offset reaches the start of the last overflow column are
+						// dropped, from the end of the paragraph backwards; if none does, the last
+						// inline is dropped.
 						// The text is only trimmed, and nothing moves to the next page.
 						var start = (child as RichTextBlockOverflow).ContentStart.Offset;
-						var baseline = (child as RichTextBlockOverflow).BaselineOffset;
-						for (int i = paragraph.Inlines.Count - 1; i > -1; i--)
-							if (paragraph.Inlines[i].ContentStart.Offset + baseline >= start)
+						int count = paragraph.Inlines.Count;
+						for (int i = count - 1; i > -1; i--)
+							if (paragraph.Inlines[i].ContentStart.Offset >= start)
 								paragraph.Inlines.RemoveAt(i);
 							else
 								break;
+						if (paragraph.Inlines.Count == count) {
+							if (count == 0)
+								break;
+							paragraph.Inlines.RemoveAt(count - 1);
+						}
 						this.richTextBlock.UpdateLayout();
 						this.h = this.richTextColumns.Children.Count * this.LineHeight;
 					}
+					overflow = true;
 				}
 			}
 			// The paragraphs are detached from the measuring block so the page can add them to
