@@ -73,6 +73,8 @@ namespace Nornelin.Tests
 			});
 			a.Bookmarks.Bookmarks.Add(new BookMark { Id = Guid.NewGuid(), BookFilePath = @"Books\tale.fb2", BookmarkType = (int)BookMarkType.Bookmark, AnchorIndex = 40, IsDirty = true, LocalModified = DateTime.Now });
 			a.Bookmarks.Bookmarks.Add(new BookMark { Id = Guid.NewGuid(), BookFilePath = @"Books\tale.fb2", BookmarkType = (int)BookMarkType.Highlight, AnchorIndex = 50, Content = "two words", Note = "note", IsDirty = true, LocalModified = DateTime.Now });
+			// A bookmark deleted before the book's first sync does not go to the server.
+			a.Bookmarks.Bookmarks.Add(new BookMark { Id = Guid.NewGuid(), BookFilePath = @"Books\tale.fb2", BookmarkType = (int)BookMarkType.Bookmark, AnchorIndex = 60, IsDeleted = true, IsDirty = true, LocalModified = DateTime.Now });
 			a.Categories.Categories.Add(new Category { Id = categoryId, Name = "Favourites", Kind = CategoryKind.UserCreated, IsDirty = true, LocalModified = DateTime.Now });
 			// The same book imported on the other device has the same UID.
 			var b = new Device();

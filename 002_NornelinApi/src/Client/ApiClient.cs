@@ -610,13 +610,18 @@ namespace Nornelin.Api.Client
 						{
 							if (book.Bookmarks != null && book.Bookmarks.Count > 0)
 							{
-								if (addResponse.Bookmarks == null || addResponse.Bookmarks.Count != book.Bookmarks.Count)
+								// A bookmark deleted before the book's first sync is not sent; it is left
+								// deleted, not dirty, with nothing to delete on the server.
+								var liveBookmarksCount = book.Bookmarks.Count(i => !i.IsDeleted);
+								foreach (var deletedBookmark in book.Bookmarks.Where(i => i.IsDeleted))
+									deletedBookmark.IsDirty = false;
+								if (addResponse.Bookmarks == null || addResponse.Bookmarks.Count != liveBookmarksCount)
 								{
 									addError(new SynchronizationError
 									{
 										Model = book,
 										ErrorType = SynchronizationErrorType.ApiConsistencyError,
-										ErrorMessage = $"Unexpected server result when adding new book #{book.Id}: bookmarks count doesn't match (server={addResponse.Bookmarks?.Count.ToString() ?? "[null]"}, local={book.Bookmarks.Count})."
+										ErrorMessage = $"Unexpected server result when adding new book #{book.Id}: bookmarks count doesn't match (server={addResponse.Bookmarks?.Count.ToString() ?? "[null]"}, local={liveBookmarksCount})."
 									});
 								}
 

@@ -350,8 +350,8 @@ namespace Nornelin.Api.Client.Synchorinization
 			var request = new AddBookRequest();
 			book.WriteRequest(request);
 			request.LocalModifiedUtc = book.LocalModifiedUtc();
-			// A new book carries its position and all bookmarks in one request, with no dirty or
-			// deleted filtering.
+			// A new book carries its position and all bookmarks not deleted in one request, with no
+			// dirty filtering.
 			if (book.Position != null)
 			{
 				request.Position = new PositionEditor
@@ -366,6 +366,7 @@ namespace Nornelin.Api.Client.Synchorinization
 			if (book.Bookmarks != null && book.Bookmarks.Count > 0)
 			{
 				request.Bookmarks = book.Bookmarks
+					.Where(i => !i.IsDeleted)
 					.Select(i => i.ToEditor())
 					.ToList();
 			}
