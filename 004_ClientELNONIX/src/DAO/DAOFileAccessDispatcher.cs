@@ -63,6 +63,8 @@ namespace Client.ELNONIX.DAO
 
             await feed.GetWritePermission(token);
 
+            try
+            {
             // gets the destination file
             StorageFile file = await GetFile(filePath);
             XmlSerializer xmlSerializer = new XmlSerializer(collectionType);
@@ -84,9 +86,12 @@ namespace Client.ELNONIX.DAO
             
             // writes the destination file
             await FileIO.WriteBytesAsync(file, serializedBytes);
-
+            }
+            finally
+            {
             // releases the token and makes the file available for subsequent writes
             feed.RedeemToken(token);
+            }
         }
 
         private string GetBackupName(string fileName)
@@ -164,6 +169,7 @@ namespace Client.ELNONIX.DAO
             // only if the caller says a backup exists.
             if ((content == null || content.Size == 0) && hasBackup)
             {
+                if (content != null) content.Dispose();
                 file = await GetFile(GetBackupName(filePath));
                 content = await file.OpenReadAsync();
 
@@ -176,8 +182,10 @@ namespace Client.ELNONIX.DAO
                 });
             }
 
-            Stream stream = content.AsStreamForRead();
-            IList list = LoadFeed(stream, collectionType);
+            IList list;
+            using (content)
+            using (Stream stream = content.AsStreamForRead())
+                list = LoadFeed(stream, collectionType);
             feed.SetFeed(list);
 
             feed.RedeemToken(tokenRead);
