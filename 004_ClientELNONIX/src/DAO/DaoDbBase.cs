@@ -119,7 +119,8 @@ namespace Client.ELNONIX.DAO
             }
             catch (Exception)
             {
-
+                Dispose();
+                throw;
             }
         }
 
@@ -128,18 +129,21 @@ namespace Client.ELNONIX.DAO
             await CheckDatabase();
             try
             {
+                DataBase.BeginTransaction();
                 foreach (var item in items)
                 {
                     DataBase.Insert(item);
                 }
                 DataBase.Commit();
-                // Reached only if every insert succeeded; after a failure the connection stays
-                // open.
+                // Reached only if every insert succeeded; after a failure the transaction is
+                // rolled back and the connection closed.
                 Dispose();
             }
             catch
             {
-
+                DataBase.Rollback();
+                Dispose();
+                throw;
             }
         }
 
@@ -154,6 +158,8 @@ namespace Client.ELNONIX.DAO
             }
             catch
             {
+                Dispose();
+                throw;
             }
         }
 
@@ -168,7 +174,8 @@ namespace Client.ELNONIX.DAO
             }
             catch
             {
-
+                Dispose();
+                throw;
             }
         }
 
