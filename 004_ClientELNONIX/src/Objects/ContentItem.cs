@@ -42,7 +42,6 @@ namespace Client.ELNONIX.Objects
         /// <summary>
         /// Serialized form of the content: a stream is returned as base64 text.
         /// </summary>
-        [XmlIgnore]
         public string Content
         {
             get
