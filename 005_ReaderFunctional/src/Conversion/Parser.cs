@@ -184,14 +184,20 @@ namespace Reader.Functional.Conversion
 						path = path.Replace("/", @"\");
 						string prefix = this.ChapterFilePath.Replace("/", @"\");
 
-						// A leading ".." drops one folder from the chapter path for each remaining
-						// path segment, the file name included; "../img/a.png" in
-						// "OEBPS/Text/c1.xhtml" drops three levels.
+						// Leading ".." segments drop the file name and then one folder from the
+						// chapter path for each step; "../img/a.png" in "OEBPS/Text/c1.xhtml"
+						// resolves to "OEBPS\img\a.png".
 						if (path.StartsWith(".."))
 						{
 							path = path.Remove(0, 2);
 
-							int length = path.Split(new string[] { @"\" }, StringSplitOptions.RemoveEmptyEntries).Length;
+							int length = 2;
+							while (path.StartsWith(@"\.."))
+							{
+								path = path.Remove(0, 3);
+								length++;
+							}
+
 							for (int j = 0; j < length; j++)
 							{
 								prefix = prefix.Remove(prefix.LastIndexOf(@"\"));
