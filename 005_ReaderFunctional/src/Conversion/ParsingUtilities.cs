@@ -174,9 +174,9 @@ namespace Reader.Functional.Conversion
 
 				if(!Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.HasThreadAccess)
 				{
-					// RunAsync is not awaited, so off the UI thread the bold attribute can be
-					// added after this method has already returned the list.
-					Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, h);
+					// Off the UI thread, wait until the dispatcher has added the bold attribute
+					// before the list is returned.
+					Windows.ApplicationModel.Core.CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, h).AsTask().Wait();
 				}
 				else
 				{
