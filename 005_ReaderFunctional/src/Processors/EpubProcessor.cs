@@ -119,6 +119,7 @@ namespace Reader.Functional.Processors
                 var name = segment.TrimEnd(' ');
                 if (name == "..")
                 {
+                    while (segments.Count > 0 && segments[segments.Count - 1].Length == 0) segments.RemoveAt(segments.Count - 1);
                     if (segments.Count == 0) return null;
                     segments.RemoveAt(segments.Count - 1);
                 }
@@ -810,7 +811,7 @@ namespace Reader.Functional.Processors
         }
         /// <summary>
         /// Resolves the id against the OPF folder and copies the whole file into memory. The
-        /// returned stream is positioned at its end, not at zero.
+        /// returned stream is positioned at zero.
         /// </summary>
         public async Task<Stream> GetBinaryStream(string binaryId)
         {
@@ -830,6 +831,7 @@ namespace Reader.Functional.Processors
             await fileStream.CopyToAsync(memStream);
             fileStream.Dispose();
             file.Dispose();
+            memStream.Position = 0;
 
             return memStream;
         }
@@ -858,10 +860,10 @@ namespace Reader.Functional.Processors
         public NoteItem[] GetNotes(string sourceFile, string noteId)
         {
             var notes = new List<NoteItem>();
-            // Only a single leading "../" is removed, and only then are slashes converted.
+            // Only a single leading "../" is removed; other slashes keep the section path form.
             if (sourceFile.StartsWith("../"))
             {
-                sourceFile = sourceFile.Remove(0, 3).Replace("/", @"\");
+                sourceFile = sourceFile.Remove(0, 3);
             }
             var sourceFilePath = "";
             if (sourceFile.ToLower().Contains(OpfFolder.ToLower()))
