@@ -168,12 +168,11 @@ namespace Reader.Functional.Processors
                     {
                         sItem.ItemType = StoreItemType.Book;
                         sItem.BookUrl = linkbuy.Uri.AbsoluteUri;
-                        // When no price element exists, ext is null and GetNodeAttributeValue
-                        // throws. The catch then moves on with ItemType, BookUrl and Cost already
-                        // set.
+                        // When no price element exists, ext is null, Cost is "" and the
+                        // currency sign is left unset.
                         var ext = GetExtension(linkbuy, "price");
                         sItem.Cost = GetCost(ext);
-                        sItem.CurrencySign = GetNodeAttributeValue("currencycode", ext);
+                        if (ext != null) sItem.CurrencySign = GetNodeAttributeValue("currencycode", ext);
                         return;
                     }
                     catch (Exception)
@@ -233,7 +232,7 @@ namespace Reader.Functional.Processors
                     sItem.ItemType = StoreItemType.Book;
                     sItem.ContentType = StoreContentType.Epub;
                     sItem.BookUrl = linkbuyNow.Uri.AbsoluteUri;
-                    if (item.Content.Type.Equals("xhtml"))
+                    if (item.Content != null && item.Content.Type.Equals("xhtml"))
                     {
                         const string psStart = "Buy now for $";
                         var ps = item.Content.Text;
@@ -252,7 +251,7 @@ namespace Reader.Functional.Processors
                             }
                         }
                     }
-                    else if (item.Content.Type.Equals("text/html"))
+                    else if (item.Content != null && item.Content.Type.Equals("text/html"))
                     {
                         const string psStart = "Buy now for $";
                         // Decoded twice so that doubly escaped markup such as "&amp;lt;a&amp;gt;"
