@@ -216,7 +216,16 @@ namespace Reader.Functional.Processors
 
       protected async void SendWebClientRequest(string url, object state, ResponseType type, string userName, string password)
       {
-         var response = await SendWebClientRequestAsync(url, userName, password);
+         HttpResponseMessage response;
+         try
+         {
+            response = await SendWebClientRequestAsync(url, userName, password);
+         }
+         catch (Exception ex)
+         {
+            HandleError("Store_Processor_Base_Connectivity_Error", ex);
+            return;
+         }
          if (response != null)
          {
             if (response.Content != null)
@@ -330,8 +339,10 @@ namespace Reader.Functional.Processors
             HttpWebRequest request = requestState.Request;
             // Any exception in this chain, including a null state cast, is reported through
             // HandleError rather than thrown on the callback thread.
-            Stream stream = request.EndGetRequestStream( state );
-            stream.Write( requestState.Bytes, 0, requestState.Bytes.Length );
+            using( Stream stream = request.EndGetRequestStream( state ) )
+            {
+               stream.Write( requestState.Bytes, 0, requestState.Bytes.Length );
+            }
             // The same RequestState travels on so the response callback knows the type and caller
             // state.
             request.BeginGetResponse( new AsyncCallback( QueryResponseCallbak ), requestState );
@@ -361,20 +372,26 @@ namespace Reader.Functional.Processors
       {
           // No cancel tracking: this client is never added to webClients, so CancelAllRequests
           // cannot stop a download.
+         try
+         {
           Stream stream = await new System.Net.Http.HttpClient().GetStreamAsync( url );
 
          if( stream != null )
          {
-            // SaveFileLocally is async void and is not awaited, so OnDownloadCompleted can fire
-            // before the file is written.
-            SaveFileLocally( folderName, destinationFileName, stream );
+            // SaveFileLocally is awaited, so OnDownloadCompleted fires after the file is written.
+            await SaveFileLocally( folderName, destinationFileName, stream );
             // The reported path is relative to the local folder, e.g. "Stores\Name\Cache" + "\" +
             // "cover.jpg".
             OnDownloadCompleted( folderName + FOLDER_SEPARATOR + destinationFileName, state, type );
          }
+         }
+         catch( Exception ex )
+         {
+            HandleError( "Store_Processor_Base_Connectivity_Error", ex );
+         }
       }
 
-      private async void SaveFileLocally(string folder, string fileName, Stream fileStream)
+      private async Task SaveFileLocally(string folder, string fileName, Stream fileStream)
       {
          StorageFolder storageFolder = await new PathUtilities().GetComplexFolder(folder, ApplicationData.Current.LocalFolder);
          StorageFile savedFile = null;
@@ -399,10 +416,10 @@ namespace Reader.Functional.Processors
          StorageFile file = await storageFolder.CreateFileAsync(fileName);
                     
          // Rewrite file            
-         byte[] bytes = new byte[fileStream.Length];
-         // Requires a stream that reports Length; the whole content is buffered in memory before
-         // writing.
-         fileStream.Read(bytes, 0, bytes.Length);
+         MemoryStream buffer = new MemoryStream();
+         await fileStream.CopyToAsync(buffer);
+         byte[] bytes = buffer.ToArray();
+         // The whole content is buffered in memory before writing.
          using (var stream = await file.OpenStreamForWriteAsync())
          {
              stream.Write(bytes, 0, bytes.Length);
