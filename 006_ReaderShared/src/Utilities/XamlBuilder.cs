@@ -78,9 +78,9 @@ namespace Reader.Shared.Utilities
                 return element;
             }
             string firstPart = element.Remove(keySegmentIndex + keySegment.Length);
-            // The search for the closing quote starts one character past the value start, so an
-            // empty value ("") is not recognised as ending there.
-            int closingKeyIndex = element.IndexOf("\"", keySegmentIndex + keySegment.Length + 1);
+            // The search for the closing quote starts at the value start, so an empty value ("")
+            // is recognised as ending there.
+            int closingKeyIndex = element.IndexOf("\"", keySegmentIndex + keySegment.Length);
             string secondPart = element.Substring(closingKeyIndex);
             return firstPart + value + secondPart;
         }
