@@ -23,9 +23,7 @@ namespace Nornelin.Tests
 			string result = Repair("<html><body><p>One<br>Two</p><p>Three</body></html>", out fixedXml);
 
 			Assert.True(fixedXml);
-			// The mended text starts with the byte order mark that the HTML writer puts first; the file it is
-			// written to is read back as UTF-8 with it.
-			var document = XDocument.Parse(result.TrimStart((char)0xFEFF));
+			var document = XDocument.Parse(result);
 			Assert.Equal("OneTwoThree", document.Root.Value);
 		}
 

@@ -170,6 +170,10 @@ namespace Reader.Shared.Utilities
                                         }
                                     }
                                 }
+                                else
+                                {
+                                    closingTagFound = true;
+                                }
                             }
                             else
                             {
@@ -204,7 +208,7 @@ namespace Reader.Shared.Utilities
                         OptionOutputAsXml = true
                     };
                     doc.LoadHtml(unverifiedXML);
-                    doc.Save(stream, Encoding.UTF8);
+                    doc.Save(stream, new UTF8Encoding(false));
                     byte[] bytes =  stream.ToArray();
                     result = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
                     // The HTML writer can wrap text in an outer span; it is removed so the result
@@ -254,6 +258,8 @@ namespace Reader.Shared.Utilities
                 else
                 {
                     string tag = GetTagRemainder(unverifiedXML.Substring(closingTagIndex));
+                    if (string.IsNullOrEmpty(tag))
+                        break;
                     // Advances the cursor to the tag's '>' so the same closing tag is not found
                     // again.
                     cursorIndex = closingTagIndex + tag.Length - 1;
@@ -338,7 +344,7 @@ namespace Reader.Shared.Utilities
         }
         /// <summary>
         /// Assigns each unclosed item a closing position: before the last later sibling's opening
-        /// tag, else at its parent's closing tag, else at the last character of the content.
+        /// tag, else at its parent's closing tag, else at the end of the content.
         /// </summary>
         private XmlItem[] GetUnclosedItemsWithClosingIndexes(int contentLength)
         {
@@ -359,7 +365,7 @@ namespace Reader.Shared.Utilities
                 }
                 else
                 {
-                    unclosedItem.ClosingTagStartsAt = contentLength - 1;
+                    unclosedItem.ClosingTagStartsAt = contentLength;
                 }
                 fixedItems.Add(unclosedItem);
             }
