@@ -45,11 +45,9 @@ namespace Synchronization.Managers
                 createBookmarkManagerInstanceHandler, createBookmarkInstanceHandler,
                 updateIndexInSettingsHandler, fileOpeningHandler, createCategorySubsetInstanceHandler,
                 categoryDaoManager, newCategoryInstanceHandler, loadLastSyncHadler, saveLastSyncHandler);
-            // A single token source lives for the whole manager, and it cancels 180000 ms (3
-            // minutes) after construction. Any sync started after that point sees a token that is
-            // already cancelled.
+            // A single token source lives for the whole manager. Each sync links to it and cancels
+            // 180000 ms (3 minutes) after that sync starts.
             _token = new CancellationTokenSource();
-            _token.CancelAfter(180000);
             _logDao = logDao;
         }
 
@@ -104,7 +102,11 @@ namespace Synchronization.Managers
                 SynchronizationResult r;
                 try
                 {
-                    r = await _client.SynchronizeAsync(context, _token.Token);
+                    using (var cts = CancellationTokenSource.CreateLinkedTokenSource(_token.Token))
+                    {
+                        cts.CancelAfter(180000);
+                        r = await _client.SynchronizeAsync(context, cts.Token);
+                    }
 
                     //log
                     try
