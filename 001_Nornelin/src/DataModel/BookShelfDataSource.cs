@@ -135,37 +135,37 @@ namespace Nornelin.DataModel
             isReloadingRecent = true;
             try
             {
-            var currentRecentGroup = CurrentRecentGroup;
-            var items=await GetRecentItems(currentRecentGroup);
-            for (int i = 0; i < items.Count; i++)
-            {
-                if (i < currentRecentGroup.Items.Count)
+                var currentRecentGroup = CurrentRecentGroup;
+                var items=await GetRecentItems(currentRecentGroup);
+                for (int i = 0; i < items.Count; i++)
                 {
-                    // The add-book tile is always replaced, even when its id matches, so a new
-                    // localized title reaches the view.
-                    if (!currentRecentGroup.Items[i].UniqueIdentifier.Equals(items[i].UniqueIdentifier) || items[i].UniqueIdentifier.Equals("AddButton"))
+                    if (i < currentRecentGroup.Items.Count)
                     {
-                        // Remove and insert at the same index change only this slot, instead of
-                        // resetting the whole bound collection.
-                        currentRecentGroup.Items.RemoveAt(i);
-                        currentRecentGroup.Items.Insert(i, items[i]);
+                        // The add-book tile is always replaced, even when its id matches, so a new
+                        // localized title reaches the view.
+                        if (!currentRecentGroup.Items[i].UniqueIdentifier.Equals(items[i].UniqueIdentifier) || items[i].UniqueIdentifier.Equals("AddButton"))
+                        {
+                            // Remove and insert at the same index change only this slot, instead of
+                            // resetting the whole bound collection.
+                            currentRecentGroup.Items.RemoveAt(i);
+                            currentRecentGroup.Items.Insert(i, items[i]);
+                        }
+                        else if(currentRecentGroup.Items[i].UniqueIdentifier.Equals(items[i].UniqueIdentifier))
+                        {
+                            // When the id is unchanged, the existing object stays bound and only its
+                            // categories are copied.
+                            currentRecentGroup.Items[i].Categories=items[i].Categories;
+                        }
                     }
-                    else if(currentRecentGroup.Items[i].UniqueIdentifier.Equals(items[i].UniqueIdentifier))
-                    {
-                        // When the id is unchanged, the existing object stays bound and only its
-                        // categories are copied.
-                        currentRecentGroup.Items[i].Categories=items[i].Categories;
-                    }
+                    else
+                        currentRecentGroup.Items.Add(items[i]);
                 }
-                else
-                    currentRecentGroup.Items.Add(items[i]);
-            }
-            // Drops leftover tiles when the new list is shorter. For example, 6 old tiles and 4
-            // new ones leave 4.
-            while (currentRecentGroup.Items.Count > items.Count)
-            {
-                currentRecentGroup.Items.RemoveAt(currentRecentGroup.Items.Count - 1);
-            }
+                // Drops leftover tiles when the new list is shorter. For example, 6 old tiles and 4
+                // new ones leave 4.
+                while (currentRecentGroup.Items.Count > items.Count)
+                {
+                    currentRecentGroup.Items.RemoveAt(currentRecentGroup.Items.Count - 1);
+                }
             }
             finally
             {

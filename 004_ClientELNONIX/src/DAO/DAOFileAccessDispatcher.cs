@@ -65,32 +65,32 @@ namespace Client.ELNONIX.DAO
 
             try
             {
-            // gets the destination file
-            StorageFile file = await GetFile(filePath);
-            XmlSerializer xmlSerializer = new XmlSerializer(collectionType);
-            MemoryStream stream = new MemoryStream();
-            // The list is serialized once, and the same bytes go to both the backup and the
-            // destination file.
-            xmlSerializer.Serialize(stream, list);
-            byte[] serializedBytes = stream.ToArray();
+                // gets the destination file
+                StorageFile file = await GetFile(filePath);
+                XmlSerializer xmlSerializer = new XmlSerializer(collectionType);
+                MemoryStream stream = new MemoryStream();
+                // The list is serialized once, and the same bytes go to both the backup and the
+                // destination file.
+                xmlSerializer.Serialize(stream, list);
+                byte[] serializedBytes = stream.ToArray();
 
-            // checks if we should first store the backup
-            if (createBackup)
-            {
-                // gets the backup file
-                StorageFile _file = await GetFile(GetBackupName(filePath));
-                // The backup is written before the main file, so a failure in between leaves the
-                // backup holding the newer data.
-                await FileIO.WriteBytesAsync(_file, serializedBytes);
-            }
+                // checks if we should first store the backup
+                if (createBackup)
+                {
+                    // gets the backup file
+                    StorageFile _file = await GetFile(GetBackupName(filePath));
+                    // The backup is written before the main file, so a failure in between leaves the
+                    // backup holding the newer data.
+                    await FileIO.WriteBytesAsync(_file, serializedBytes);
+                }
             
-            // writes the destination file
-            await FileIO.WriteBytesAsync(file, serializedBytes);
+                // writes the destination file
+                await FileIO.WriteBytesAsync(file, serializedBytes);
             }
             finally
             {
-            // releases the token and makes the file available for subsequent writes
-            feed.RedeemToken(token);
+                // releases the token and makes the file available for subsequent writes
+                feed.RedeemToken(token);
             }
         }
 
