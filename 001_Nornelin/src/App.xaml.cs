@@ -81,9 +81,8 @@ namespace Nornelin
 			PerformLunchRoutines(args.PreviousExecutionState, "");
 			if (args.Kind == ActivationKind.File)
 			{
-				var temp = args.Files;
 				List<StorageFile> storageFiles = new List<StorageFile>();
-				foreach (var item in temp)
+				foreach (var item in args.Files)
 				{
 					// Each activated item is cast to StorageFile, so a folder or other storage
 					// item here would throw an invalid cast.

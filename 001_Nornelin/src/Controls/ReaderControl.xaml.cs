@@ -854,7 +854,7 @@ namespace Nornelin.Controls
 
             // The placeholder goes in at the same child index, so GetDoublePage still finds a
             // RichTextBlock at Children[0].
-            int the = ((StaticParent as Grid).Children).IndexOf(StaticBlock);
+            int staticBlockIndex = ((StaticParent as Grid).Children).IndexOf(StaticBlock);
 
             (StaticParent as Grid).Children.Remove(StaticBlock);
 
@@ -865,7 +865,7 @@ namespace Nornelin.Controls
             };
 
             LayoutRoot.Children.Add(StaticBlock);
-            (StaticParent as Grid).Children.Insert(the, ReplacementBlock);
+            (StaticParent as Grid).Children.Insert(staticBlockIndex, ReplacementBlock);
 
             // The page indices are copied to the placeholder because GetDoublePage, MoveBack and
             // SaveCurrentIndex now read the placeholder instead of the lifted block.

@@ -47,9 +47,7 @@ namespace Client.ELNONIX.Managers
         public async Task<IEnumerable<ICategory>> GetSyncUserCategories()
         {
             // Includes deleted user categories, so soft deletions still reach the sync.
-            var temp = await base.GetList();
-            IEnumerable<ICategory> results = temp.Where(item => item.Kind == CategoryKind.UserCreated).ToList();
-            return results;
+            return (await base.GetList()).Where(item => item.Kind == CategoryKind.UserCreated).ToList();
         }
 
         public async Task Delete(Client.ELNONIX.Objects.Category item, bool isSyncEnabled)
