@@ -86,17 +86,7 @@ namespace Nornelin.BooksManagement
         /// </summary>
         public void RemoveByGuid(string guid)
         {
-            string uid = guids[guid];
-            int index = IndexOf(uid);
-            if (index != -1)
-            {
-                importingItems.RemoveAt(index);
-
-                if (importingItems.Count == 0)
-                {
-                    OnListCleared();
-                }
-            }
+            RemoveItem(guids[guid]);
             guids.Remove(guid);
         }
 
@@ -105,6 +95,12 @@ namespace Nornelin.BooksManagement
         /// absent; the guid mapping is dropped either way.
         /// </summary>
         public void Remove(string uid)
+        {
+            RemoveItem(uid);
+            RemoveDownloadGuid(uid);
+        }
+
+        private void RemoveItem(string uid)
         {
             int index = IndexOf(uid);
             if (index != -1)
@@ -116,7 +112,6 @@ namespace Nornelin.BooksManagement
                     OnListCleared();
                 }
             }
-            RemoveDownloadGuid(uid);
         }
 
         /// <summary>

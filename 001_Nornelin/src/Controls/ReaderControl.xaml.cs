@@ -623,13 +623,7 @@ namespace Nornelin.Controls
         private void TurnPageForward(Grid page)
         {
             //When there are static blocks don't forget
-            if (StaticBlock != null)
-            {
-                StaticBlock.RenderTransform = null;
-                LayoutRoot.Children.Remove(StaticBlock);
-                (StaticParent as Grid).Children.Remove(ReplacementBlock);
-                (StaticParent as Grid).Children.Insert(0, StaticBlock);
-            }
+            this.RestoreStaticBlock();
 
             //Shadow animations
             Storyboard frontShadowStory = this.Story;
@@ -718,7 +712,11 @@ namespace Nornelin.Controls
             }
         }
 
-        private async void TurnPageBack(Grid page)
+        /// <summary>
+        /// Puts the column that SetPlacesFwd lifted into LayoutRoot back at index 0 of its grid in
+        /// place of the placeholder, before either turn.
+        /// </summary>
+        private void RestoreStaticBlock()
         {
             if (StaticBlock != null)
             {
@@ -728,6 +726,11 @@ namespace Nornelin.Controls
                 (StaticParent as Grid).Children.Insert(0, StaticBlock);
                 StaticBlock = null;
             }
+        }
+
+        private async void TurnPageBack(Grid page)
+        {
+            this.RestoreStaticBlock();
 
             Border frontShadow = this.GetLeftPageFrontShadow(page);
             DoubleAnimationUsingKeyFrames frontShadowAnimation = this.GetFrontShadowAnimationFwd(frontShadow);
