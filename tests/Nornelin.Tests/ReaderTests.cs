@@ -21,6 +21,8 @@ namespace Nornelin.Tests
 			// A one-letter syllable is never a part of its own, at the start or at the end.
 			Assert.Equal(new[] { "оса" }, hyphenation.SplitInHyphens("оса"));
 			Assert.Equal(new[] { "моя" }, hyphenation.SplitInHyphens("моя"));
+			// A one-syllable word has no head; all of it is the tail.
+			Assert.Equal(new[] { "", "сад" }, hyphenation.Hyphenate(new Reader.Shared.Objects.FrameworkElementXaml { Value = "сад" }, 10));
 		}
 
 		[Fact]
@@ -56,6 +58,12 @@ namespace Nornelin.Tests
 			Assert.True(ParsingUtilities.ContainsAttribute(FormattingType.ParagraphStarts, words[0].Attributes));
 			Assert.Empty(words[1].Attributes);
 			Assert.True(ParsingUtilities.ContainsAttribute(FormattingType.Paragraph, words[2].Attributes));
+
+			// Copying an image item leaves its stream readable.
+			var image = new ContentItem { ItemType = ContentType.Image };
+			image.SetContent(new System.IO.MemoryStream(new byte[] { 7 }));
+			Assert.Equal(image.Content, image.Clone().Content);
+			Assert.Equal(7, image.GetContent<System.IO.MemoryStream>().ReadByte());
 		}
 	}
 }

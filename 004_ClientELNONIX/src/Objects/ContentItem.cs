@@ -54,10 +54,8 @@ namespace Client.ELNONIX.Objects
                 }
                 else if (content.GetType() == typeof(MemoryStream))
                 {
-                    // Reading this disposes the stream, so a stream can be read only once through
-                    // this property.
+                    // ToArray copies the whole stream and leaves it open for later reads.
                     var res = Convert.ToBase64String((content as MemoryStream).ToArray());
-                    (content as MemoryStream).Dispose();
                     return res;
                 }
                 else return "";
@@ -103,7 +101,7 @@ namespace Client.ELNONIX.Objects
 
         /// <summary>
         /// Attributes and the handlers are shared with the copy, not duplicated; content goes
-        /// through Content, so a stream source is turned into base64 text and disposed.
+        /// through Content, so the copy of a stream source holds it as base64 text.
         /// </summary>
         public ContentItem Clone()
         {

@@ -16,7 +16,7 @@ namespace Reader.Functional.Processors.Hyphenation
 			string content = contentBlock.Value;
 			string[] words = this.SplitInSyllables(content);
 			string startText = "";
-			string hyphenatedText = "";
+			string hyphenatedText = words.Length > 1 ? "" : content;
 			int breakingPoint = 0;
 			if (words.Length > 1)
 			{
