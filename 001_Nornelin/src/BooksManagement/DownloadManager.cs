@@ -124,19 +124,35 @@ namespace Nornelin.BooksManagement
 
 
             
-            // Set download location
-            StorageFolder folder = await new PathUtilities().GetFolder("Downloads");
-            var filename = WebUtilities.GetFileNameFromUrl(url);
-            // The extension is appended only when the name does not already end with it, ignoring
-            // case, e.g. "book" plus ".epub" gives "book.epub".
-            if (!String.IsNullOrEmpty(extension) && (!filename.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+            StorageFile destinationFile;
+            try
             {
+                // Set download location
+                StorageFolder folder = await new PathUtilities().GetFolder("Downloads");
+                var filename = WebUtilities.GetFileNameFromUrl(url);
+                // The extension is appended only when the name does not already end with it, ignoring
+                // case, e.g. "book" plus ".epub" gives "book.epub".
+                if (!String.IsNullOrEmpty(extension) && (!filename.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+                {
 
-                filename += extension;
+                    filename += extension;
+                }
+
+                // GenerateUniqueName keeps an existing file with the same name from being overwritten.
+                destinationFile = await folder.CreateFileAsync(filename, CreationCollisionOption.GenerateUniqueName);
             }
-
-            // GenerateUniqueName keeps an existing file with the same name from being overwritten.
-            StorageFile destinationFile = await folder.CreateFileAsync(filename, CreationCollisionOption.GenerateUniqueName);
+            catch (Exception e)
+            {
+                // A rejected file name or a folder that can't be opened fails this download only.
+                ImportingUIDispatcher.Current.Remove(uid);
+                OnDownloadCompleted(new DownloadResultArgs()
+                {
+                    Message = e.Message,
+                    Result = DownloadResultArgs.ResultType.Failure,
+                    Url = url
+                });
+                return;
+            }
             
 
            
@@ -158,7 +174,7 @@ namespace Nornelin.BooksManagement
             {
                 activeDownloads.Add(download);
 
-                Progress<DownloadOperation> progressCallback = new Progress<DownloadOperation>(DownloadProgress);
+                Progress<DownloadOperation> progressCallback = new Progress<DownloadOperation>(operation => DownloadProgress(operation, false));
                 if (start)
                 {
                     // Start the download and attach a progress handler.
@@ -173,8 +189,8 @@ namespace Nornelin.BooksManagement
                 var responseInfo = download.GetResponseInformation();
 
                 // A final progress call after the await ends, so the cover shows the closing value
-                // and a Completed status raises Success.
-                DownloadProgress(download);
+                // and a Completed status raises Success, once.
+                DownloadProgress(download, true);
             }
             catch (TaskCanceledException ex)
             {
@@ -205,7 +221,7 @@ namespace Nornelin.BooksManagement
                 activeDownloads.Remove(download);
             }
         }
-        void DownloadProgress(DownloadOperation download)
+        void DownloadProgress(DownloadOperation download, bool final)
         {
             var dlCover = ImportingUIDispatcher.Current.GetByDownloadGuid(download.Guid.ToString());
             
@@ -227,9 +243,9 @@ namespace Nornelin.BooksManagement
             }
 
 
-            // Success is reported here only, on a Completed status, so each progress tick after
-            // completion could raise it again.
-            if (download.Progress.Status == BackgroundTransferStatus.Completed)
+            // Success is reported only by the final call, on a Completed status; a progress tick
+            // that already shows Completed only moves the cover.
+            if (final && download.Progress.Status == BackgroundTransferStatus.Completed)
             {
 
                 OnDownloadCompleted(new DownloadResultArgs()

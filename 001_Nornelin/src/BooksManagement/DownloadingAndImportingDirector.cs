@@ -167,8 +167,9 @@ namespace Nornelin.BooksManagement
             else
             {
                 // A failed download, or one with no resulting file, drops its cover from the
-                // dispatcher before the error is shown.
-                ImportingUIDispatcher.Current.RemoveByGuid(e.GUID);
+                // dispatcher before the error is shown; a failure that comes before the transfer
+                // is made carries no GUID to remove it by.
+                if (e.GUID != null) ImportingUIDispatcher.Current.RemoveByGuid(e.GUID);
                 //show error message
                 MessageDialog dialog = new MessageDialog(e.Message);
                 await dialog.ShowAsync();
