@@ -94,8 +94,9 @@ namespace Nornelin.DataModel
             var isFb2 = IsFb2(book.FilePath);
             // For an .fb2 file the stored genre name is first mapped through AppResourceManager;
             // when that gives null or empty, the raw name is compared instead. Comparison ignores
-            // case, so it matches titles built by GetGenreGroups.
-            if (book.Genres.Where(item => (isFb2 && !string.IsNullOrEmpty(AppResourceManager.Current.GetGenre(item.Name))) ? AppResourceManager.Current.GetGenre(item.Name).Equals(genre, StringComparison.OrdinalIgnoreCase) : item.Name.Equals(genre, StringComparison.OrdinalIgnoreCase)).Count() > 0) return true;
+            // case, so it matches titles built by GetGenreGroups. A book with null Genres, which
+            // GetGenreGroups skips, matches no genre.
+            if (book.Genres != null && book.Genres.Where(item => (isFb2 && !string.IsNullOrEmpty(AppResourceManager.Current.GetGenre(item.Name))) ? AppResourceManager.Current.GetGenre(item.Name).Equals(genre, StringComparison.OrdinalIgnoreCase) : item.Name.Equals(genre, StringComparison.OrdinalIgnoreCase)).Count() > 0) return true;
 
             return false;
         }
@@ -238,9 +239,8 @@ namespace Nornelin.DataModel
 
         private bool CategoryMatch(BookInfo book, Category category)
             {
-                // System categories match by Id, so each system category is its own group; any
-                // non-system category matches by Kind alone, so all user categories of the same
-                // kind share one group.
+                // User-created categories match by Id, so each is its own group; a built-in
+                // category matches by Kind, so all books of that kind share its group.
                 return book.Categories.Where(item => (item.Id.Equals(category.Id) && item.Kind == CategoryKind.UserCreated) || ((item.Kind.Equals(category.Kind) && item.Kind != CategoryKind.UserCreated))).Any();
             }
 
@@ -588,8 +588,8 @@ namespace Nornelin.DataModel
             var b = await new BookInfoManager().GetList();
             // Groups key on the first character of the trimmed, uppercased title, so "apple" and
             // "Apple" share group "A". An empty or all-space title has no first character and
-            // throws.
-            foreach (var gr in b.OrderBy(item => item.Title).GroupBy(item => item.Title.Trim().ToUpper()[0]).Select(gr => new { GroupName = gr.Key, Items = gr }))
+            // goes to group " ".
+            foreach (var gr in b.OrderBy(item => item.Title).GroupBy(item => item.Title.Trim().ToUpper().DefaultIfEmpty(' ').First()).Select(gr => new { GroupName = gr.Key, Items = gr }))
             {
                 var group = new LibraryGroup();
                 group.Title = gr.GroupName.ToString();

@@ -664,8 +664,13 @@ namespace Nornelin.TTS
                 // GetFileFromPathAsync expects a Windows path.
                 if (!_cover.ImagePath.StartsWith("ms-appx:///"))
                 {
-                    var file = await Windows.Storage.StorageFile.GetFileFromPathAsync(_cover.ImagePath.Replace("/", "\\"));
-                    _systemControls.DisplayUpdater.Thumbnail = RandomAccessStreamReference.CreateFromFile(file);
+                    // A cover file that is missing or can't be opened leaves the thumbnail unset.
+                    try
+                    {
+                        var file = await Windows.Storage.StorageFile.GetFileFromPathAsync(_cover.ImagePath.Replace("/", "\\"));
+                        _systemControls.DisplayUpdater.Thumbnail = RandomAccessStreamReference.CreateFromFile(file);
+                    }
+                    catch (Exception) { }
                 }
                 _systemControls.DisplayUpdater.MusicProperties.Artist = _cover.Author;
                 _systemControls.DisplayUpdater.MusicProperties.Title = _cover.Title;

@@ -811,7 +811,8 @@ namespace Reader.Functional.Processors
         }
         /// <summary>
         /// Resolves the id against the OPF folder and copies the whole file into memory. The
-        /// returned stream is positioned at zero.
+        /// returned stream is positioned at zero; it is empty when the file can't be opened, as
+        /// GetBinaryBytes gives an empty array.
         /// </summary>
         public async Task<Stream> GetBinaryStream(string binaryId)
         {
@@ -825,6 +826,7 @@ namespace Reader.Functional.Processors
             var imageFullPath = folder + binaryId;
 
             var file = await LoadFile(imageFullPath);
+            if (file == null) return new MemoryStream();
 
             var fileStream = file.AsStream();
             var memStream = new MemoryStream();
