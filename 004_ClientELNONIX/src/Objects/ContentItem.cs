@@ -55,8 +55,7 @@ namespace Client.ELNONIX.Objects
                 else if (content.GetType() == typeof(MemoryStream))
                 {
                     // ToArray copies the whole stream and leaves it open for later reads.
-                    var res = Convert.ToBase64String((content as MemoryStream).ToArray());
-                    return res;
+                    return Convert.ToBase64String((content as MemoryStream).ToArray());
                 }
                 else return "";
             }
